@@ -150,8 +150,8 @@ namespace CoursePlayer
                                         }
 
                                         var md5str = ToolFunctions.CalculateMD5(file);
-                                        string localFilePath = Path.Combine(MyNormeroCourseFolder, md5str + ".tmp");
-                                        string localFilePath_Encrypt = Path.Combine(MyNormeroCourseFolder, md5str + "_encrypt.tmp");
+                                        string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                        string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
                                         if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
                                         {
                                             childNode2.ForeColor = Color.LightGray;
@@ -288,8 +288,8 @@ namespace CoursePlayer
                                     }
 
                                     var md5str = ToolFunctions.CalculateMD5(file);
-                                    string localFilePath = Path.Combine(MyNormeroCourseFolder, md5str + ".tmp");
-                                    string localFilePath_Encrypt = Path.Combine(MyNormeroCourseFolder, md5str + "_encrypt.tmp");
+                                    string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                    string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
                                     if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
                                     {
                                         childNode2.ForeColor = Color.LightGray;
@@ -490,8 +490,8 @@ namespace CoursePlayer
                                         }
 
                                         var md5str = ToolFunctions.CalculateMD5(file);
-                                        string localFilePath = Path.Combine(MyNormeroCourseFolder, md5str + ".tmp");
-                                        string localFilePath_Encrypt = Path.Combine(MyNormeroCourseFolder, md5str + "_encrypt.tmp");
+                                        string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                        string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
                                         if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
                                         {
                                             childNode2.ForeColor = Color.LightGray;
@@ -616,8 +616,8 @@ namespace CoursePlayer
                                     }
 
                                     var md5str = ToolFunctions.CalculateMD5(file);
-                                    string localFilePath = Path.Combine(MyNormeroCourseFolder, md5str + ".tmp");
-                                    string localFilePath_Encrypt = Path.Combine(MyNormeroCourseFolder, md5str + "_encrypt.tmp");
+                                    string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                    string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
                                     if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
                                     {
                                         childNode2.ForeColor = Color.LightGray;

@@ -343,20 +343,6 @@ namespace CoursePlayer
             }
 
         }
-        private static bool IsInsideCoursesFolder(string path)
-        {
-            try
-            {
-                string baseDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "Courses"))
-                    .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                string fullPath = Path.GetFullPath(path);
-                return fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
         private int getIconIndexByFileType(String type)
         {
             if (type.ToLower().Equals("chaptervideo"))

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
-using System.MyExtend;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
@@ -180,8 +179,8 @@ namespace CoursePlayer
 
 										string md5Name = ToolFunctions.CalculateMD5(pathV);
 
-										string targetFilePath = Path.Combine(MyNormeroCourseFolder, md5Name + ".tmp");
-										string targetFilePathEncrypt = Path.Combine(MyNormeroCourseFolder , md5Name + "_encrypt" + ".tmp");
+										string targetFilePath = Path.Combine(MyBeeclassCourseFolder, md5Name + ".tmp");
+										string targetFilePathEncrypt = Path.Combine(MyBeeclassCourseFolder , md5Name + "_encrypt" + ".tmp");
 										if (!File.Exists(targetFilePath) && !File.Exists(targetFilePathEncrypt))
 										{
 											tn2.ForeColor = Color.LightGray;
@@ -308,8 +307,8 @@ namespace CoursePlayer
 
 									string md5Name = ToolFunctions.CalculateMD5(pathV);
 
-									string targetFilePath = Path.Combine(MyNormeroCourseFolder, md5Name + ".tmp");
-									string targetFilePathEncrypt = Path.Combine(MyNormeroCourseFolder, md5Name + "_encrypt" + ".tmp");
+									string targetFilePath = Path.Combine(MyBeeclassCourseFolder, md5Name + ".tmp");
+									string targetFilePathEncrypt = Path.Combine(MyBeeclassCourseFolder, md5Name + "_encrypt" + ".tmp");
 
 									if (!File.Exists(targetFilePath) && !File.Exists(targetFilePathEncrypt))
 									{

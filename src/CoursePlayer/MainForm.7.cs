@@ -5,7 +5,7 @@
  * for an observation-record node. A right click builds a context menu for downloading or
  * re-downloading the node's file, and that menu's handler deletes the cached copy before fetching
  * it again, first releasing any viewer that holds it. Every path uses the same cache naming: the
- * MD5 of the file's URL inside MyNormeroCourseFolder, with '.tmp' for a freshly downloaded file
+ * MD5 of the file's URL inside MyBeeclassCourseFolder, with '.tmp' for a freshly downloaded file
  * and '_encrypt.tmp' for the converted, stored form. The text of lblProgress serves both as the
  * status line and as the busy flag for downloads.
  */
@@ -104,8 +104,8 @@ namespace CoursePlayer
                         // same pair of names: '<md5>.tmp' as written by a download and
                         // '<md5>_encrypt.tmp' after the first viewing has converted it.
                         string fileName = ToolFunctions.CalculateMD5(nodeData.File);
-                        string oldTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                        string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                        string oldTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                        string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         // The playable copy's path is derived from the '_encrypt.tmp' path and
                         // then forced to an .mp4 extension, so the media player receives a file
                         // named as a video.
@@ -179,8 +179,8 @@ namespace CoursePlayer
                         pdfViewer1.RefreshButtonStatus(bNextPageEnable, bPreviousPageEnable);
 
                         string fileName = ToolFunctions.CalculateMD5(nodeData.File);
-                        string oldTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                        string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                        string oldTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                        string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         // Unlike the video branch, the PDF copy keeps whatever extension
                         // GetTempFileFullPath gives it.
                         string pdfTempFile = GetTempFileFullPath(newTmpFilePath);
@@ -261,8 +261,8 @@ namespace CoursePlayer
                             foreach (Item item in items)
                             {
                                 string fileName = ToolFunctions.CalculateMD5(item.FilePath);
-                                string oldTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                                string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                                string oldTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                                string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                                 string pngTempFile = GetTempFileFullPath(newTmpFilePath);
                                 // This check runs per image. The first picture without a cache
                                 // file returns from the whole handler, so the pictures after it in
@@ -363,8 +363,8 @@ namespace CoursePlayer
                         if (match.Success)
                         {
                             string fileName = ToolFunctions.CalculateMD5(match.Value);
-                            string tempFileName = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                            string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                            string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                            string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                             string tempPictureBoxFile = GetTempFileFullPath(newTmpFilePath);
                             // Same download-state check as the other branches, applied to the
                             // cache names derived from the extracted URL.
@@ -429,8 +429,8 @@ namespace CoursePlayer
                         // made below carries it, so webBrowser1 opens the file as that type
                         // instead of as '.tmp'.
                         string extension = Path.GetExtension(fakeUrl);
-                        string tempFileName = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                        string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                        string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                        string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         string tempFileName2 = GetTempFileFullPath(newTmpFilePath);
                         // Keeps the directory and base name chosen by GetTempFileFullPath and only
                         // replaces the extension.
@@ -498,8 +498,8 @@ namespace CoursePlayer
                         // own extension such as '.pptx', and navigate webBrowser1 to that copy.
                         string fileName = ToolFunctions.CalculateMD5(fakeUrl);
                         string extension = Path.GetExtension(fakeUrl);
-                        string tempFileName = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                        string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                        string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                        string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         string tempFileName2 = GetTempFileFullPath(newTmpFilePath);
                         string tempFileName2_correctExtension = Path.Combine
                             (Path.GetDirectoryName(tempFileName2), Path.GetFileNameWithoutExtension(tempFileName2) + extension);
@@ -562,8 +562,8 @@ namespace CoursePlayer
                         // extension taken from the URL.
                         string fileName = ToolFunctions.CalculateMD5(fakeUrl);
                         string extension = Path.GetExtension(fakeUrl);
-                        string tempFileName = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
-                        string newTmpFilePath = Path.Combine(MyNormeroCourseFolder, fileName + "_encrypt.tmp");
+                        string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                        string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         string tempFileName2 = GetTempFileFullPath(newTmpFilePath);
                         string tempFileName2_correctExtension = Path.Combine
                             (Path.GetDirectoryName(tempFileName2), Path.GetFileNameWithoutExtension(tempFileName2) + extension);
@@ -707,7 +707,7 @@ namespace CoursePlayer
                             FilePath = picList[i]
                         };
                         string fileName = ToolFunctions.CalculateMD5(items[i].FilePath);
-                        if (File.Exists(Path.Combine(MyNormeroCourseFolder, fileName + ".tmp")))
+                        if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp")))
                         {
                             isExists = true;
                             break;
@@ -725,7 +725,7 @@ namespace CoursePlayer
                     // The name checked is '<md5>.mp4' when ImageIndex is 3, and '<md5>.tmp'
                     // otherwise.
                     string extension = node.ImageIndex == 3 ? ".mp4" : ".tmp";
-                    if (File.Exists(Path.Combine(MyNormeroCourseFolder, fileName + extension)))
+                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + extension)))
                     {
                         isExists = true;
                     }
@@ -734,7 +734,7 @@ namespace CoursePlayer
                 {
                     string fileName = ToolFunctions.CalculateMD5(nodeData.File);
                     string extension = node.ImageIndex == 3 ? ".mp4" : ".tmp";
-                    if (File.Exists(Path.Combine(MyNormeroCourseFolder, fileName + extension)))
+                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + extension)))
                     {
                         isExists = true;
                     }
@@ -815,7 +815,7 @@ namespace CoursePlayer
                 string fileName = ToolFunctions.CalculateMD5(downloadUrl);
                 // A download always writes the '.tmp' name. The left-click handler converts it
                 // into '_encrypt.tmp' the first time the file is viewed.
-                string tempFilePath = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
+                string tempFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
 
                 // 如果已存在该临时文件，则删除
                 if (File.Exists(tempFilePath))
@@ -907,7 +907,7 @@ namespace CoursePlayer
                         // Each image is deleted and fetched in turn. An exception on any image
                         // skips the rest and goes to the message box.
                         string fileName = ToolFunctions.CalculateMD5(downloadUrl);
-                        string tempFileName = Path.Combine(MyNormeroCourseFolder, fileName + ".tmp");
+                        string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
                         if (File.Exists(tempFileName))
                         {
                             File.Delete(tempFileName);
@@ -926,7 +926,7 @@ namespace CoursePlayer
             }
         }
 
-        void setNormeroVisibleStatus_P3()
+        void setBeeclassVisibleStatus_P3()
         {
             // The classroom tab stays visible unless this is the global edition or a trial.
             bool bIsVisible = true;

@@ -120,7 +120,7 @@ namespace CoursePlayer
 		public static bool IsOffline = false; //脱机运行
 		public static string CurriculumName = ""; //课程名
 		public static string AppTempFolder = ""; //临时目录
-		public static string ElneRexCourseFolder = ""; //我的表达课课程目录
+		public static string MyBeeclassCourseFolder = ""; //我的讲堂课程目录
 		public static string CA = "1"; //判断是上课授课还是备课授课
 		public static string CourseNum = "";
 		public static string QrCode = "";

@@ -690,7 +690,7 @@ namespace CoursePlayer
             webBrowser1.Visible = false;
         }
 
-        private void InitializeDesktop(bool showVideo, bool showPdf, bool showPicList, bool showPic, bool showTextBox, bool showHtml)
+        private void InitializeDesktop(bool showVideo, bool showPdf = false, bool showPicList = false, bool showPic = false, bool showTextBox = false, bool showHtml = false)
         {
             if (pictureBox1.Image != null)
             {
