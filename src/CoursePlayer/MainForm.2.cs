@@ -518,7 +518,7 @@ namespace CoursePlayer
                         for (int i = 0; i < picFilesArr.Length; i++)
                         {
                             // PicList的子文件
-                            string subFile = dir + "\\" + picFilesArr[i];
+                            string subFile = dir + "/" + picFilesArr[i];
                             if (!IsInsideCoursesFolder(subFile))
                             {
                                 continue;

@@ -526,7 +526,7 @@ namespace CoursePlayer
             var md5Str = ToolFunctions.CalculateMD5(fileName);
             var fileExt = Path.GetExtension(fileName) == ".mp4" ? ".mp4" : ".tmp";
             var tmp = AppTempFolder;
-            return tmp + @"\" + md5Str + "_decrypt" + fileExt;
+            return tmp + Path.DirectorySeparatorChar + md5Str + "_decrypt" + fileExt;
         }
 
         private string GetTempFileFullPath1(string fileName)
@@ -779,7 +779,7 @@ namespace CoursePlayer
                 {
                     //获取json配置文件对应课程的版本号
                     var jsonStr = System.IO.File.ReadAllText(@"Courses_Series_Definition/courses_series_definition.json");
-                    string decryptedStr = EncryptStringHelper.Decrypt(jsonStr, "YOUR_DECRYPTION_PASSWORD");
+                    string decryptedStr = EncryptStringHelper.Decrypt(jsonStr, "<encryption-password>");
                     var json = JObject.Parse(decryptedStr);
                     string curVer = "";
                     foreach (var item_parent in json)

@@ -52,11 +52,11 @@ namespace CoursePlayer
                                     this.button1.Visible = false;
                                     this.treeView1.Visible = true;
                                 }));
-                            if (_serverFileToDownload.Equals("http://downloads.example/gameDownload/thinking.zip")) {
+                            if (_serverFileToDownload.Equals("http://app-downloads.example/gameDownload/thinking-app.zip")) {
                                 MessageBox.Show(GlobalResource.GetString("文件下载成功！解压缩之后无需安装，直接双击目录下的'蜂堡未来思维.exe'文件，即可运行。"), GlobalResource.GetString("下载完成"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                            } else if (_serverFileToDownload.Equals("http://installers.example/course_platform_installer_cn.zip") ||
-                                       _serverFileToDownload.Equals("http://installers.example/course_platform_installer_en.zip") ||
-                                       _serverFileToDownload.Equals("http://installers.example/course_platform_installer_jp.zip")) {
+                            } else if (_serverFileToDownload.Equals("http://course-storage.example/course_platform_installer_cn.zip") ||
+                                       _serverFileToDownload.Equals("http://course-storage.example/course_platform_installer_en.zip") ||
+                                       _serverFileToDownload.Equals("http://course-storage.example/course_platform_installer_jp.zip")) {
                                 MessageBox.Show(GlobalResource.GetString("文件下载成功！解压缩后双击目录下的‘蜂堡课程平台安装程序.exe’文件即可完成安装！注意安装时请选择既有安装目录，否则已下载的课件将需要重新下载。"), GlobalResource.GetString("下载完成"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                                 Application.Exit();
                             }

@@ -204,6 +204,7 @@ namespace CoursePlayer
             if (!IsAccess)
             {
                 System.Windows.Forms.Application.Exit();
+                return;
             }
 
             MyBeeclassCourseFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Courses", "BEECLASS" + COSNUM);

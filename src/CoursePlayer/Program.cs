@@ -13,7 +13,14 @@ namespace CoursePlayer
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new MainForm());
+            try
+            {
+                Application.Run(new MainForm());
+            }
+            catch (ObjectDisposedException)
+            {
+                // 未登录就关闭登录窗口时，主窗口在Load中已被Application.Exit()释放
+            }
         }
     }
 }
