@@ -66,7 +66,7 @@ namespace CoursePlayer.Tests
             }));
             if (error != null)
             {
-                throw new Exception(error.Message, error);
+                throw new Exception(error.Message + "; dialogs: " + string.Join(" / ", Shown), error);
             }
         }
 
@@ -182,7 +182,7 @@ namespace CoursePlayer.Tests
                     }
                     catch (TargetInvocationException ex)
                     {
-                        throw ex.InnerException;
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
                     }
                 }
             }

@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Portal;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CoursePlayer.Tests
+{
+    /// <summary>
+    /// The program as it runs in these tests: a temporary folder stands for the exe's folder (the program
+    /// writes Courses/ and reads language.xml there), the portal stand-in answers on a loopback port as the
+    /// proxy, the system browser is a script that records what it was asked to open, and the registry keys
+    /// the program uses are put back as they were when the tests end.
+    /// </summary>
+    public static class App
+    {
+        public static readonly string Bin = Path.GetDirectoryName(typeof(App).Assembly.Location);
+        public static readonly string Dir = NewTempDir("cp-app");
+        public static readonly string DataDir = NewTempDir("cp-data");
+        public static readonly string BrowserLog = Path.Combine(NewTempDir("cp-browser"), "opened.txt");
+        public static readonly PortalServer Portal;
+        private static readonly Dictionary<string, Dictionary<string, object>> savedKeys = new Dictionary<string, Dictionary<string, object>>();
+
+        static App()
+        {
+            foreach (string file in Directory.GetFiles(Bin, "*.*").Where(f => f.EndsWith(".pdf") || Path.GetFileName(f).StartsWith("language")))
+            {
+                File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)));
+            }
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string path = Path.Combine(Bin, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+            };
+            AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AppDomain.CurrentDomain);
+            setup.ApplicationBase = Dir + Path.DirectorySeparatorChar;
+            Directory.SetCurrentDirectory(Dir);
+
+            CopyFolder(Path.Combine(Bin, "data"), DataDir);
+            string pfx = Path.Combine(DataDir, "cert.pfx");
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=portal-test -keyout key.pem -out cert.pem");
+            Run("openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            string thumbprint = new X509Certificate2(pfx, "").Thumbprint;
+            ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, errors) => new X509Certificate2(cert).Thumbprint == thumbprint;
+            Portal = PortalServer.Start(0, DataDir, pfx);
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Portal.Port);
+
+            string browser = Path.Combine(Path.GetDirectoryName(BrowserLog), "xdg-open");
+            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> '" + BrowserLog + "'\n");
+            Run("chmod", "+x " + browser);
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(browser) + ":" + Environment.GetEnvironmentVariable("PATH"));
+
+            foreach (string key in new[] { CommonConst.REGISTRY_KEY, CommonConst.REGISTRY_KEY_CLOUDDISK })
+            {
+                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(key))
+                {
+                    savedKeys[key] = k == null ? null : k.GetValueNames().ToDictionary(n => n, n => k.GetValue(n));
+                }
+                Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            }
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => RestoreRegistry();
+        }
+
+        private static void RestoreRegistry()
+        {
+            foreach (var saved in savedKeys)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(saved.Key, false);
+                if (saved.Value == null) continue;
+                using (RegistryKey k = Registry.CurrentUser.CreateSubKey(saved.Key))
+                {
+                    foreach (var value in saved.Value) k.SetValue(value.Key, value.Value);
+                }
+            }
+        }
+
+        public static string NewTempDir(string prefix)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), prefix + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(dir.Replace(from, to));
+            }
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                File.Copy(file, file.Replace(from, to), true);
+            }
+        }
+
+        private static void Run(string program, string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(program, arguments) { WorkingDirectory = DataDir, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+            }
+        }
+
+        /// <summary>A program folder as after installation: no courses, no settings, nothing opened.</summary>
+        public static void Clean()
+        {
+            Ui.Reset();
+            foreach (string dir in new[] { "Courses", "Courses_Series_Definition" })
+            {
+                if (Directory.Exists(Path.Combine(Dir, dir))) Directory.Delete(Path.Combine(Dir, dir), true);
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(CommonConst.REGISTRY_KEY, false);
+            Registry.CurrentUser.DeleteSubKeyTree(CommonConst.REGISTRY_KEY_CLOUDDISK, false);
+            File.Delete(BrowserLog);
+        }
+
+        public static string[] Opened()
+        {
+            return File.Exists(BrowserLog) ? File.ReadAllLines(BrowserLog) : new string[0];
+        }
+
+        /// <summary>Starts the main window as Program.Main does; the sign-in window is answered by signIn.</summary>
+        public static MainForm Start(Action<LoginForm> signIn)
+        {
+            MainForm.IsAccess = false;
+            MainForm.IsOffline = false;
+            CommonConst.IS_TRIAL = false;
+            MainForm.ACCOUNT = MainForm.PASSWORD = MainForm.COSNUM = MainForm.STAFFID = MainForm.STAFFNAME = "";
+            MainForm.CourseNumList.Clear();
+            MainForm.CurriculumName = "";
+            MainForm.CA = "1";
+            Ui.OnDialog(signIn);
+            MainForm main = new MainForm();
+            main.Show();
+            return main;
+        }
+
+        /// <summary>Signs in with the COS sample account and picks the series in the curriculum center if it opens.</summary>
+        public static MainForm StartSignedIn(string series = "思维启蒙系列")
+        {
+            if (!File.Exists(Path.Combine(Dir, "Courses", "courses.json")))
+            {
+                ChooseSeries(series);
+            }
+            return Start(f => SignIn(f, "teacher", "teacher123"));
+        }
+
+        public static void SignIn(LoginForm form, string account, string password)
+        {
+            Ui.Field<TextBox>(form, "txtAccount").Text = account;
+            Ui.Field<TextBox>(form, "txtPassword").Text = password;
+            Press(form, "登录");
+        }
+
+        public static void ChooseSeries(string series)
+        {
+            Ui.OnDialog<CurriculumCenterForm>(f =>
+            {
+                ListBox list = Ui.All<ListBox>(f).First();
+                Ui.WaitFor(() => list.Items.Count > 0, "the series list");
+                list.SelectedItem = list.Items.Cast<object>().First(i => list.GetItemText(i) == series);
+                Press(f, "确定");
+            });
+        }
+
+        public static void Press(Control form, string text)
+        {
+            Ui.All<Button>(form).First(b => b.Text == text).PerformClick();
+        }
+
+        public static T Get<T>(MainForm main, string field)
+        {
+            return Ui.Field<T>(main, field);
+        }
+
+        public static void Close(MainForm main)
+        {
+            MainForm.notifyIcon.Dispose();
+            main.Dispose();
+        }
+    }
+}
