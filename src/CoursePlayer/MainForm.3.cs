@@ -452,6 +452,7 @@ namespace CoursePlayer
             {
                 Invoke(new Action(() =>
                 {
+                    if (!((WebClient)sender).IsBusy) return; // 已下载完成的文件，其迟到的进度不再显示（否则状态栏一直显示下载中）
                     lblProgress.Text = msgProgress;
                     lblProgress.Refresh();
                 }));

@@ -26,7 +26,8 @@ namespace CoursePlayer.Tests
         public static readonly string Bin = Path.GetDirectoryName(typeof(App).Assembly.Location);
         public static readonly string Dir = NewTempDir("cp-app");
         public static readonly string DataDir = NewTempDir("cp-data");
-        public static readonly string BrowserLog = Path.Combine(NewTempDir("cp-browser"), "opened.txt");
+        public static readonly string BrowserDir = NewTempDir("cp-browser");
+        private static readonly string BrowserLog = Path.Combine(BrowserDir, "opened.txt");
         public static readonly PortalServer Portal;
         private static readonly Dictionary<string, Dictionary<string, object>> savedKeys = new Dictionary<string, Dictionary<string, object>>();
 
@@ -54,10 +55,7 @@ namespace CoursePlayer.Tests
             Portal = PortalServer.Start(0, DataDir, pfx);
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Portal.Port);
 
-            string browser = Path.Combine(Path.GetDirectoryName(BrowserLog), "xdg-open");
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> '" + BrowserLog + "'\n");
-            Run("chmod", "+x " + browser);
-            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(browser) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", BrowserDir + ":" + Environment.GetEnvironmentVariable("PATH"));
 
             foreach (string key in new[] { CommonConst.REGISTRY_KEY, CommonConst.REGISTRY_KEY_CLOUDDISK })
             {
@@ -124,9 +122,23 @@ namespace CoursePlayer.Tests
             File.Delete(BrowserLog);
         }
 
+        /// <summary>
+        /// The system browser for one address. Mono 6.8 does not hand an address to xdg-open (mono/mono#19836),
+        /// but Process.Start(url) runs a program found on PATH under the address's own name: the test's browser
+        /// is such a program, made for the address the test expects; any other address finds none.
+        /// </summary>
+        public static void ExpectPage(string url)
+        {
+            string browser = BrowserDir + "/" + url;
+            Directory.CreateDirectory(Path.GetDirectoryName(browser));
+            File.WriteAllText(browser, "#!/bin/sh\necho \"$0\" >> '" + BrowserLog + "'\n");
+            Run("chmod", "+x '" + browser + "'");
+        }
+
+        /// <summary>The addresses the system browser was asked to open.</summary>
         public static string[] Opened()
         {
-            return File.Exists(BrowserLog) ? File.ReadAllLines(BrowserLog) : new string[0];
+            return File.Exists(BrowserLog) ? File.ReadAllLines(BrowserLog).Select(l => l.Substring(BrowserDir.Length + 1)).ToArray() : new string[0];
         }
 
         /// <summary>Starts the main window as Program.Main does; the sign-in window is answered by signIn.</summary>
