@@ -7,10 +7,9 @@
 #  4. runs the portal on a free loopback port as the program's http/https proxy (log: stubs/Portal/bin/portal.log);
 #  5. runs src/bin/Debug/net48/CoursePlayer.exe (arguments are passed on) and stops the portal when it ends.
 # Needs an X display: DISPLAY as set, or else an Xvfb started here.
-# "./start.sh --setup" does steps 1-3 only (neither builds nor runs the program) and exits; tests can then
-# use stubs/Portal/bin/tls/cert.pfx. Mono's user store keeps a trusted certificate in a file named by its
-# subject, so a later certificate of the same subject would replace it: the subject is made unique, and
-# every start syncs the certificate again.
+# "./start.sh --setup" does steps 1-3 only (neither builds nor runs the program) and exits.
+# Mono's user store keeps a trusted certificate in a file named by its subject, so a later certificate of
+# the same subject would replace it: the subject is made unique, and every start syncs the certificate again.
 set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 cd "$ROOT"

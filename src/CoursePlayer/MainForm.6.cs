@@ -52,7 +52,7 @@ namespace CoursePlayer
                     return;
                 }
 
-                treeView2_P3.SelectedNode = selNode;
+                treeView2.SelectedNode = selNode;
                 CoursewareNodeData nodeData = selNode.Tag as CoursewareNodeData;
                 if (selNode.ImageIndex == 3)
                 {

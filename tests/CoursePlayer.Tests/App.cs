@@ -100,7 +100,7 @@ namespace CoursePlayer.Tests
             }
         }
 
-        private static void Run(string program, string arguments)
+        public static void Run(string program, string arguments)
         {
             using (Process p = Process.Start(new ProcessStartInfo(program, arguments) { WorkingDirectory = DataDir, UseShellExecute = false, RedirectStandardError = true }))
             {
@@ -120,6 +120,15 @@ namespace CoursePlayer.Tests
             Registry.CurrentUser.DeleteSubKeyTree(CommonConst.REGISTRY_KEY, false);
             Registry.CurrentUser.DeleteSubKeyTree(CommonConst.REGISTRY_KEY_CLOUDDISK, false);
             File.Delete(BrowserLog);
+            SetVersions("3.2.0.0", "1.0.0");
+        }
+
+        /// <summary>The versions the portal gives for the program and the curriculum.</summary>
+        public static void SetVersions(string platform, string curriculum)
+        {
+            File.WriteAllText(Path.Combine(DataDir, "versions.json"),
+                string.Format("{{ \"platform\": {{ \"Id\": 1, \"VersionNum\": \"{0}\", \"ReleaseDate\": \"{2}\" }}, \"curriculum\": {{ \"Id\": 2, \"VersionNum\": \"{1}\", \"ReleaseDate\": \"{2}\" }} }}",
+                    platform, curriculum, "2026-01-01T00:00:00"));
         }
 
         /// <summary>
@@ -135,10 +144,12 @@ namespace CoursePlayer.Tests
             Run("chmod", "+x '" + browser + "'");
         }
 
-        /// <summary>The addresses the system browser was asked to open.</summary>
-        public static string[] Opened()
+        /// <summary>The system browser was asked to open these addresses (in any order).</summary>
+        public static void AssertOpened(params string[] pages)
         {
-            return File.Exists(BrowserLog) ? File.ReadAllLines(BrowserLog).Select(l => l.Substring(BrowserDir.Length + 1)).ToArray() : new string[0];
+            Func<string[]> opened = () => File.Exists(BrowserLog) ? File.ReadAllLines(BrowserLog).Select(l => l.Substring(BrowserDir.Length + 1)).ToArray() : new string[0];
+            Ui.WaitFor(() => opened().Length >= pages.Length, "the system browser");
+            Assert.Equal(pages.OrderBy(p => p), opened().OrderBy(p => p));
         }
 
         /// <summary>Starts the main window as Program.Main does; the sign-in window is answered by signIn.</summary>
@@ -171,7 +182,7 @@ namespace CoursePlayer.Tests
         {
             Ui.Field<TextBox>(form, "txtAccount").Text = account;
             Ui.Field<TextBox>(form, "txtPassword").Text = password;
-            Press(form, "登录");
+            ((Button)form.AcceptButton).PerformClick();
         }
 
         public static void ChooseSeries(string series)
@@ -181,7 +192,7 @@ namespace CoursePlayer.Tests
                 ListBox list = Ui.All<ListBox>(f).First();
                 Ui.WaitFor(() => list.Items.Count > 0, "the series list");
                 list.SelectedItem = list.Items.Cast<object>().First(i => list.GetItemText(i) == series);
-                Press(f, "确定");
+                ((Button)f.AcceptButton).PerformClick();
             });
         }
 
@@ -193,6 +204,17 @@ namespace CoursePlayer.Tests
         public static T Get<T>(MainForm main, string field)
         {
             return Ui.Field<T>(main, field);
+        }
+
+        /// <summary>
+        /// The program has ended: its main window is gone. Application.Exit() also posts a quit message to this
+        /// thread, which may come a little later; it is taken here, not by the next test's first dialog.
+        /// </summary>
+        public static void Exited(MainForm main)
+        {
+            Ui.WaitFor(() => main.IsDisposed, "the program to end");
+            Ui.Pump(500);
+            MainForm.notifyIcon.Dispose();
         }
 
         public static void Close(MainForm main)

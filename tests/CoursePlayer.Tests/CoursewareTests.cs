@@ -142,8 +142,7 @@ namespace CoursePlayer.Tests
 
                 App.ExpectPage("http://www.course-portal.example/pages/intro.html?skipPassword=true");
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第二单元 表达", "在线资源"), MouseButtons.Left);
-                Ui.WaitFor(() => App.Opened().Length == 1, "the system browser");
-                Assert.Equal("http://www.course-portal.example/pages/intro.html?skipPassword=true", App.Opened()[0]);
+                App.AssertOpened("http://www.course-portal.example/pages/intro.html?skipPassword=true");
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第一单元 观察", "教案文档"), MouseButtons.Left);
                 // handed to the web browser control as a .docx beside the other temporary files (a Windows viewer)

@@ -61,6 +61,7 @@ namespace CoursePlayer.Tests
                 Assert.True(Ui.Saw("请输入账号和密码"));
                 Assert.False(MainForm.IsAccess);
                 Assert.True(ended);
+                Ui.Pump(500);
                 MainForm.notifyIcon.Dispose();
             });
         }

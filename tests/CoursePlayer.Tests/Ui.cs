@@ -16,12 +16,10 @@ namespace CoursePlayer.Tests
         private static Control marshal;
         private static readonly List<KeyValuePair<Func<Form, bool>, Action<Form>>> handlers = new List<KeyValuePair<Func<Form, bool>, Action<Form>>>();
         private static readonly HashSet<Form> seenForms = new HashSet<Form>();
+        private static Exception answerError;
 
         /// <summary>Texts of every dialog shown since the last Reset: the title, then the message.</summary>
         public static readonly List<string> Shown = new List<string>();
-
-        /// <summary>What a message box that no handler takes is answered with.</summary>
-        public static DialogResult MessageAnswer = DialogResult.OK;
 
         // Started on first use, not in a static constructor: the new thread reads this class's fields.
         private static void Start()
@@ -64,6 +62,8 @@ namespace CoursePlayer.Tests
                     error = ex;
                 }
             }));
+            error = answerError ?? error;
+            answerError = null;
             if (error != null)
             {
                 throw new Exception(error.Message + "; dialogs: " + string.Join(" / ", Shown), error);
@@ -72,9 +72,11 @@ namespace CoursePlayer.Tests
 
         public static void Reset()
         {
-            handlers.Clear();
-            Shown.Clear();
-            MessageAnswer = DialogResult.OK;
+            Run(() =>
+            {
+                handlers.Clear();
+                Shown.Clear();
+            });
         }
 
         /// <summary>The next dialog that fits is answered by the answer, once.</summary>
@@ -203,7 +205,8 @@ namespace CoursePlayer.Tests
             return form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form) as string;
         }
 
-        // Each answer runs after the timer's tick, so that a dialog it opens in turn is answered too.
+        // Each answer runs after the timer's tick, on the dialog's own thread (the program shows some message
+        // boxes from download threads), so that a dialog it opens in turn is answered too.
         private static void AnswerDialogs()
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
@@ -216,11 +219,22 @@ namespace CoursePlayer.Tests
                 if (handler.Value != null)
                 {
                     handlers.Remove(handler);
-                    marshal.BeginInvoke(new Action(() => handler.Value(form)));
+                    form.BeginInvoke(new Action(() =>
+                    {
+                        try
+                        {
+                            handler.Value(form);
+                        }
+                        catch (Exception ex)
+                        {
+                            answerError = ex; // the dialog is closed, so that the test ends and reports it
+                            form.Close();
+                        }
+                    }));
                 }
-                else if (message != null)
+                else if (message != null) // a message box no handler takes is answered OK
                 {
-                    marshal.BeginInvoke(new Action(() => form.DialogResult = MessageAnswer));
+                    form.BeginInvoke(new Action(() => form.DialogResult = DialogResult.OK));
                 }
             }
             seenForms.RemoveWhere(f => f.IsDisposed);

@@ -1,0 +1,167 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AxWMPLib;
+using PdfiumViewer;
+using Xunit;
+
+namespace CoursePlayer.Tests
+{
+    // J17 my lecture hall (tab 2) and J18 platform courses (tab 3).
+    public class LectureHallTests
+    {
+        private static readonly string Year = DateTime.Now.Year.ToString();
+
+        public LectureHallTests()
+        {
+            App.Clean();
+        }
+
+        private static TreeView OpenTab(MainForm main, string page, string tree)
+        {
+            TabControl tabs = App.Get<TabControl>(main, "tabControl1");
+            tabs.SelectedTab = App.Get<TabPage>(main, page);
+            return App.Get<TreeView>(main, tree);
+        }
+
+        private static string[] Texts(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        }
+
+        private static byte[] Upload(string name)
+        {
+            return File.ReadAllBytes(Path.Combine(App.DataDir, "uploads", name));
+        }
+
+        private static string Cache(string url, string suffix)
+        {
+            return Path.Combine(MainForm.MyBeeclassCourseFolder, ToolFunctions.CalculateMD5(url) + suffix);
+        }
+
+        private static void Download(TreeView tree, TreeNode node)
+        {
+            Ui.MouseDown(tree, node, MouseButtons.Right);
+            Ui.ContextMenuClick(tree, "下载该课件");
+            Ui.WaitFor(() => node.ForeColor == Color.Black, "the download of " + node.Text);
+        }
+
+        private static Image QRCodeOfInfo(Button info)
+        {
+            Image qr = null;
+            Ui.OnDialog<NormeroInfo>(f =>
+            {
+                qr = Ui.All<PictureBox>(f).First().Image;
+                f.Close();
+            });
+            info.PerformClick();
+            return qr;
+        }
+
+        [Fact]
+        public void MyLectureHall_ShowsActivitiesAndCourses_DownloadsAndShowsTheirFiles()
+        {
+            Ui.Run(() =>
+            {
+                MainForm main = App.StartSignedIn();
+                TreeView tree = OpenTab(main, "tabPage2", "treeView2");
+                Assert.Equal(new[] { "幼儿科学探索（大班）", "创意美术（中班）" }, App.Get<ComboBox>(main, "comboBox1").Items.Cast<CourseInfo>().Select(c => c.CourseName));
+
+                // activity mode: this year's activities by month, with the observation-record QR code
+                TreeNode record = Ui.Node(tree, Year + "-03", "春季科学小实验", "ADT观察记录");
+                Assert.Equal(CommonConst.ICON_ADTQRCODE, record.ImageIndex);
+                Ui.MouseDown(tree, record, MouseButtons.Left);
+                Assert.True(App.Get<PictureBox>(main, "pictureBox1").Visible);
+                Assert.NotNull(App.Get<PictureBox>(main, "pictureBox1").Image);
+
+                // course mode: the video downloads as <md5>.tmp and is stored as <md5>_encrypt.tmp when first shown
+                App.Get<Button>(main, "btnCourse").PerformClick();
+                string url = "http://files.platform.example/uploads/magnets.mp4";
+                TreeNode video = Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "磁铁的秘密（视频）");
+                Assert.Equal(CommonConst.ICON_VIDEO, video.ImageIndex);
+                Assert.Equal(Color.LightGray, video.ForeColor);
+                Download(tree, video);
+                Assert.Equal(Upload("magnets.mp4"), File.ReadAllBytes(Cache(url, ".tmp")));
+                Ui.MouseDown(tree, video, MouseButtons.Left);
+                AxWindowsMediaPlayer player = App.Get<AxWindowsMediaPlayer>(main, "axWindowsMediaPlayer1");
+                Assert.Equal(Upload("magnets.mp4"), File.ReadAllBytes(player.URL));
+                Assert.False(File.Exists(Cache(url, ".tmp")));
+                byte[] stored = File.ReadAllBytes(Cache(url, "_encrypt.tmp"));
+                Assert.Equal(Upload("magnets.mp4").Select((b, i) => i < 2048 ? (byte)(b ^ 255) : b), stored);
+
+                TreeNode text = Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "实验说明");
+                Ui.MouseDown(tree, text, MouseButtons.Left);
+                Assert.Same(text, tree.SelectedNode);
+                Assert.Equal(File.ReadAllText(Path.Combine(App.DataDir, "uploads", "magnets.txt")), App.Get<TextBox>(main, "textBox1").Text);
+
+                App.ExpectPage("http://www.course-portal.example/pages/lab.html?skipPassword=true");
+                Ui.MouseDown(tree, Ui.Node(tree, Year + "-03", "第2周 水的旅行", "水的旅行网页"), MouseButtons.Left);
+                App.AssertOpened("http://www.course-portal.example/pages/lab.html?skipPassword=true");
+
+                Assert.NotNull(QRCodeOfInfo(App.Get<Button>(main, "btnBeeclassInfo")));
+                App.Close(main);
+            });
+        }
+
+        [Fact]
+        public void MyLectureHall_FiltersCalendarsByYearOrUndated_AndShowsAPictureList()
+        {
+            Ui.Run(() =>
+            {
+                MainForm main = App.StartSignedIn();
+                TreeView tree = OpenTab(main, "tabPage2", "treeView2");
+                App.Get<Button>(main, "btnCourse").PerformClick();
+                ComboBox year = App.Get<ComboBox>(main, "comboBox3");
+                Assert.Equal(Year, year.Text);
+                Assert.Equal(new[] { Year + "-03", Year + "-04" }, Texts(tree.Nodes));
+
+                year.SelectedItem = (DateTime.Now.Year - 1).ToString();
+                Assert.Equal(new[] { (DateTime.Now.Year - 1) + "-11" }, Texts(tree.Nodes));
+
+                year.SelectedItem = "日期不挂钩";
+                Assert.Equal(new[] { "拓展资源包" }, Texts(tree.Nodes));
+                TreeNode pictures = Ui.Node(tree, "拓展资源包", "拓展图片组");
+                Assert.Equal(CommonConst.ICON_PICLIST, pictures.ImageIndex);
+                Download(tree, pictures);
+                Ui.MouseDown(tree, pictures, MouseButtons.Left);
+                Assert.Equal(2, App.Get<FlowLayoutPanel>(main, "flowLayoutPanel1").Controls.Count);
+                App.Close(main);
+            });
+        }
+
+        [Fact]
+        public void PlatformCourses_ShowCoursesAndActivities_DownloadAndShowTheirFiles()
+        {
+            Ui.Run(() =>
+            {
+                MainForm main = App.StartSignedIn();
+                TreeView tree = OpenTab(main, "tabPage3", "treeView2_P3");
+                Assert.Equal(new[] { "平台示范课：绘本阅读", "平台示范课：音乐律动" }, App.Get<ComboBox>(main, "comboBox1_P3").Items.Cast<CourseInfo>().Select(c => c.CourseName));
+
+                // course mode: this year's calendars by month
+                TreeNode pdf = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本讲解");
+                Assert.Equal(CommonConst.ICON_PDF, pdf.ImageIndex);
+                Download(tree, pdf);
+                Ui.MouseDown(tree, pdf, MouseButtons.Left);
+                Assert.Equal(Upload("caterpillar.pdf"), File.ReadAllBytes(App.Get<PdfViewer>(main, "pdfViewer1").Document.FileName));
+
+                TreeNode picture = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本插图");
+                Download(tree, picture);
+                Ui.MouseDown(tree, picture, MouseButtons.Left);
+                Assert.NotNull(App.Get<PictureBox>(main, "pictureBox1").Image);
+
+                // activity mode, not linked to dates: the observation record
+                App.Get<Button>(main, "btnActivity_P3").PerformClick();
+                App.Get<ComboBox>(main, "comboBox3_P3").SelectedItem = "日期不挂钩";
+                TreeNode record = Ui.Node(tree, "阅读观察量表", "ADT观察记录");
+                Ui.MouseDown(tree, record, MouseButtons.Left);
+                Assert.NotNull(App.Get<PictureBox>(main, "pictureBox1").Image);
+
+                Assert.NotNull(QRCodeOfInfo(App.Get<Button>(main, "btnBeeclassInfo_P3")));
+                App.Close(main);
+            });
+        }
+    }
+}
