@@ -418,9 +418,9 @@ namespace CoursePlayer
             this.panel2.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.panel2.Name = "panel2";
             this.panel2.Size = new System.Drawing.Size(220, 28);
-            this.lblProgress.Location = new System.Drawing.Point(5, 7);
+            this.lblProgress.Location = new System.Drawing.Point(5, 4);
             this.lblProgress.Name = "lblProgress";
-            this.lblProgress.Size = new System.Drawing.Size(400, 16);
+            this.lblProgress.Size = new System.Drawing.Size(400, 20);
             this.lblProgress.Text = GlobalResource.GetString("蜂堡课程平台");
             // 
             // MainForm
