@@ -201,11 +201,6 @@ namespace CoursePlayer.Tests
             Ui.All<Button>(form).First(b => b.Text == text).PerformClick();
         }
 
-        public static T Get<T>(MainForm main, string field)
-        {
-            return Ui.Field<T>(main, field);
-        }
-
         /// <summary>
         /// The program has ended: its main window is gone. Application.Exit() also posts a quit message to this
         /// thread, which may come a little later; it is taken here, not by the next test's first dialog.

@@ -26,10 +26,10 @@ namespace CoursePlayer.Tests
 
         private static void Download(MainForm main, TreeNode node, string menu)
         {
-            TreeView tree = App.Get<TreeView>(main, "treeView1");
+            TreeView tree = Ui.Field<TreeView>(main, "treeView1");
             Ui.MouseDown(tree, node, MouseButtons.Right);
             Ui.ContextMenuClick(tree, menu);
-            Label status = App.Get<Label>(main, "lblProgress");
+            Label status = Ui.Field<Label>(main, "lblProgress");
             Ui.WaitFor(() => AllBlack(node) && status.Text == "下载完成！", "the download of " + node.Text);
             Ui.Pump(300);
         }
@@ -45,7 +45,7 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
                 TreeNode c002 = tree.Nodes[1];
                 Download(main, c002, "下载该课程");
                 Assert.Equal(AsStored("C002/numbers.mp4"), File.ReadAllBytes(Path.Combine(App.Dir, "Courses", "C002", "numbers.mp4")));
@@ -71,8 +71,8 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
-                App.Get<Label>(main, "lblProgress").Text = "下载进度：40%";
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
+                Ui.Field<Label>(main, "lblProgress").Text = "下载进度：40%";
                 Ui.MouseDown(tree, tree.Nodes[2], MouseButtons.Right);
                 Ui.ContextMenuClick(tree, "下载该课程");
                 TreeNode pdf = Ui.Node(tree, "C002 数一数", "练习册");
@@ -83,11 +83,11 @@ namespace CoursePlayer.Tests
                 Assert.False(File.Exists(Path.Combine(App.Dir, "Courses", "C002", "workbook.pdf")));
 
                 // the progress of a file that has finished, arriving late, does not leave the program busy
-                App.Get<Label>(main, "lblProgress").Text = "下载完成！";
+                Ui.Field<Label>(main, "lblProgress").Text = "下载完成！";
                 object lateProgress = System.Activator.CreateInstance(typeof(System.Net.DownloadProgressChangedEventArgs),
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { 100, null, 10L, 10L }, null);
                 Ui.Call(main, "DownloadProgressCallback", new System.Net.WebClient(), lateProgress);
-                Assert.Equal("下载完成！", App.Get<Label>(main, "lblProgress").Text);
+                Assert.Equal("下载完成！", Ui.Field<Label>(main, "lblProgress").Text);
                 App.Close(main);
             });
         }
@@ -98,17 +98,17 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
                 Download(main, tree.Nodes[0], "重新下载该课程");
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第一单元 观察", "课程介绍视频"), MouseButtons.Left);
-                AxWindowsMediaPlayer player = App.Get<AxWindowsMediaPlayer>(main, "axWindowsMediaPlayer1");
+                AxWindowsMediaPlayer player = Ui.Field<AxWindowsMediaPlayer>(main, "axWindowsMediaPlayer1");
                 Assert.True(player.Visible);
                 Assert.Equal(WMPLib.WMPPlayState.wmppsPlaying, player.playState);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(App.DataDir, "Courses", "C001", "intro.mp4")), File.ReadAllBytes(player.URL));
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第一单元 观察", "教师讲义"), MouseButtons.Left);
-                PdfViewer viewer = App.Get<PdfViewer>(main, "pdfViewer1");
+                PdfViewer viewer = Ui.Field<PdfViewer>(main, "pdfViewer1");
                 Assert.True(viewer.Visible);
                 Assert.True(Ui.All<ToolStrip>(viewer).First().Items.Cast<ToolStripItem>().All(b => b.Available));
                 PdfReader reader = new PdfReader(viewer.Document.FileName);
@@ -117,7 +117,7 @@ namespace CoursePlayer.Tests
                 reader.Close();
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第一单元 观察", "观察图片组"), MouseButtons.Left);
-                FlowLayoutPanel thumbnails = App.Get<FlowLayoutPanel>(main, "flowLayoutPanel1");
+                FlowLayoutPanel thumbnails = Ui.Field<FlowLayoutPanel>(main, "flowLayoutPanel1");
                 Assert.Equal(3, thumbnails.Controls.Count);
                 Ui.OnDialog<ShowPicForm>(f =>
                 {
@@ -129,15 +129,15 @@ namespace CoursePlayer.Tests
                 Assert.True(Ui.Saw("蜂堡课程平台"));
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第二单元 表达", "主题海报"), MouseButtons.Left);
-                PictureBox picture = App.Get<PictureBox>(main, "pictureBox1");
+                PictureBox picture = Ui.Field<PictureBox>(main, "pictureBox1");
                 Assert.True(picture.Visible);
                 Assert.NotNull(picture.Image);
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第二单元 表达", "儿歌文本"), MouseButtons.Left);
-                TextBox text = App.Get<TextBox>(main, "textBox1");
+                TextBox text = Ui.Field<TextBox>(main, "textBox1");
                 Assert.Equal(File.ReadAllText(Path.Combine(App.DataDir, "Courses", "C001", "song.txt")), text.Text);
                 float size = text.Font.SizeInPoints;
-                App.Get<ToolStripButton>(main, "toolStripBtnZoomin").PerformClick();
+                Ui.Field<ToolStripButton>(main, "toolStripBtnZoomin").PerformClick();
                 Assert.Equal(size + 1, text.Font.SizeInPoints);
 
                 App.ExpectPage("http://www.course-portal.example/pages/intro.html?skipPassword=true");
@@ -158,13 +158,13 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
                 TreeNode pdf = Ui.Node(tree, "C002 数一数", "练习册");
                 Ui.MouseDown(tree, pdf, MouseButtons.Right);
                 Ui.ContextMenuClick(tree, "下载该课件");
                 Ui.WaitFor(() => pdf.ForeColor == Color.Black, "the PDF");
                 Ui.MouseDown(tree, pdf, MouseButtons.Left);
-                PdfViewer viewer = App.Get<PdfViewer>(main, "pdfViewer1");
+                PdfViewer viewer = Ui.Field<PdfViewer>(main, "pdfViewer1");
                 Assert.NotNull(viewer.Document);
                 Assert.True(Ui.All<ToolStrip>(viewer).First().Items.Cast<ToolStripItem>().All(b => !b.Available));
                 App.Close(main);

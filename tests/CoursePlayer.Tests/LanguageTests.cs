@@ -63,10 +63,10 @@ namespace CoursePlayer.Tests
                     App.SignIn(f, "cms@example.com", "cms123");
                 });
                 Assert.Equal("9001", MainForm.COSNUM);
-                Assert.Equal("File", App.Get<ToolStripMenuItem>(main, "文件ToolStripMenuItem").Text);
+                Assert.Equal("File", Ui.Field<ToolStripMenuItem>(main, "文件ToolStripMenuItem").Text);
                 Assert.Equal("Beehive Course Platform - 科学探索系列", main.Text);
-                Assert.Equal(3, App.Get<TreeView>(main, "treeView1").Nodes.Count);
-                Assert.Single(App.Get<TabControl>(main, "tabControl1").TabPages);
+                Assert.Equal(3, Ui.Field<TreeView>(main, "treeView1").Nodes.Count);
+                Assert.Single(Ui.Field<TabControl>(main, "tabControl1").TabPages);
                 App.Close(main);
             });
         }

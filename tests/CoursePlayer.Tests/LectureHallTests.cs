@@ -21,9 +21,9 @@ namespace CoursePlayer.Tests
 
         private static TreeView OpenTab(MainForm main, string page, string tree)
         {
-            TabControl tabs = App.Get<TabControl>(main, "tabControl1");
-            tabs.SelectedTab = App.Get<TabPage>(main, page);
-            return App.Get<TreeView>(main, tree);
+            TabControl tabs = Ui.Field<TabControl>(main, "tabControl1");
+            tabs.SelectedTab = Ui.Field<TabPage>(main, page);
+            return Ui.Field<TreeView>(main, tree);
         }
 
         private static string[] Texts(TreeNodeCollection nodes)
@@ -67,17 +67,17 @@ namespace CoursePlayer.Tests
             {
                 MainForm main = App.StartSignedIn();
                 TreeView tree = OpenTab(main, "tabPage2", "treeView2");
-                Assert.Equal(new[] { "幼儿科学探索（大班）", "创意美术（中班）" }, App.Get<ComboBox>(main, "comboBox1").Items.Cast<CourseInfo>().Select(c => c.CourseName));
+                Assert.Equal(new[] { "幼儿科学探索（大班）", "创意美术（中班）" }, Ui.Field<ComboBox>(main, "comboBox1").Items.Cast<CourseInfo>().Select(c => c.CourseName));
 
                 // activity mode: this year's activities by month, with the observation-record QR code
                 TreeNode record = Ui.Node(tree, Year + "-03", "春季科学小实验", "ADT观察记录");
                 Assert.Equal(CommonConst.ICON_ADTQRCODE, record.ImageIndex);
                 Ui.MouseDown(tree, record, MouseButtons.Left);
-                Assert.True(App.Get<PictureBox>(main, "pictureBox1").Visible);
-                Assert.NotNull(App.Get<PictureBox>(main, "pictureBox1").Image);
+                Assert.True(Ui.Field<PictureBox>(main, "pictureBox1").Visible);
+                Assert.NotNull(Ui.Field<PictureBox>(main, "pictureBox1").Image);
 
                 // course mode: the video downloads as <md5>.tmp and is stored as <md5>_encrypt.tmp when first shown
-                App.Get<Button>(main, "btnCourse").PerformClick();
+                Ui.Field<Button>(main, "btnCourse").PerformClick();
                 string url = "http://files.platform.example/uploads/magnets.mp4";
                 TreeNode video = Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "磁铁的秘密（视频）");
                 Assert.Equal(CommonConst.ICON_VIDEO, video.ImageIndex);
@@ -85,7 +85,7 @@ namespace CoursePlayer.Tests
                 Download(tree, video);
                 Assert.Equal(Upload("magnets.mp4"), File.ReadAllBytes(Cache(url, ".tmp")));
                 Ui.MouseDown(tree, video, MouseButtons.Left);
-                AxWindowsMediaPlayer player = App.Get<AxWindowsMediaPlayer>(main, "axWindowsMediaPlayer1");
+                AxWindowsMediaPlayer player = Ui.Field<AxWindowsMediaPlayer>(main, "axWindowsMediaPlayer1");
                 Assert.Equal(Upload("magnets.mp4"), File.ReadAllBytes(player.URL));
                 Assert.False(File.Exists(Cache(url, ".tmp")));
                 byte[] stored = File.ReadAllBytes(Cache(url, "_encrypt.tmp"));
@@ -94,13 +94,13 @@ namespace CoursePlayer.Tests
                 TreeNode text = Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "实验说明");
                 Ui.MouseDown(tree, text, MouseButtons.Left);
                 Assert.Same(text, tree.SelectedNode);
-                Assert.Equal(File.ReadAllText(Path.Combine(App.DataDir, "uploads", "magnets.txt")), App.Get<TextBox>(main, "textBox1").Text);
+                Assert.Equal(File.ReadAllText(Path.Combine(App.DataDir, "uploads", "magnets.txt")), Ui.Field<TextBox>(main, "textBox1").Text);
 
                 App.ExpectPage("http://www.course-portal.example/pages/lab.html?skipPassword=true");
                 Ui.MouseDown(tree, Ui.Node(tree, Year + "-03", "第2周 水的旅行", "水的旅行网页"), MouseButtons.Left);
                 App.AssertOpened("http://www.course-portal.example/pages/lab.html?skipPassword=true");
 
-                Assert.NotNull(QRCodeOfInfo(App.Get<Button>(main, "btnBeeclassInfo")));
+                Assert.NotNull(QRCodeOfInfo(Ui.Field<Button>(main, "btnBeeclassInfo")));
                 App.Close(main);
             });
         }
@@ -112,8 +112,8 @@ namespace CoursePlayer.Tests
             {
                 MainForm main = App.StartSignedIn();
                 TreeView tree = OpenTab(main, "tabPage2", "treeView2");
-                App.Get<Button>(main, "btnCourse").PerformClick();
-                ComboBox year = App.Get<ComboBox>(main, "comboBox3");
+                Ui.Field<Button>(main, "btnCourse").PerformClick();
+                ComboBox year = Ui.Field<ComboBox>(main, "comboBox3");
                 Assert.Equal(Year, year.Text);
                 Assert.Equal(new[] { Year + "-03", Year + "-04" }, Texts(tree.Nodes));
 
@@ -126,7 +126,7 @@ namespace CoursePlayer.Tests
                 Assert.Equal(CommonConst.ICON_PICLIST, pictures.ImageIndex);
                 Download(tree, pictures);
                 Ui.MouseDown(tree, pictures, MouseButtons.Left);
-                Assert.Equal(2, App.Get<FlowLayoutPanel>(main, "flowLayoutPanel1").Controls.Count);
+                Assert.Equal(2, Ui.Field<FlowLayoutPanel>(main, "flowLayoutPanel1").Controls.Count);
                 App.Close(main);
             });
         }
@@ -138,28 +138,28 @@ namespace CoursePlayer.Tests
             {
                 MainForm main = App.StartSignedIn();
                 TreeView tree = OpenTab(main, "tabPage3", "treeView2_P3");
-                Assert.Equal(new[] { "平台示范课：绘本阅读", "平台示范课：音乐律动" }, App.Get<ComboBox>(main, "comboBox1_P3").Items.Cast<CourseInfo>().Select(c => c.CourseName));
+                Assert.Equal(new[] { "平台示范课：绘本阅读", "平台示范课：音乐律动" }, Ui.Field<ComboBox>(main, "comboBox1_P3").Items.Cast<CourseInfo>().Select(c => c.CourseName));
 
                 // course mode: this year's calendars by month
                 TreeNode pdf = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本讲解");
                 Assert.Equal(CommonConst.ICON_PDF, pdf.ImageIndex);
                 Download(tree, pdf);
                 Ui.MouseDown(tree, pdf, MouseButtons.Left);
-                Assert.Equal(Upload("caterpillar.pdf"), File.ReadAllBytes(App.Get<PdfViewer>(main, "pdfViewer1").Document.FileName));
+                Assert.Equal(Upload("caterpillar.pdf"), File.ReadAllBytes(Ui.Field<PdfViewer>(main, "pdfViewer1").Document.FileName));
 
                 TreeNode picture = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本插图");
                 Download(tree, picture);
                 Ui.MouseDown(tree, picture, MouseButtons.Left);
-                Assert.NotNull(App.Get<PictureBox>(main, "pictureBox1").Image);
+                Assert.NotNull(Ui.Field<PictureBox>(main, "pictureBox1").Image);
 
                 // activity mode, not linked to dates: the observation record
-                App.Get<Button>(main, "btnActivity_P3").PerformClick();
-                App.Get<ComboBox>(main, "comboBox3_P3").SelectedItem = "日期不挂钩";
+                Ui.Field<Button>(main, "btnActivity_P3").PerformClick();
+                Ui.Field<ComboBox>(main, "comboBox3_P3").SelectedItem = "日期不挂钩";
                 TreeNode record = Ui.Node(tree, "阅读观察量表", "ADT观察记录");
                 Ui.MouseDown(tree, record, MouseButtons.Left);
-                Assert.NotNull(App.Get<PictureBox>(main, "pictureBox1").Image);
+                Assert.NotNull(Ui.Field<PictureBox>(main, "pictureBox1").Image);
 
-                Assert.NotNull(QRCodeOfInfo(App.Get<Button>(main, "btnBeeclassInfo_P3")));
+                Assert.NotNull(QRCodeOfInfo(Ui.Field<Button>(main, "btnBeeclassInfo_P3")));
                 App.Close(main);
             });
         }

@@ -16,7 +16,7 @@ namespace CoursePlayer.Tests
 
         private static void Click(MainForm main, string item)
         {
-            App.Get<ToolStripMenuItem>(main, item).PerformClick();
+            Ui.Field<ToolStripMenuItem>(main, item).PerformClick();
         }
 
         [Fact]
@@ -25,14 +25,14 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                GroupBox progress = App.Get<GroupBox>(main, "groupBoxDownload");
+                GroupBox progress = Ui.Field<GroupBox>(main, "groupBoxDownload");
                 string dir = App.NewTempDir("cp-setup");
                 Ui.SaveAs(Path.Combine(dir, "thinking-app.zip"));
                 Click(main, "下载蜂堡未来思维互动平台ToolStripMenuItem1");
                 Assert.True(progress.Visible);
                 Ui.WaitFor(() => Ui.Saw("解压缩之后无需安装"), "the download of the thinking app");
                 Ui.WaitFor(() => !progress.Visible, "the progress to close");
-                Assert.True(App.Get<TreeView>(main, "treeView1").Visible);
+                Assert.True(Ui.Field<TreeView>(main, "treeView1").Visible);
                 Assert.Equal((byte)'P', File.ReadAllBytes(Path.Combine(dir, "thinking-app.zip"))[0]);
 
                 Ui.SaveAs(Path.Combine(dir, "cloud_disk_setup.zip"));
@@ -97,7 +97,7 @@ namespace CoursePlayer.Tests
                 App.ChooseSeries("科学探索系列");
                 MainForm main = App.StartSignedIn();
                 Assert.Equal("蜂堡课程平台 - 科学探索系列", main.Text);
-                Assert.Equal(2, App.Get<TreeView>(main, "treeView1").Nodes.Count);
+                Assert.Equal(2, Ui.Field<TreeView>(main, "treeView1").Nodes.Count);
                 App.Close(main);
             });
         }
@@ -163,13 +163,13 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                App.Get<Label>(main, "lblProgress").Text = "下载进度：50%";
+                Ui.Field<Label>(main, "lblProgress").Text = "下载进度：50%";
                 Ui.OnMessage("有文件在下载中", DialogResult.Cancel);
                 Click(main, "退出ToolStripMenuItem");
                 Assert.True(Ui.Saw("有文件在下载中，继续退出将停止下载"));
                 Assert.False(main.IsDisposed);
 
-                App.Get<Label>(main, "lblProgress").Text = "蜂堡课程平台";
+                Ui.Field<Label>(main, "lblProgress").Text = "蜂堡课程平台";
                 Click(main, "退出ToolStripMenuItem");
                 App.Exited(main);
             });

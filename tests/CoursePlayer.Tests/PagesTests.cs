@@ -20,7 +20,7 @@ namespace CoursePlayer.Tests
 
         private static void CoursePage(MainForm main, string course, string menu)
         {
-            TreeView tree = App.Get<TreeView>(main, "treeView1");
+            TreeView tree = Ui.Field<TreeView>(main, "treeView1");
             Ui.MouseDown(tree, tree.Nodes.Cast<TreeNode>().First(n => n.Text == course), MouseButtons.Right);
             Ui.ContextMenuClick(tree, menu);
         }
@@ -31,23 +31,23 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                ChromiumWebBrowser browser = (ChromiumWebBrowser)App.Get<WebBrowser>(main, "webBrowser1").Controls[0];
+                ChromiumWebBrowser browser = (ChromiumWebBrowser)Ui.Field<WebBrowser>(main, "webBrowser1").Controls[0];
                 Assert.IsType<MainForm.DownloadHandler>(browser.DownloadHandler);
 
                 CoursePage(main, "C001 颜色与形状", "进入课程官网");
-                Assert.True(App.Get<WebBrowser>(main, "webBrowser1").Visible);
+                Assert.True(Ui.Field<WebBrowser>(main, "webBrowser1").Visible);
                 Assert.Equal(Official, browser.Address);
                 Ui.WaitFor(() => !Application.OpenForms.OfType<LoadingProgress>().Any(f => f.Visible), "the page to load");
                 CoursePage(main, "C001 颜色与形状", "进入教师学习中心");
                 Assert.Equal(Teacher, main.currentUrl);
 
-                App.Get<ToolStripButton>(main, "toolStripBtnBack").PerformClick();
+                Ui.Field<ToolStripButton>(main, "toolStripBtnBack").PerformClick();
                 Assert.Equal(Official, browser.Address);
-                App.Get<ToolStripButton>(main, "toolStripBtnForward").PerformClick();
+                Ui.Field<ToolStripButton>(main, "toolStripBtnForward").PerformClick();
                 Assert.Equal(Teacher, main.currentUrl);
 
                 App.ExpectPage(Teacher);
-                App.Get<ToolStripButton>(main, "toolStripBtnNewWindow").PerformClick();
+                Ui.Field<ToolStripButton>(main, "toolStripBtnNewWindow").PerformClick();
                 App.AssertOpened(Teacher);
                 App.Close(main);
             });
@@ -78,7 +78,7 @@ namespace CoursePlayer.Tests
                     Ui.All<RadioButton>(f).First(r => r.Text == "在系统默认浏览器打开网页").Checked = true;
                     App.Press(f, "确定");
                 });
-                App.Get<ToolStripMenuItem>(main, "选项ToolStripMenuItem").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "选项ToolStripMenuItem").PerformClick();
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY))
                 {
                     Assert.Equal("System Default Browser", key.GetValue("UrlOpenMethod"));
@@ -104,9 +104,9 @@ namespace CoursePlayer.Tests
                     "http://203.0.113.10:97/#/login?email=teacher&password=" + ToolFunctions.CalculateMD5("teacher123") + "&cosNum=8001",
                 };
                 foreach (string page in pages) App.ExpectPage(page);
-                App.Get<ToolStripMenuItem>(main, "学习卡管理ToolStripMenuItem").PerformClick();
-                App.Get<ToolStripButton>(main, "toolStripBtnEvaluateManage").PerformClick();
-                App.Get<ToolStripMenuItem>(main, "因材施教管理ToolStripMenuItem").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "学习卡管理ToolStripMenuItem").PerformClick();
+                Ui.Field<ToolStripButton>(main, "toolStripBtnEvaluateManage").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "因材施教管理ToolStripMenuItem").PerformClick();
                 App.AssertOpened(pages);
                 App.Close(main);
             });
@@ -120,10 +120,10 @@ namespace CoursePlayer.Tests
                 MainForm main = App.StartSignedIn();
                 string hall = "http://www.coursehub.example/#/loginfbwl?&cosNum=8001&userName=teacher&password=teacher123";
                 App.ExpectPage(hall);
-                App.Get<ToolStripMenuItem>(main, "启动蜜小蜂讲堂ToolStripMenuItem").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "启动蜜小蜂讲堂ToolStripMenuItem").PerformClick();
                 App.AssertOpened(hall);
 
-                App.Get<ToolStripButton>(main, "toolStripBtnCloudDisk").PerformClick();
+                Ui.Field<ToolStripButton>(main, "toolStripBtnCloudDisk").PerformClick();
                 Assert.True(Ui.Saw("未找到蜂堡云盘启动文件"));
 
                 // the cloud disk as its installer leaves it: a program in the folder registered as InstallDirectory
@@ -135,7 +135,7 @@ namespace CoursePlayer.Tests
                 {
                     key.SetValue("InstallDirectory", folder);
                 }
-                App.Get<ToolStripMenuItem>(main, "启动蜂堡云盘ToolStripMenuItem").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "启动蜂堡云盘ToolStripMenuItem").PerformClick();
                 Ui.WaitFor(() => File.Exists(started) && File.ReadAllLines(started).Length == 3, "the cloud disk");
                 Assert.Equal(new[] { "teacher", "teacher123", "8001" }, File.ReadAllLines(started));
                 App.Close(main);

@@ -75,11 +75,11 @@ namespace CoursePlayer.Tests
                 string json = EncryptStringHelper.Decrypt(File.ReadAllText(Path.Combine(App.Dir, "Courses", "courses.json")), "YOUR_ENCRYPTION_PASSWORD");
                 Assert.Contains("C103", json);
                 Assert.Equal("蜂堡课程平台 - 科学探索系列", main.Text);
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
                 Assert.Equal(new[] { "C101 水的旅行", "C102 植物的生长" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
 
                 App.ChooseSeries("思维启蒙系列");
-                App.Get<ToolStripMenuItem>(main, "toolStripMenuItem2").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "toolStripMenuItem2").PerformClick();
                 Assert.Equal("蜂堡课程平台 - 思维启蒙系列", main.Text);
                 Assert.Equal(3, tree.Nodes.Count);
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY))

@@ -26,13 +26,13 @@ namespace CoursePlayer.Tests
             {
                 MainForm main = App.Start(f => App.Press(f, "试用"));
                 Assert.True(CommonConst.IS_TRIAL);
-                Assert.Equal(new[] { "T001 试用课：小小建筑师", "T002 试用课：小小音乐家" }, Texts(App.Get<TreeView>(main, "treeView1").Nodes));
+                Assert.Equal(new[] { "T001 试用课：小小建筑师", "T002 试用课：小小音乐家" }, Texts(Ui.Field<TreeView>(main, "treeView1").Nodes));
                 Assert.Equal("蜂堡课程平台 - 未来思维试用版系列", main.Text);
-                Assert.False(App.Get<ToolStripMenuItem>(main, "toolStripMenuItem2").Enabled);
-                Assert.False(App.Get<ToolStripMenuItem>(main, "未来思维ToolStripMenuItem").Available);
-                ToolStrip bar = App.Get<ToolStrip>(main, "toolStripMainWnd");
+                Assert.False(Ui.Field<ToolStripMenuItem>(main, "toolStripMenuItem2").Enabled);
+                Assert.False(Ui.Field<ToolStripMenuItem>(main, "未来思维ToolStripMenuItem").Available);
+                ToolStrip bar = Ui.Field<ToolStrip>(main, "toolStripMainWnd");
                 Assert.All(new[] { 2, 3, 4, 8 }, i => Assert.False(bar.Items[i].Available));
-                Assert.Single(App.Get<TabControl>(main, "tabControl1").TabPages);
+                Assert.Single(Ui.Field<TabControl>(main, "tabControl1").TabPages);
                 App.Close(main);
             });
         }
@@ -47,8 +47,8 @@ namespace CoursePlayer.Tests
                 Assert.True(MainForm.IsOffline);
                 Assert.Equal("8001", MainForm.COSNUM);
                 Assert.Equal("蜂堡课程平台 - 思维启蒙系列（离线模式）", main.Text);
-                Assert.Single(App.Get<TabControl>(main, "tabControl1").TabPages);
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
+                Assert.Single(Ui.Field<TabControl>(main, "tabControl1").TabPages);
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
                 Assert.Equal(3, tree.Nodes.Count);
                 Ui.MouseDown(tree, tree.Nodes[1], MouseButtons.Right);
                 Assert.Null(tree.ContextMenu);
@@ -78,7 +78,7 @@ namespace CoursePlayer.Tests
             Ui.Run(() =>
             {
                 MainForm main = App.StartSignedIn();
-                TreeView tree = App.Get<TreeView>(main, "treeView1");
+                TreeView tree = Ui.Field<TreeView>(main, "treeView1");
                 Assert.Equal(new[] { "C001 颜色与形状", "C002 数一数", "C003 有趣的声音" }, Texts(tree.Nodes));
                 TreeNode c001 = tree.Nodes[0];
                 Assert.Equal(new[] { "第一单元 观察", "第二单元 表达" }, Texts(c001.Nodes));
