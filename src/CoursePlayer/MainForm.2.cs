@@ -781,7 +781,7 @@ namespace CoursePlayer
             // Word
             else if (tn.ImageIndex == 7)
             {
-                InitializeDesktop(false, false, false, false, true);
+                InitializeDesktop(false, false, false, false, false, true);
                 string extension = Path.GetExtension(objFileString).ToLower();
                 if(!extension.Equals(".docx") && !extension.Equals(".doc"))
                 {
@@ -795,7 +795,7 @@ namespace CoursePlayer
             // PPT
             else if (tn.ImageIndex == 8)
             {
-                InitializeDesktop(false, false, false, false, true);
+                InitializeDesktop(false, false, false, false, false, true);
                 string extension = Path.GetExtension(objFileString).ToLower();
                 if (!extension.Equals(".pptx") && !extension.Equals(".ppt"))
                 {
@@ -809,7 +809,7 @@ namespace CoursePlayer
             // E x c e l
             else if (tn.ImageIndex == 9)
             {
-                InitializeDesktop(false, false, false, false, true);
+                InitializeDesktop(false, false, false, false, false, true);
                 string extension = Path.GetExtension(objFileString).ToLower();
                 if (!extension.Equals(".xlsx") && !extension.Equals(".xls"))
                 {

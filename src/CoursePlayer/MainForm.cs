@@ -603,7 +603,6 @@ namespace CoursePlayer
                         {
                             var browser = (ChromiumWebBrowser)(object)webBrowser1.Controls[0];
                             string url1 = url;
-                            browser.Load(url1);
 
                             LoadingProgress loadingProgress = new LoadingProgress();
                             loadingProgress.StartPosition = FormStartPosition.Manual;
@@ -623,6 +622,7 @@ namespace CoursePlayer
                                     }));
                                 }
                             };
+                            browser.Load(url1);
                         }
                         catch (Exception)
                         {

@@ -20,7 +20,7 @@ namespace CoursePlayer
                 BarcodeWriter writer = new BarcodeWriter
                 {
                     Format = BarcodeFormat.QR_CODE,
-                    Options = new EncodingOptions { Width = 240, Height = 240 }
+                    Options = new EncodingOptions { Width = 220, Height = 220 }
                 };
                 pbQRCode.Image = writer.Write(url);
             }

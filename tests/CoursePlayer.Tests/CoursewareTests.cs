@@ -145,6 +145,8 @@ namespace CoursePlayer.Tests
                 App.AssertOpened("http://www.course-portal.example/pages/intro.html?skipPassword=true");
 
                 Ui.MouseDown(tree, Ui.Node(tree, "C001 颜色与形状", "第一单元 观察", "教案文档"), MouseButtons.Left);
+                Assert.False(text.Visible);
+                Assert.True(Ui.Field<WebBrowser>(main, "webBrowser1").Visible);
                 // handed to the web browser control as a .docx beside the other temporary files (a Windows viewer)
                 string temp = (string)Ui.Call(main, "GetTempFileFullPath", App.Dir + "/Courses/C001/plan.docx");
                 Assert.Equal(File.ReadAllBytes(Path.Combine(App.DataDir, "Courses", "C001", "plan.docx")), File.ReadAllBytes(Path.ChangeExtension(temp, ".docx")));

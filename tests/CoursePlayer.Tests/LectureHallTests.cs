@@ -48,12 +48,21 @@ namespace CoursePlayer.Tests
             Ui.WaitFor(() => node.ForeColor == Color.Black, "the download of " + node.Text);
         }
 
-        private static Image QRCodeOfInfo(Button info)
+        // the text of the QR code that the course info dialog shows on the screen
+        private static string QRCodeOfInfo(Button info)
         {
-            Image qr = null;
+            string qr = null;
             Ui.OnDialog<NormeroInfo>(f =>
             {
-                qr = Ui.All<PictureBox>(f).First().Image;
+                Ui.Pump(300);
+                using (Bitmap shown = new Bitmap(f.ClientSize.Width, f.ClientSize.Height))
+                {
+                    using (Graphics g = Graphics.FromImage(shown))
+                    {
+                        g.CopyFromScreen(f.PointToScreen(Point.Empty), Point.Empty, shown.Size);
+                    }
+                    qr = new ZXing.BarcodeReader().Decode(shown)?.Text;
+                }
                 f.Close();
             });
             info.PerformClick();
@@ -100,7 +109,7 @@ namespace CoursePlayer.Tests
                 Ui.MouseDown(tree, Ui.Node(tree, Year + "-03", "第2周 水的旅行", "水的旅行网页"), MouseButtons.Left);
                 App.AssertOpened("http://www.course-portal.example/pages/lab.html?skipPassword=true");
 
-                Assert.NotNull(QRCodeOfInfo(Ui.Field<Button>(main, "btnBeeclassInfo")));
+                Assert.Equal("http://www.coursehub.example/pages/course_guide.html?courseID=LC101&courseNum=LH-101", QRCodeOfInfo(Ui.Field<Button>(main, "btnBeeclassInfo")));
                 App.Close(main);
             });
         }
@@ -159,7 +168,7 @@ namespace CoursePlayer.Tests
                 Ui.MouseDown(tree, record, MouseButtons.Left);
                 Assert.NotNull(Ui.Field<PictureBox>(main, "pictureBox1").Image);
 
-                Assert.NotNull(QRCodeOfInfo(Ui.Field<Button>(main, "btnBeeclassInfo_P3")));
+                Assert.Equal("http://www.coursehub.example/pages/course_guide.html?courseID=PC201&courseNum=PF-201", QRCodeOfInfo(Ui.Field<Button>(main, "btnBeeclassInfo_P3")));
                 App.Close(main);
             });
         }
