@@ -23,9 +23,9 @@ namespace CoursePlayer
             rbMinimumToTray.Checked = true;
             rbExit.SetBounds(30, 65, 250, 22);
             rbExit.Text = GlobalResource.GetString("退出程序");
-            Button btnOK = new Button { Text = GlobalResource.GetString("确定"), Location = new Point(110, 100) };
+            Button btnOK = new Button { Text = GlobalResource.GetString("确定"), Location = new Point(110, 100), Size = new Size(75, 25) };
             btnOK.Click += btnOK_Click;
-            Button btnCancel = new Button { Text = GlobalResource.GetString("取消"), Location = new Point(195, 100), DialogResult = DialogResult.Cancel };
+            Button btnCancel = new Button { Text = GlobalResource.GetString("取消"), Location = new Point(195, 100), Size = new Size(75, 25), DialogResult = DialogResult.Cancel };
             Controls.AddRange(new Control[] { lblTip, rbMinimumToTray, rbExit, btnOK, btnCancel });
             AcceptButton = btnOK;
             CancelButton = btnCancel;

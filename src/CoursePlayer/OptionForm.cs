@@ -24,9 +24,9 @@ namespace CoursePlayer
             rbSystemBrowser.SetBounds(15, 48, 270, 22);
             rbSystemBrowser.Text = GlobalResource.GetString("在系统默认浏览器打开网页");
             groupBox.Controls.AddRange(new Control[] { rbPlayerWindow, rbSystemBrowser });
-            Button btnOK = new Button { Text = GlobalResource.GetString("确定"), Location = new Point(150, 100) };
+            Button btnOK = new Button { Text = GlobalResource.GetString("确定"), Location = new Point(150, 100), Size = new Size(75, 25) };
             btnOK.Click += btnOK_Click;
-            Button btnCancel = new Button { Text = GlobalResource.GetString("取消"), Location = new Point(235, 100), DialogResult = DialogResult.Cancel };
+            Button btnCancel = new Button { Text = GlobalResource.GetString("取消"), Location = new Point(235, 100), Size = new Size(75, 25), DialogResult = DialogResult.Cancel };
             Controls.AddRange(new Control[] { groupBox, btnOK, btnCancel });
             AcceptButton = btnOK;
             CancelButton = btnCancel;
