@@ -281,7 +281,7 @@ namespace CoursePlayer
                 }
                 else if (selNode.ImageIndex == 7)
                 {
-                    InitializeDesktop(false, false, false, false, true, false);
+                    InitializeDesktop(false, false, false, false, false, true);
                     string decPath = nodeData.File;
                     var md5 = ToolFunctions.CalculateMD5(decPath);
                     var formatName = Path.GetExtension(decPath);
@@ -326,7 +326,7 @@ namespace CoursePlayer
                 }
                 else if (selNode.ImageIndex == 8)
                 {
-                    InitializeDesktop(false, false, false, false, true, false);
+                    InitializeDesktop(false, false, false, false, false, true);
                     string decPath = nodeData.File;
                     var md5 = ToolFunctions.CalculateMD5(decPath);
                     var formatName = Path.GetExtension(decPath);
@@ -371,7 +371,7 @@ namespace CoursePlayer
                 }
                 else if (selNode.ImageIndex == 9)
                 {
-                    InitializeDesktop(false, false, false, false, true, false);
+                    InitializeDesktop(false, false, false, false, false, true);
                     string decPath = nodeData.File;
                     var md5 = ToolFunctions.CalculateMD5(decPath);
                     var formatName = Path.GetExtension(decPath);

@@ -419,7 +419,7 @@ namespace CoursePlayer
                     else if (node.ImageIndex == 7)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
-                        InitializeDesktop(false, false, false, false, true, false);
+                        InitializeDesktop(false, false, false, false, false, true);
 
                         // HTML文件的URL
                         string fakeUrl = nodeData.File;
@@ -489,7 +489,7 @@ namespace CoursePlayer
                     else if (node.ImageIndex == 8)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
-                        InitializeDesktop(false, false, false, false, true, false);
+                        InitializeDesktop(false, false, false, false, false, true);
 
                         // 课件的URL
                         string fakeUrl = nodeData.File;
@@ -553,7 +553,7 @@ namespace CoursePlayer
                     else if (node.ImageIndex == 9)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
-                        InitializeDesktop(false, false, false, false, true, false);
+                        InitializeDesktop(false, false, false, false, false, true);
 
                         // DOC课件文件的URL
                         string fakeUrl = nodeData.File;

@@ -105,6 +105,13 @@ namespace CoursePlayer.Tests
                 Assert.Same(text, tree.SelectedNode);
                 Assert.Equal(File.ReadAllText(Path.Combine(App.DataDir, "uploads", "magnets.txt")), Ui.Field<TextBox>(main, "textBox1").Text);
 
+                // an Office file after the text: the page control, not the text box
+                TreeNode plan = Ui.Node(tree, Year + "-03", "第2周 水的旅行", "水循环教案");
+                Download(tree, plan);
+                Ui.MouseDown(tree, plan, MouseButtons.Left);
+                Assert.False(Ui.Field<TextBox>(main, "textBox1").Visible);
+                Assert.True(Ui.Field<WebBrowser>(main, "webBrowser1").Visible);
+
                 App.ExpectPage("http://www.course-portal.example/pages/lab.html?skipPassword=true");
                 Ui.MouseDown(tree, Ui.Node(tree, Year + "-03", "第2周 水的旅行", "水的旅行网页"), MouseButtons.Left);
                 App.AssertOpened("http://www.course-portal.example/pages/lab.html?skipPassword=true");
