@@ -60,6 +60,10 @@ namespace CoursePlayer
             {
                 errMsg = (ex.Message);
             }
+            finally
+            {
+                client.Dispose();
+            }
             return null;
 
         }

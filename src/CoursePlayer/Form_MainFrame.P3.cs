@@ -36,386 +36,188 @@ namespace CoursePlayer
             loadingForm.Show();
             loadingForm.Refresh();
 
-            treeView2_P3.Nodes.Clear();
-
-            treeView2_P3.ShowNodeToolTips = true;
-
-            string selectedCourseId = comboBox1_P3.SelectedValue.ToString();
-            if (comboBox2_P3.DataSource != null)
+            try
             {
-                string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
-                string dateFrom = ""; // 设置日期范围起始值
-                string dateTo = ""; // 设置日期范围结束值
-                string selectedDate = "";
-                bool flag = true;
+                treeView2_P3.Nodes.Clear();
 
-                if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
+                treeView2_P3.ShowNodeToolTips = true;
+
+                string selectedCourseId = comboBox1_P3.SelectedValue.ToString();
+                if (comboBox2_P3.DataSource != null)
                 {
-                    selectedDate = comboBox3_P3.Text.ToString();
-                    for (int i = 1; i <= 12; i++)
+                    string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
+                    string dateFrom = ""; // 设置日期范围起始值
+                    string dateTo = ""; // 设置日期范围结束值
+                    string selectedDate = "";
+                    bool flag = true;
+
+                    if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
                     {
-                        DateTime startDate = new DateTime(Convert.ToInt32(selectedDate), i, 1);
-                        DateTime endDate = startDate.AddMonths(1).AddDays(-1);
-                        dateFrom = startDate.ToString("yyyy-MM-dd");
-                        dateTo = endDate.ToString("yyyy-MM-dd");
-                        string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=&typeID={selectedTypeId}";
-
-                        var responseBody = ToolFunctions.CreateGetHttpResponse(url);
-
-                        // 在这里解析JSON数据并填充TreeView
-                        JObject jsonData = JObject.Parse(responseBody);
-
-                        // 检查 "data" 数组是否有数据
-                        var dataArray = jsonData["data"];
-                        if (dataArray.Count() > 0)
+                        selectedDate = comboBox3_P3.Text.ToString();
+                        for (int i = 1; i <= 12; i++)
                         {
-                            flag = false;
-                            // 创建父级节点
-                            string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
-                            TreeNode parentNode = new TreeNode(parentNodeText);
-                            parentNode.Tag = "category";
-                            parentNode.ImageIndex = 1;
-                            parentNode.SelectedImageIndex = 1;
+                            DateTime startDate = new DateTime(Convert.ToInt32(selectedDate), i, 1);
+                            DateTime endDate = startDate.AddMonths(1).AddDays(-1);
+                            dateFrom = startDate.ToString("yyyy-MM-dd");
+                            dateTo = endDate.ToString("yyyy-MM-dd");
+                            string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=&typeID={selectedTypeId}";
 
-                            parentNode.ToolTipText = parentNodeText;
-                            treeView2_P3.Nodes.Add(parentNode);
-
-                            for (int j = 0; j < dataArray.Count(); j++)
-                            {
-                                JObject data = JObject.Parse(dataArray[j].ToString());
-                                string CalendarName = data["CalendarName"].ToString();
-                                string CalendarID = data["ID"].ToString();
-
-                                TreeNode childNode = new TreeNode(CalendarName);
-                                childNode.Tag = "category";
-                                childNode.ImageIndex = 2;
-                                childNode.SelectedImageIndex = 2;
-                                childNode.ToolTipText = CalendarName;
-                                parentNode.Nodes.Add(childNode);
-
-                                TreeNode childNode2 = null;
-
-                                string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
-
-                                var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
-
-                                // 在这里解析JSON数据并填充TreeView
-                                JObject jsonData2 = JObject.Parse(responseBody2);
-
-                                for (int k = 0; k < jsonData2["data"].Count(); k++)
-                                {
-                                    JObject data2 = JObject.Parse(jsonData2["data"][k].ToString());
-                                    string name = data2["FileName"].ToString();
-                                    string path = data2["Path"].ToString();
-                                    string type = data2["Type"].ToString();
-
-                                    childNode2 = new TreeNode(name);
-                                    CoursewareNodeData courseData = new CoursewareNodeData
-                                    {
-                                        File = path,
-                                        Type = type,
-                                        PicListFiles = ""
-                                    };
-                                    childNode2.Tag = courseData;
-
-                                    if (type == "ChapterFile")
-                                    {
-                                        string tmpFileExt = path.Split('.')[path.Split('.').Length - 1];
-                                        childNode2.ImageIndex = getIconIndexByFileType(tmpFileExt);
-                                        childNode2.SelectedImageIndex = getIconIndexByFileType(tmpFileExt);
-                                    }
-                                    else
-                                    {
-                                        childNode2.ImageIndex = getIconIndexByFileType(type);
-                                        childNode2.SelectedImageIndex = getIconIndexByFileType(type);
-                                    }
-
-                                    if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
-                                    {
-                                        string file = path;
-                                        if (childNode2.ImageIndex == 5)
-                                        {
-                                            file = courseData.PicListFiles.Split('|')[0];
-                                        }
-                                        else if (childNode2.ImageIndex == 6)
-                                        {
-                                            // 匹配https或http链接的正则表达式
-                                            string pattern = @"(http[s]?://[^\s\""]+)";
-                                            Match m = Regex.Match(path, pattern);
-
-                                            if (m.Success)
-                                            {
-                                                file = m.Value;
-                                            }
-                                        }
-
-                                        var md5str = ToolFunctions.CalculateMD5(file);
-                                        string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
-                                        string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
-                                        if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
-                                        {
-                                            childNode2.ForeColor = Color.LightGray;
-                                        }
-                                    }
-                                    childNode.Nodes.Add(childNode2);
-                                }
-                            }
-                        }
-
-
-                    }
-
-                    if (flag)
-                    {
-                        TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
-                        childNode.ImageIndex = 14;
-                        childNode.SelectedImageIndex = 14;
-                        treeView2_P3.Nodes.Add(childNode);
-                    }
-
-                }
-                else
-                {
-                    dateFrom = "";
-                    dateTo = "";
-                    string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=&typeID={selectedTypeId}&fromWF=1";
-
-                    var responseBody = ToolFunctions.CreateGetHttpResponse(url);
-
-                    // 在这里解析JSON数据并填充TreeView
-
-                    // 解析 JSON
-                    JObject jsonData = JObject.Parse(responseBody);
-
-                    // 检查 "data" 数组是否有数据
-                    var dataArray = jsonData["data"];
-                    if (dataArray.Count() > 0)
-                    {
-                        for (int i = 0; i < dataArray.Count(); i++)
-                        {
-                            JObject data = JObject.Parse(dataArray[i].ToString());
-                            string CalendarName = data["CalendarName"].ToString();
-                            string CalendarID = data["ID"].ToString();
-
-                            // 创建一级子节点
-                            TreeNode childNode = new TreeNode(CalendarName);
-                            childNode.ImageIndex = 2;
-                            childNode.SelectedImageIndex = 2;
-
-                            childNode.ToolTipText = CalendarName;
-                            treeView2_P3.Nodes.Add(childNode);
-
-                            TreeNode childNode2 = null;
-                            string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
-                            var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
+                            var responseBody = ToolFunctions.CreateGetHttpResponse(url);
 
                             // 在这里解析JSON数据并填充TreeView
-                            JObject jsonData2 = JObject.Parse(responseBody2);
+                            JObject jsonData = JObject.Parse(responseBody);
 
-                            for (int j = 0; j < jsonData2["data"].Count(); j++)
+                            // 检查 "data" 数组是否有数据
+                            var dataArray = jsonData["data"];
+                            if (dataArray.Count() > 0)
                             {
-                                JObject data2 = JObject.Parse(jsonData2["data"][j].ToString());
-                                string name = data2["FileName"].ToString();
-                                string path = data2["Path"].ToString();
-                                string type = data2["Type"].ToString();
+                                flag = false;
+                                // 创建父级节点
+                                string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
+                                TreeNode parentNode = new TreeNode(parentNodeText);
+                                parentNode.Tag = "category";
+                                parentNode.ImageIndex = 1;
+                                parentNode.SelectedImageIndex = 1;
 
-                                childNode2 = new TreeNode(name);
-                                CoursewareNodeData courseData = new CoursewareNodeData
+                                parentNode.ToolTipText = parentNodeText;
+                                treeView2_P3.Nodes.Add(parentNode);
+
+                                for (int j = 0; j < dataArray.Count(); j++)
                                 {
-                                    File = path,
-                                    Type = type,
-                                    PicListFiles = ""
-                                };
-                                childNode2.Tag = courseData;
+                                    JObject data = JObject.Parse(dataArray[j].ToString());
+                                    string CalendarName = data["CalendarName"].ToString();
+                                    string CalendarID = data["ID"].ToString();
 
-                                // 检查path是否为JSON格式
-                                if (ToolFunctions.IsValidJson(path))
-                                {
-                                    var files = JsonConvert.DeserializeObject<List<FilePath>>(courseData.File);
+                                    TreeNode childNode = new TreeNode(CalendarName);
+                                    childNode.Tag = "category";
+                                    childNode.ImageIndex = 2;
+                                    childNode.SelectedImageIndex = 2;
+                                    childNode.ToolTipText = CalendarName;
+                                    parentNode.Nodes.Add(childNode);
 
-                                    string[] paths = new string[files.Count];
+                                    TreeNode childNode2 = null;
 
-                                    // 遍历解析后的对象
-                                    if (files.Count > 1)
+                                    string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+
+                                    var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
+
+                                    // 在这里解析JSON数据并填充TreeView
+                                    JObject jsonData2 = JObject.Parse(responseBody2);
+
+                                    for (int k = 0; k < jsonData2["data"].Count(); k++)
                                     {
-                                        for (int k = 0; k < files.Count; k++)
-                                        {
-                                            paths[k] = files[k].Path;
-                                        }
-                                        path = "";
-                                        type = "piclist";
-                                        var piclistfiles = string.Join("|", paths); // 将paths数组转换为以"|"分隔的字符串
-                                        courseData = new CoursewareNodeData
+                                        JObject data2 = JObject.Parse(jsonData2["data"][k].ToString());
+                                        string name = data2["FileName"].ToString();
+                                        string path = data2["Path"].ToString();
+                                        string type = data2["Type"].ToString();
+
+                                        childNode2 = new TreeNode(name);
+                                        CoursewareNodeData courseData = new CoursewareNodeData
                                         {
                                             File = path,
                                             Type = type,
-                                            PicListFiles = piclistfiles
+                                            PicListFiles = ""
                                         };
+                                        courseData = getPicListNodeData(courseData, ref path, ref type);
                                         childNode2.Tag = courseData;
-                                    }
-                                }
 
-
-                                if (type == "ChapterFile")
-                                {
-                                    string tmpFileExt = path.Split('.')[path.Split('.').Length - 1];
-                                    childNode2.ImageIndex = getIconIndexByFileType(tmpFileExt);
-                                    childNode2.SelectedImageIndex = getIconIndexByFileType(tmpFileExt);
-                                }
-                                else
-                                {
-                                    childNode2.ImageIndex = getIconIndexByFileType(type);
-                                    childNode2.SelectedImageIndex = getIconIndexByFileType(type);
-                                }
-
-                                if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
-                                {
-                                    string file = path;
-                                    if (childNode2.ImageIndex == 5)
-                                    {
-                                        file = courseData.PicListFiles.Split('|')[0];
-                                    }
-                                    else if (childNode2.ImageIndex == 6)
-                                    {
-                                        // 匹配https或http链接的正则表达式
-                                        string pattern = @"(http[s]?://[^\s\""]+)";
-                                        Match m = Regex.Match(path, pattern);
-
-                                        if (m.Success)
+                                        if (type == "ChapterFile")
                                         {
-                                            file = m.Value;
+                                            string tmpFileExt = path.Split('.')[path.Split('.').Length - 1];
+                                            childNode2.ImageIndex = getIconIndexByFileType(tmpFileExt);
+                                            childNode2.SelectedImageIndex = getIconIndexByFileType(tmpFileExt);
                                         }
-                                    }
+                                        else
+                                        {
+                                            childNode2.ImageIndex = getIconIndexByFileType(type);
+                                            childNode2.SelectedImageIndex = getIconIndexByFileType(type);
+                                        }
 
-                                    var md5str = ToolFunctions.CalculateMD5(file);
-                                    string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
-                                    string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
-                                    if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
-                                    {
-                                        childNode2.ForeColor = Color.LightGray;
+                                        if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                        {
+                                            string file = path;
+                                            if (childNode2.ImageIndex == 5)
+                                            {
+                                                file = courseData.PicListFiles.Split('|')[0];
+                                            }
+                                            else if (childNode2.ImageIndex == 6)
+                                            {
+                                                // 匹配https或http链接的正则表达式
+                                                string pattern = @"(http[s]?://[^\s\""]+)";
+                                                Match m = Regex.Match(path, pattern);
+
+                                                if (m.Success)
+                                                {
+                                                    file = m.Value;
+                                                }
+                                            }
+
+                                            var md5str = ToolFunctions.CalculateMD5(file);
+                                            string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                            string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
+                                            if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
+                                            {
+                                                childNode2.ForeColor = Color.LightGray;
+                                            }
+                                        }
+                                        childNode.Nodes.Add(childNode2);
                                     }
                                 }
-
-
-                                childNode.Nodes.Add(childNode2);
                             }
+
+
                         }
+
+                        if (flag)
+                        {
+                            TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
+                            childNode.ImageIndex = 14;
+                            childNode.SelectedImageIndex = 14;
+                            treeView2_P3.Nodes.Add(childNode);
+                        }
+
                     }
                     else
                     {
-                        TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
-                        childNode.ImageIndex = 14;
-                        childNode.SelectedImageIndex = 14;
-                        treeView2_P3.Nodes.Add(childNode);
-                    }
-
-                }
-
-            }
-            else
-            {
-                TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
-                childNode.ImageIndex = 14;
-                childNode.SelectedImageIndex = 14;
-                treeView2_P3.Nodes.Add(childNode);
-            }
-
-            // 关闭加载窗体
-            loadingForm.Close();
-
-            if (IsValidYearMonth(treeView2_P3.Nodes[0].Text))
-            {
-                ExpandToSecondLevel_P3();
-            }
-        }
-        private void getActivity_P3()
-        {
-            // 创建 LoadingForm 实例
-            LoadingProgress loadingForm = new LoadingProgress(GlobalResource.GetString("正在刷新列表，请稍候..."));
-            loadingForm.StartPosition = FormStartPosition.Manual;
-            loadingForm.Location = new Point(webBrowser1.Left + (webBrowser1.Width - loadingForm.Width) / 2, webBrowser1.Top + (webBrowser1.Height - loadingForm.Height) / 2);
-
-            // 设置窗体属性，使其始终位于顶部且不显示在任务栏
-            loadingForm.TopMost = true;
-            loadingForm.ShowInTaskbar = false;
-            // 显示窗体并强制刷新
-            loadingForm.Show();
-            loadingForm.Refresh();
-
-            treeView2_P3.Nodes.Clear();
-
-            treeView2_P3.ShowNodeToolTips = true;
-
-            string selectedCourseId = comboBox1_P3.SelectedValue.ToString();
-            string selectedCourse = comboBox1_P3.Text.ToString();
-            if (comboBox2_P3.DataSource != null)
-            {
-                string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
-                string dateFrom = ""; // 设置日期范围起始值
-                string dateTo = ""; // 设置日期范围结束值
-                string selectedDate = "";
-                bool flag = true;
-
-                if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
-                {
-                    selectedDate = comboBox3_P3.Text.ToString();
-                    for (int i = 1; i <= 12; i++)
-                    {
-                        DateTime startDate = new DateTime(Convert.ToInt32(selectedDate), i, 1);
-                        DateTime endDate = startDate.AddMonths(1).AddDays(-1);
-                        dateFrom = startDate.ToString("yyyy-MM-dd");
-                        dateTo = endDate.ToString("yyyy-MM-dd");
-                        string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={selectedTypeId}";
+                        dateFrom = "";
+                        dateTo = "";
+                        string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=&typeID={selectedTypeId}&fromWF=1";
 
                         var responseBody = ToolFunctions.CreateGetHttpResponse(url);
 
                         // 在这里解析JSON数据并填充TreeView
+
+                        // 解析 JSON
                         JObject jsonData = JObject.Parse(responseBody);
 
                         // 检查 "data" 数组是否有数据
                         var dataArray = jsonData["data"];
                         if (dataArray.Count() > 0)
                         {
-                            flag = false;
-                            // 创建父级节点
-                            string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
-                            TreeNode parentNode = new TreeNode(parentNodeText);
-                            parentNode.Tag = "category";
-                            parentNode.ImageIndex = 1;
-                            parentNode.SelectedImageIndex = 1;
-
-                            parentNode.ToolTipText = parentNodeText;
-                            treeView2_P3.Nodes.Add(parentNode);
-
-                            for (int j = 0; j < dataArray.Count(); j++)
+                            for (int i = 0; i < dataArray.Count(); i++)
                             {
-                                JObject data = JObject.Parse(dataArray[j].ToString());
+                                JObject data = JObject.Parse(dataArray[i].ToString());
                                 string CalendarName = data["CalendarName"].ToString();
                                 string CalendarID = data["ID"].ToString();
-                                int TargetSetting = Convert.ToInt32(data["TargetSettingNum"]);
 
+                                // 创建一级子节点
                                 TreeNode childNode = new TreeNode(CalendarName);
-                                childNode.Tag = "category";
                                 childNode.ImageIndex = 2;
                                 childNode.SelectedImageIndex = 2;
 
                                 childNode.ToolTipText = CalendarName;
-                                parentNode.Nodes.Add(childNode);
+                                treeView2_P3.Nodes.Add(childNode);
 
-                                string subNode1Text = GlobalResource.GetString("ADT观察记录");
-
-                                TreeNode childNode1 = null;
                                 TreeNode childNode2 = null;
-
                                 string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
                                 var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
 
                                 // 在这里解析JSON数据并填充TreeView
                                 JObject jsonData2 = JObject.Parse(responseBody2);
 
-                                for (int k = 0; k < jsonData2["data"].Count(); k++)
+                                for (int j = 0; j < jsonData2["data"].Count(); j++)
                                 {
-                                    JObject data2 = JObject.Parse(jsonData2["data"][k].ToString());
+                                    JObject data2 = JObject.Parse(jsonData2["data"][j].ToString());
                                     string name = data2["FileName"].ToString();
                                     string path = data2["Path"].ToString();
                                     string type = data2["Type"].ToString();
@@ -439,9 +241,9 @@ namespace CoursePlayer
                                         // 遍历解析后的对象
                                         if (files.Count > 1)
                                         {
-                                            for (int l = 0; l < files.Count; l++)
+                                            for (int k = 0; k < files.Count; k++)
                                             {
-                                                paths[l] = files[l].Path;
+                                                paths[k] = files[k].Path;
                                             }
                                             path = "";
                                             type = "piclist";
@@ -453,9 +255,344 @@ namespace CoursePlayer
                                                 PicListFiles = piclistfiles
                                             };
                                             childNode2.Tag = courseData;
-
                                         }
                                     }
+
+
+                                    if (type == "ChapterFile")
+                                    {
+                                        string tmpFileExt = path.Split('.')[path.Split('.').Length - 1];
+                                        childNode2.ImageIndex = getIconIndexByFileType(tmpFileExt);
+                                        childNode2.SelectedImageIndex = getIconIndexByFileType(tmpFileExt);
+                                    }
+                                    else
+                                    {
+                                        childNode2.ImageIndex = getIconIndexByFileType(type);
+                                        childNode2.SelectedImageIndex = getIconIndexByFileType(type);
+                                    }
+
+                                    if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                    {
+                                        string file = path;
+                                        if (childNode2.ImageIndex == 5)
+                                        {
+                                            file = courseData.PicListFiles.Split('|')[0];
+                                        }
+                                        else if (childNode2.ImageIndex == 6)
+                                        {
+                                            // 匹配https或http链接的正则表达式
+                                            string pattern = @"(http[s]?://[^\s\""]+)";
+                                            Match m = Regex.Match(path, pattern);
+
+                                            if (m.Success)
+                                            {
+                                                file = m.Value;
+                                            }
+                                        }
+
+                                        var md5str = ToolFunctions.CalculateMD5(file);
+                                        string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                        string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
+                                        if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
+                                        {
+                                            childNode2.ForeColor = Color.LightGray;
+                                        }
+                                    }
+
+
+                                    childNode.Nodes.Add(childNode2);
+                                }
+                            }
+                        }
+                        else
+                        {
+                            TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
+                            childNode.ImageIndex = 14;
+                            childNode.SelectedImageIndex = 14;
+                            treeView2_P3.Nodes.Add(childNode);
+                        }
+
+                    }
+
+                }
+                else
+                {
+                    TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
+                    childNode.ImageIndex = 14;
+                    childNode.SelectedImageIndex = 14;
+                    treeView2_P3.Nodes.Add(childNode);
+                }
+
+            }
+            catch (Exception)
+            {
+                MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
+            }
+            // 关闭加载窗体
+            loadingForm.Close();
+
+            if (treeView2_P3.Nodes.Count > 0 && IsValidYearMonth(treeView2_P3.Nodes[0].Text))
+            {
+                ExpandToSecondLevel_P3();
+            }
+        }
+        private void getActivity_P3()
+        {
+            // 创建 LoadingForm 实例
+            LoadingProgress loadingForm = new LoadingProgress(GlobalResource.GetString("正在刷新列表，请稍候..."));
+            loadingForm.StartPosition = FormStartPosition.Manual;
+            loadingForm.Location = new Point(webBrowser1.Left + (webBrowser1.Width - loadingForm.Width) / 2, webBrowser1.Top + (webBrowser1.Height - loadingForm.Height) / 2);
+
+            // 设置窗体属性，使其始终位于顶部且不显示在任务栏
+            loadingForm.TopMost = true;
+            loadingForm.ShowInTaskbar = false;
+            // 显示窗体并强制刷新
+            loadingForm.Show();
+            loadingForm.Refresh();
+
+            try
+            {
+                treeView2_P3.Nodes.Clear();
+
+                treeView2_P3.ShowNodeToolTips = true;
+
+                string selectedCourseId = comboBox1_P3.SelectedValue.ToString();
+                string selectedCourse = comboBox1_P3.Text.ToString();
+                if (comboBox2_P3.DataSource != null)
+                {
+                    string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
+                    string dateFrom = ""; // 设置日期范围起始值
+                    string dateTo = ""; // 设置日期范围结束值
+                    string selectedDate = "";
+                    bool flag = true;
+
+                    if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
+                    {
+                        selectedDate = comboBox3_P3.Text.ToString();
+                        for (int i = 1; i <= 12; i++)
+                        {
+                            DateTime startDate = new DateTime(Convert.ToInt32(selectedDate), i, 1);
+                            DateTime endDate = startDate.AddMonths(1).AddDays(-1);
+                            dateFrom = startDate.ToString("yyyy-MM-dd");
+                            dateTo = endDate.ToString("yyyy-MM-dd");
+                            string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={selectedTypeId}";
+
+                            var responseBody = ToolFunctions.CreateGetHttpResponse(url);
+
+                            // 在这里解析JSON数据并填充TreeView
+                            JObject jsonData = JObject.Parse(responseBody);
+
+                            // 检查 "data" 数组是否有数据
+                            var dataArray = jsonData["data"];
+                            if (dataArray.Count() > 0)
+                            {
+                                flag = false;
+                                // 创建父级节点
+                                string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
+                                TreeNode parentNode = new TreeNode(parentNodeText);
+                                parentNode.Tag = "category";
+                                parentNode.ImageIndex = 1;
+                                parentNode.SelectedImageIndex = 1;
+
+                                parentNode.ToolTipText = parentNodeText;
+                                treeView2_P3.Nodes.Add(parentNode);
+
+                                for (int j = 0; j < dataArray.Count(); j++)
+                                {
+                                    JObject data = JObject.Parse(dataArray[j].ToString());
+                                    string CalendarName = data["CalendarName"].ToString();
+                                    string CalendarID = data["ID"].ToString();
+                                    int TargetSetting = Convert.ToInt32(data["TargetSettingNum"]);
+
+                                    TreeNode childNode = new TreeNode(CalendarName);
+                                    childNode.Tag = "category";
+                                    childNode.ImageIndex = 2;
+                                    childNode.SelectedImageIndex = 2;
+
+                                    childNode.ToolTipText = CalendarName;
+                                    parentNode.Nodes.Add(childNode);
+
+                                    string subNode1Text = GlobalResource.GetString("ADT观察记录");
+
+                                    TreeNode childNode1 = null;
+                                    TreeNode childNode2 = null;
+
+                                    string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+                                    var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
+
+                                    // 在这里解析JSON数据并填充TreeView
+                                    JObject jsonData2 = JObject.Parse(responseBody2);
+
+                                    for (int k = 0; k < jsonData2["data"].Count(); k++)
+                                    {
+                                        JObject data2 = JObject.Parse(jsonData2["data"][k].ToString());
+                                        string name = data2["FileName"].ToString();
+                                        string path = data2["Path"].ToString();
+                                        string type = data2["Type"].ToString();
+
+                                        childNode2 = new TreeNode(name);
+                                        CoursewareNodeData courseData = new CoursewareNodeData
+                                        {
+                                            File = path,
+                                            Type = type,
+                                            PicListFiles = ""
+                                        };
+                                        childNode2.Tag = courseData;
+
+                                        // 检查path是否为JSON格式
+                                        if (ToolFunctions.IsValidJson(path))
+                                        {
+                                            var files = JsonConvert.DeserializeObject<List<FilePath>>(courseData.File);
+
+                                            string[] paths = new string[files.Count];
+
+                                            // 遍历解析后的对象
+                                            if (files.Count > 1)
+                                            {
+                                                for (int l = 0; l < files.Count; l++)
+                                                {
+                                                    paths[l] = files[l].Path;
+                                                }
+                                                path = "";
+                                                type = "piclist";
+                                                var piclistfiles = string.Join("|", paths); // 将paths数组转换为以"|"分隔的字符串
+                                                courseData = new CoursewareNodeData
+                                                {
+                                                    File = path,
+                                                    Type = type,
+                                                    PicListFiles = piclistfiles
+                                                };
+                                                childNode2.Tag = courseData;
+
+                                            }
+                                        }
+
+                                        if (type == "ChapterFile")
+                                        {
+                                            string tmpFileExt = path.Split('.')[path.Split('.').Length - 1];
+                                            childNode2.ImageIndex = getIconIndexByFileType(tmpFileExt);
+                                            childNode2.SelectedImageIndex = getIconIndexByFileType(tmpFileExt);
+                                        }
+                                        else
+                                        {
+                                            childNode2.ImageIndex = getIconIndexByFileType(type);
+                                            childNode2.SelectedImageIndex = getIconIndexByFileType(type);
+                                        }
+
+
+                                        if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                        {
+                                            string file = path;
+                                            if (childNode2.ImageIndex == 5)
+                                            {
+                                                file = courseData.PicListFiles.Split('|')[0];
+                                            }
+                                            else if (childNode2.ImageIndex == 6)
+                                            {
+                                                // 匹配https或http链接的正则表达式
+                                                string pattern = @"(http[s]?://[^\s\""]+)";
+                                                Match m = Regex.Match(path, pattern);
+
+                                                if (m.Success)
+                                                {
+                                                    file = m.Value;
+                                                }
+                                            }
+
+                                            var md5str = ToolFunctions.CalculateMD5(file);
+                                            string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
+                                            string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
+                                            if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
+                                            {
+                                                childNode2.ForeColor = Color.LightGray;
+                                            }
+                                        }
+                                        childNode.Nodes.Add(childNode2);
+                                    }
+
+                                    if (TargetSetting > 0)
+                                    {
+                                        childNode1 = new TreeNode(subNode1Text);
+                                        childNode1.Tag = new NodeData
+                                        {
+                                            CourseId = selectedCourseId,
+                                            CalendarId = CalendarID,
+                                            CourseName = selectedCourse + "-" + CalendarName
+                                        };
+                                        childNode1.ImageIndex = 13;
+                                        childNode1.SelectedImageIndex = 13;
+                                        childNode.Nodes.Add(childNode1);
+
+                                    }
+                                }
+                            }
+                        }
+                        if (flag)
+                        {
+                            TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
+                            childNode.ImageIndex = 14;
+                            childNode.SelectedImageIndex = 14;
+                            treeView2_P3.Nodes.Add(childNode);
+                        }
+                    }
+                    else
+                    {
+                        dateFrom = "";
+                        dateTo = "";
+                        string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={selectedTypeId}&fromWF=1";
+
+                        var responseBody = ToolFunctions.CreateGetHttpResponse(url);
+
+                        // 在这里解析JSON数据并填充TreeView
+
+                        // 解析 JSON
+                        JObject jsonData = JObject.Parse(responseBody);
+
+                        // 检查 "data" 数组是否有数据
+                        var dataArray = jsonData["data"];
+                        if (dataArray.Count() > 0)
+                        {
+                            for (int i = 0; i < dataArray.Count(); i++)
+                            {
+                                JObject data = JObject.Parse(dataArray[i].ToString());
+                                string CalendarName = data["CalendarName"].ToString();
+                                string CalendarID = data["ID"].ToString();
+                                int TargetSetting = Convert.ToInt32(data["TargetSettingNum"]);
+
+                                // 创建一级子节点
+                                TreeNode childNode = new TreeNode(CalendarName);
+                                childNode.ImageIndex = 2;
+                                childNode.SelectedImageIndex = 2;
+
+                                childNode.ToolTipText = CalendarName;
+                                treeView2_P3.Nodes.Add(childNode);
+                                string subNode1Text = GlobalResource.GetString("ADT观察记录");
+
+                                TreeNode childNode1 = null;
+                                TreeNode childNode2 = null;
+
+                                string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+                                var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
+
+                                // 在这里解析JSON数据并填充TreeView
+                                JObject jsonData2 = JObject.Parse(responseBody2);
+
+                                for (int j = 0; j < jsonData2["data"].Count(); j++)
+                                {
+                                    JObject data2 = JObject.Parse(jsonData2["data"][j].ToString());
+                                    string name = data2["FileName"].ToString();
+                                    string path = data2["Path"].ToString();
+                                    string type = data2["Type"].ToString();
+
+                                    childNode2 = new TreeNode(name);
+                                    CoursewareNodeData courseData = new CoursewareNodeData
+                                    {
+                                        File = path,
+                                        Type = type,
+                                        PicListFiles = ""
+                                    };
+                                    courseData = getPicListNodeData(courseData, ref path, ref type);
+                                    childNode2.Tag = courseData;
 
                                     if (type == "ChapterFile")
                                     {
@@ -497,6 +634,7 @@ namespace CoursePlayer
                                             childNode2.ForeColor = Color.LightGray;
                                         }
                                     }
+
                                     childNode.Nodes.Add(childNode2);
                                 }
 
@@ -512,158 +650,36 @@ namespace CoursePlayer
                                     childNode1.ImageIndex = 13;
                                     childNode1.SelectedImageIndex = 13;
                                     childNode.Nodes.Add(childNode1);
-
                                 }
                             }
+
+                        }
+                        else
+                        {
+                            TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
+                            childNode.ImageIndex = 14;
+                            childNode.SelectedImageIndex = 14;
+                            treeView2_P3.Nodes.Add(childNode);
                         }
                     }
-                    if (flag)
-                    {
-                        TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
-                        childNode.ImageIndex = 14;
-                        childNode.SelectedImageIndex = 14;
-                        treeView2_P3.Nodes.Add(childNode);
-                    }
+
                 }
                 else
                 {
-                    dateFrom = "";
-                    dateTo = "";
-                    string url = $"http://api.courseportal.example/Service.aspx?method=getCalendarByCourseID&courseID={selectedCourseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={selectedTypeId}&fromWF=1";
-
-                    var responseBody = ToolFunctions.CreateGetHttpResponse(url);
-
-                    // 在这里解析JSON数据并填充TreeView
-
-                    // 解析 JSON
-                    JObject jsonData = JObject.Parse(responseBody);
-
-                    // 检查 "data" 数组是否有数据
-                    var dataArray = jsonData["data"];
-                    if (dataArray.Count() > 0)
-                    {
-                        for (int i = 0; i < dataArray.Count(); i++)
-                        {
-                            JObject data = JObject.Parse(dataArray[i].ToString());
-                            string CalendarName = data["CalendarName"].ToString();
-                            string CalendarID = data["ID"].ToString();
-                            int TargetSetting = Convert.ToInt32(data["TargetSettingNum"]);
-
-                            // 创建一级子节点
-                            TreeNode childNode = new TreeNode(CalendarName);
-                            childNode.ImageIndex = 2;
-                            childNode.SelectedImageIndex = 2;
-
-                            childNode.ToolTipText = CalendarName;
-                            treeView2_P3.Nodes.Add(childNode);
-                            string subNode1Text = GlobalResource.GetString("ADT观察记录");
-
-                            TreeNode childNode1 = null;
-                            TreeNode childNode2 = null;
-
-                            string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
-                            var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
-
-                            // 在这里解析JSON数据并填充TreeView
-                            JObject jsonData2 = JObject.Parse(responseBody2);
-
-                            for (int j = 0; j < jsonData2["data"].Count(); j++)
-                            {
-                                JObject data2 = JObject.Parse(jsonData2["data"][j].ToString());
-                                string name = data2["FileName"].ToString();
-                                string path = data2["Path"].ToString();
-                                string type = data2["Type"].ToString();
-
-                                childNode2 = new TreeNode(name);
-                                CoursewareNodeData courseData = new CoursewareNodeData
-                                {
-                                    File = path,
-                                    Type = type,
-                                    PicListFiles = ""
-                                };
-                                childNode2.Tag = courseData;
-
-                                if (type == "ChapterFile")
-                                {
-                                    string tmpFileExt = path.Split('.')[path.Split('.').Length - 1];
-                                    childNode2.ImageIndex = getIconIndexByFileType(tmpFileExt);
-                                    childNode2.SelectedImageIndex = getIconIndexByFileType(tmpFileExt);
-                                }
-                                else
-                                {
-                                    childNode2.ImageIndex = getIconIndexByFileType(type);
-                                    childNode2.SelectedImageIndex = getIconIndexByFileType(type);
-                                }
-
-
-                                if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
-                                {
-                                    string file = path;
-                                    if (childNode2.ImageIndex == 5)
-                                    {
-                                        file = courseData.PicListFiles.Split('|')[0];
-                                    }
-                                    else if (childNode2.ImageIndex == 6)
-                                    {
-                                        // 匹配https或http链接的正则表达式
-                                        string pattern = @"(http[s]?://[^\s\""]+)";
-                                        Match m = Regex.Match(path, pattern);
-
-                                        if (m.Success)
-                                        {
-                                            file = m.Value;
-                                        }
-                                    }
-
-                                    var md5str = ToolFunctions.CalculateMD5(file);
-                                    string localFilePath = Path.Combine(MyBeeclassCourseFolder, md5str + ".tmp");
-                                    string localFilePath_Encrypt = Path.Combine(MyBeeclassCourseFolder, md5str + "_encrypt.tmp");
-                                    if (!File.Exists(localFilePath) && !File.Exists(localFilePath_Encrypt))
-                                    {
-                                        childNode2.ForeColor = Color.LightGray;
-                                    }
-                                }
-
-                                childNode.Nodes.Add(childNode2);
-                            }
-
-                            if (TargetSetting > 0)
-                            {
-                                childNode1 = new TreeNode(subNode1Text);
-                                childNode1.Tag = new NodeData
-                                {
-                                    CourseId = selectedCourseId,
-                                    CalendarId = CalendarID,
-                                    CourseName = selectedCourse + "-" + CalendarName
-                                };
-                                childNode1.ImageIndex = 13;
-                                childNode1.SelectedImageIndex = 13;
-                                childNode.Nodes.Add(childNode1);
-                            }
-                        }
-
-                    }
-                    else
-                    {
-                        TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
-                        childNode.ImageIndex = 14;
-                        childNode.SelectedImageIndex = 14;
-                        treeView2_P3.Nodes.Add(childNode);
-                    }
+                    TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
+                    childNode.ImageIndex = 14;
+                    childNode.SelectedImageIndex = 14;
+                    treeView2_P3.Nodes.Add(childNode);
                 }
-
             }
-            else
+            catch (Exception)
             {
-                TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
-                childNode.ImageIndex = 14;
-                childNode.SelectedImageIndex = 14;
-                treeView2_P3.Nodes.Add(childNode);
+                MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
             }
             // 关闭加载窗体
             loadingForm.Close();
 
-            if (IsValidYearMonth(treeView2_P3.Nodes[0].Text))
+            if (treeView2_P3.Nodes.Count > 0 && IsValidYearMonth(treeView2_P3.Nodes[0].Text))
             {
                 ExpandToSecondLevel_P3();
             }
@@ -697,7 +713,7 @@ namespace CoursePlayer
             {
                 comboBox3_P3.SelectedItem = currentYear.ToString();
 
-                if (!IsValidYearMonth(treeView2_P3.Nodes[0].Text))
+                if (treeView2_P3.Nodes.Count > 0 && !IsValidYearMonth(treeView2_P3.Nodes[0].Text))
                 {
                     comboBox3_P3.SelectedIndex = 0;
                 }
@@ -795,8 +811,15 @@ namespace CoursePlayer
                 CourseInfo myCourse = (CourseInfo)comboBox1_P3.SelectedItem;
                 CourseNum = myCourse.CourseNum;
                 // 学习指南
-                var joCollection = JObject.Parse(ToolFunctions.CreateGetHttpResponse("https://qr.courseportal.example/QRCodeMessage/getQRURL?courseID=" + myCourse.ID));
-                myCourseUrl = joCollection["url"].ToString();
+                try
+                {
+                    var joCollection = JObject.Parse(ToolFunctions.CreateGetHttpResponse("https://qr.courseportal.example/QRCodeMessage/getQRURL?courseID=" + myCourse.ID));
+                    myCourseUrl = joCollection["url"].ToString();
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
+                }
             }
             string str1 = comboBox1_P3.Text;
             string str2 = CourseNum;

@@ -18,9 +18,9 @@ namespace CoursePlayer
                 XmlDocument doc = new XmlDocument();
 
                 if (lang.Equals("Japanese"))
-                    doc.Load("language.jp.xml");
+                    doc.Load(Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "language.jp.xml"));
                 else if (lang.Equals("English"))
-                    doc.Load("language.en.xml");
+                    doc.Load(Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "language.en.xml"));
 
                 XmlNode node = null;
                 foreach (XmlNode word in doc.SelectNodes("//word"))

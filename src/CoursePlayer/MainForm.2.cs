@@ -71,8 +71,8 @@ namespace CoursePlayer
                             wc.Headers.Add("Pragma", "no-cache");
                             wc.DownloadFile(new Uri(strURL.ToLower()), TargetFile);
 
-                            string encrypted = EncryptStringHelper.Encrypt(File.ReadAllText("Courses/" + "courses_trial.json"), "YOUR_ENCRYPTION_PASSWORD");
-                            File.WriteAllText("Courses/courses_trial.json", encrypted);
+                            string encrypted = EncryptStringHelper.Encrypt(File.ReadAllText(TargetFile), "YOUR_ENCRYPTION_PASSWORD");
+                            File.WriteAllText(TargetFile, encrypted);
 
                         }
                         catch (Exception)
@@ -83,7 +83,7 @@ namespace CoursePlayer
                     try
                     {
                         // 解密文件
-                        string decrypted = EncryptStringHelper.Decrypt(File.ReadAllText("Courses/" + "courses_trial.json"), "YOUR_ENCRYPTION_PASSWORD");
+                        string decrypted = EncryptStringHelper.Decrypt(File.ReadAllText(TargetFile), "YOUR_ENCRYPTION_PASSWORD");
                         JObject jObjectTombstone = JObject.Parse(decrypted);
 
                         // 根据顺序进行加载
@@ -102,7 +102,7 @@ namespace CoursePlayer
                 try
                 {
                     string decrypted = EncryptStringHelper.Decrypt(
-                        !CommonConst.IS_TRIAL ? File.ReadAllText("Courses/" + "courses.json") : File.ReadAllText("Courses/" + "courses_trial.json"), 
+                        File.ReadAllText(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses/" + (!CommonConst.IS_TRIAL ? "courses.json" : "courses_trial.json")), 
                         "YOUR_ENCRYPTION_PASSWORD");
                     JObject jObjectTombstone = JObject.Parse(decrypted);
                     treeView1.Nodes.Clear();
@@ -531,7 +531,7 @@ namespace CoursePlayer
                                 iRet = FileEncryption3.XorFile(subFile, subTempFile, out strInfo);
                                 if (iRet != -1)
                                 {
-                                    if (Path.GetExtension(objFileFullName).IndexOf("pdf") != -1)
+                                    if (Path.GetExtension(subFile).IndexOf("pdf") != -1)
                                     {
                                         TreeNode tempNode = tn.Parent.Parent;
                                         if (tempNode == null)
@@ -541,7 +541,7 @@ namespace CoursePlayer
                                         String strTemp = (tempNode.Tag as CourseNodeData).PdfWaterMark;
                                         if (!strTemp.Equals(""))
                                         {
-                                            ToolFunctions.AddWaterMarkToPDF(tempFile, strTemp);
+                                            ToolFunctions.AddWaterMarkToPDF(subTempFile, strTemp);
                                         }
                                     }
                                 }

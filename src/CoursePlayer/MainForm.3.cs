@@ -465,6 +465,7 @@ namespace CoursePlayer
 
         private void DownloadCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             try
             {
                 Invoke(new Action(() =>
@@ -482,7 +483,7 @@ namespace CoursePlayer
                     }
 
                     var tn_this = (TreeNode) e.UserState;
-                    if (tn_this != null)
+                    if (tn_this != null && e.Error == null)
                     {
                         tn_this.ForeColor = Color.Black;
                         if (tn_this.Parent != null)
@@ -779,7 +780,7 @@ namespace CoursePlayer
                 using (WebClient webClient = new WebClient())
                 {
                     //获取json配置文件对应课程的版本号
-                    var jsonStr = System.IO.File.ReadAllText(@"Courses_Series_Definition/courses_series_definition.json");
+                    var jsonStr = System.IO.File.ReadAllText(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses_Series_Definition/courses_series_definition.json");
                     string decryptedStr = EncryptStringHelper.Decrypt(jsonStr, "<encryption-password>");
                     var json = JObject.Parse(decryptedStr);
                     string curVer = "";
@@ -827,15 +828,15 @@ namespace CoursePlayer
                         var req_url = "";
                         if (GlobalResource.GetLanguage() == "Chinese")
                         {
-                            req_url = "http://course-storage.example/course_platform_installer_cn.zip";
+                            req_url = "https://course-storage.example/course_platform_installer_cn.zip";
                         }
                         else if (GlobalResource.GetLanguage() == "English")
                         {
-                            req_url = "http://course-storage.example/course_platform_installer_en.zip";//download english version
+                            req_url = "https://course-storage.example/course_platform_installer_en.zip";//download english version
                         }
                         else if (GlobalResource.GetLanguage() == "Japanese")
                         {
-                            req_url = "http://course-storage.example/course_platform_installer_jp.zip";//download japanese version
+                            req_url = "https://course-storage.example/course_platform_installer_jp.zip";//download japanese version
 
                         }
 

@@ -52,11 +52,13 @@ namespace CoursePlayer
                                     this.button1.Visible = false;
                                     this.treeView1.Visible = true;
                                 }));
-                            if (_serverFileToDownload.Equals("http://app-downloads.example/gameDownload/thinking-app.zip")) {
+                            if (args.Error != null) {
+                                MessageBox.Show(GlobalResource.GetString("下载出错：") + args.Error.Message, GlobalResource.GetString("提示"));
+                            } else if (_serverFileToDownload.Equals("http://app-downloads.example/gameDownload/thinking-app.zip")) {
                                 MessageBox.Show(GlobalResource.GetString("文件下载成功！解压缩之后无需安装，直接双击目录下的'蜂堡未来思维.exe'文件，即可运行。"), GlobalResource.GetString("下载完成"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                            } else if (_serverFileToDownload.Equals("http://course-storage.example/course_platform_installer_cn.zip") ||
-                                       _serverFileToDownload.Equals("http://course-storage.example/course_platform_installer_en.zip") ||
-                                       _serverFileToDownload.Equals("http://course-storage.example/course_platform_installer_jp.zip")) {
+                            } else if (_serverFileToDownload.Equals("https://course-storage.example/course_platform_installer_cn.zip") ||
+                                       _serverFileToDownload.Equals("https://course-storage.example/course_platform_installer_en.zip") ||
+                                       _serverFileToDownload.Equals("https://course-storage.example/course_platform_installer_jp.zip")) {
                                 MessageBox.Show(GlobalResource.GetString("文件下载成功！解压缩后双击目录下的‘蜂堡课程平台安装程序.exe’文件即可完成安装！注意安装时请选择既有安装目录，否则已下载的课件将需要重新下载。"), GlobalResource.GetString("下载完成"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                                 Application.Exit();
                             }
@@ -163,6 +165,7 @@ namespace CoursePlayer
                     }
                 }
             } catch (Exception ex) {
+                MessageBox.Show(GlobalResource.GetString("下载出错：") + ex.Message, GlobalResource.GetString("提示"));
             }
         }
 
@@ -214,6 +217,23 @@ namespace CoursePlayer
             Bitmap qrCodeImage = writer.Write(data);
             pictureBox1.Image = qrCodeImage;
         }
+        /// <summary>
+        /// 课件Path为多张图片的json时，返回piclist格式的课件数据（path置空，type为piclist）；否则原样返回
+        /// </summary>
+        private static CoursewareNodeData getPicListNodeData(CoursewareNodeData nodeData, ref string path, ref string type)
+        {
+            if (!ToolFunctions.IsValidJson(path)) {
+                return nodeData;
+            }
+            List<FilePath> filePaths = JsonConvert.DeserializeObject<List<FilePath>>(path);
+            if (filePaths.Count <= 1) {
+                return nodeData;
+            }
+            path = "";
+            type = "piclist";
+            return new CoursewareNodeData { File = path, Type = type, PicListFiles = String.Join("|", filePaths.Select(f => f.Path)) };
+        }
+
         public static bool IsValidYearMonth(string input)
         {
             string pattern = @"^\d{4}-(0[1-9]|1[0-2])$";
@@ -294,46 +314,117 @@ namespace CoursePlayer
             lp.Refresh();
 
 
-            treeView2.Nodes.Clear();
-            treeView2.ShowNodeToolTips = true;
-            string varCourseID = comboBox1.SelectedValue.ToString();
-            if (comboBox2.DataSource != null) {
-                string varCourseType = comboBox2.SelectedValue.ToString();
+            try {
+                treeView2.Nodes.Clear();
+                treeView2.ShowNodeToolTips = true;
+                string varCourseID = comboBox1.SelectedValue.ToString();
+                if (comboBox2.DataSource != null) {
+                    string varCourseType = comboBox2.SelectedValue.ToString();
 
-                string dateFrom = "";
-                string dateTo = "";
-                string selYear = "";
-                bool findCourseList = true;
-                if (this.comboBox3.Text != GlobalResource.GetString("日期不挂钩")) {
-                    selYear = comboBox3.Text.ToString();
-                    for (int i = 1; i <= 12; i++) {
-                        DateTime first = new DateTime(Convert.ToInt32(selYear), i, 1);
-                        DateTime last = first.AddMonths(1).AddDays(-1);
-                        dateFrom = first.ToString("yyyy-MM-dd");
-                        dateTo = last.ToString("yyyy-MM-dd");
-                        JObject hc = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
-                                      + String.Format("getCalendarByCourseID&courseID={0}&dateFrom={1}&dateTo={2}&courseMode=2&reviewStatus=1&type=&typeID={3}", varCourseID, dateFrom, dateTo, varCourseType)));
-                        if (hc["data"].Count() > 0) {
-                            findCourseList = false;
-                            string act = selYear + string.Format("-{0:D2}", i);
-                            TreeNode tr0 = new TreeNode(act);
-                            tr0.Tag = "category";
-                            tr0.ImageIndex = 1;
-                            tr0.SelectedImageIndex = 1;
-                            tr0.ToolTipText = act;
+                    string dateFrom = "";
+                    string dateTo = "";
+                    string selYear = "";
+                    bool findCourseList = true;
+                    if (this.comboBox3.Text != GlobalResource.GetString("日期不挂钩")) {
+                        selYear = comboBox3.Text.ToString();
+                        for (int i = 1; i <= 12; i++) {
+                            DateTime first = new DateTime(Convert.ToInt32(selYear), i, 1);
+                            DateTime last = first.AddMonths(1).AddDays(-1);
+                            dateFrom = first.ToString("yyyy-MM-dd");
+                            dateTo = last.ToString("yyyy-MM-dd");
+                            JObject hc = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
+                                          + String.Format("getCalendarByCourseID&courseID={0}&dateFrom={1}&dateTo={2}&courseMode=2&reviewStatus=1&type=&typeID={3}", varCourseID, dateFrom, dateTo, varCourseType)));
+                            if (hc["data"].Count() > 0) {
+                                findCourseList = false;
+                                string act = selYear + string.Format("-{0:D2}", i);
+                                TreeNode tr0 = new TreeNode(act);
+                                tr0.Tag = "category";
+                                tr0.ImageIndex = 1;
+                                tr0.SelectedImageIndex = 1;
+                                tr0.ToolTipText = act;
+                                treeView2.Nodes.Add(tr0);
+
+                                for (int j = 0; j < hc["data"].Count(); j++) {
+                                    JObject joB = JObject.Parse(hc["data"][j].ToString());
+                                    string act_forum = joB["CalendarName"].ToString();
+                                    string weekID = joB["ID"].ToString();
+
+                                    TreeNode tr1 = new TreeNode(act_forum);
+                                    tr1.Tag = "category";
+                                    tr1.ImageIndex = 2;
+                                    tr1.SelectedImageIndex = 2;
+                                    tr1.ToolTipText = act_forum;
+                                    tr0.Nodes.Add(tr1);
+
+                                    TreeNode subTr1 = null;
+                                    JObject courses = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
+                                                  + "getCourseFiles&courseID=" + varCourseID + "&calendarID=" + weekID));
+                                    for (int k = 0; k < courses["data"].Count(); k++) {
+                                        JObject course = JObject.Parse(courses["data"][k].ToString());
+                                        string sfileName = course["FileName"].ToString();
+                                        string scoursefile = course["Path"].ToString();
+                                        string scourseType = course["Type"].ToString();
+                                        subTr1 = new TreeNode(sfileName);
+                                        CoursewareNodeData treeData = new CoursewareNodeData { File = scoursefile, Type = scourseType, PicListFiles = "" };
+                                        treeData = getPicListNodeData(treeData, ref scoursefile, ref scourseType);
+                                        subTr1.Tag = treeData;
+                                        //Align imgs with files
+                                        if (scourseType == "ChapterFile") {
+                                            string fileExt = scoursefile.Split('.')[scoursefile.Split('.').Length - 1];
+                                            subTr1.ImageIndex = getIconIndexByFileType(fileExt);
+                                            subTr1.SelectedImageIndex = getIconIndexByFileType(fileExt);
+                                        } else {
+                                            subTr1.ImageIndex = getIconIndexByFileType(scourseType);
+                                            subTr1.SelectedImageIndex = getIconIndexByFileType(scourseType);
+                                        }
+                                        if ((subTr1.ImageIndex != 10) && (subTr1.ImageIndex != 11)) //過濾掉網站課件，以及圖片專屬課件
+                                        {
+                                            string cachedFile = scoursefile;
+                                            if (subTr1.ImageIndex == 5)//piclist
+                                            {
+                                                cachedFile = treeData.PicListFiles.Split('|')[0];
+                                            } else if (subTr1.ImageIndex == 6) {
+                                                string pattern = @"(http[s]?://[^\s\""]+)";
+                                                Match m = System.Text.RegularExpressions.Regex.Match(scoursefile, pattern);
+                                                if (m.Success) {
+                                                    cachedFile = m.Value;
+                                                }
+                                            }
+
+                                            string tmpMD5FileName = ToolFunctions.CalculateMD5(cachedFile);
+                                            string localTempFilePath = System.IO.Path.Combine(MyBeeclassCourseFolder, tmpMD5FileName + ".tmp");
+                                            string localTempFilePath2 = System.IO.Path.Combine(MyBeeclassCourseFolder, tmpMD5FileName + "_encrypt.tmp");
+                                            if ((!System.IO.File.Exists(localTempFilePath)) && (!System.IO.File.Exists(localTempFilePath2))) {
+                                                subTr1.ForeColor = Color.LightGray;
+                                            }
+                                        }
+                                        tr1.Nodes.Add(subTr1);
+                                    }
+                                }
+                            }
+                        }
+                        if (findCourseList) {
+                            TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
+                            tr0.ImageIndex = 14;
+                            tr0.SelectedImageIndex = 14;
                             treeView2.Nodes.Add(tr0);
-
+                        }
+                    } else {
+                        dateFrom = "";
+                        dateTo = "";
+                        JObject hc = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
+                            + String.Format("getCalendarByCourseID&courseID={0}&dateFrom={1}&dateTo={2}&courseMode=2&reviewStatus=1&type=&typeID={3}&fromWF=1", varCourseID, dateFrom, dateTo, varCourseType)));
+                        if (hc["data"].Count() > 0) {
                             for (int j = 0; j < hc["data"].Count(); j++) {
                                 JObject joB = JObject.Parse(hc["data"][j].ToString());
                                 string act_forum = joB["CalendarName"].ToString();
                                 string weekID = joB["ID"].ToString();
 
                                 TreeNode tr1 = new TreeNode(act_forum);
-                                tr1.Tag = "category";
                                 tr1.ImageIndex = 2;
                                 tr1.SelectedImageIndex = 2;
                                 tr1.ToolTipText = act_forum;
-                                tr0.Nodes.Add(tr1);
+                                treeView2.Nodes.Add(tr1);
 
                                 TreeNode subTr1 = null;
                                 JObject courses = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
@@ -346,6 +437,20 @@ namespace CoursePlayer
                                     subTr1 = new TreeNode(sfileName);
                                     CoursewareNodeData treeData = new CoursewareNodeData { File = scoursefile, Type = scourseType, PicListFiles = "" };
                                     subTr1.Tag = treeData;
+                                    if (ToolFunctions.IsValidJson(scoursefile)) {
+                                        List<FilePath> filePaths = JsonConvert.DeserializeObject<List<FilePath>>(treeData.File);
+                                        string[] paths = new string[filePaths.Count];
+                                        if (filePaths.Count > 1) {
+                                            for (int p = 0; p < filePaths.Count; p++) {
+                                                paths[p] = filePaths[p].Path;
+                                            }
+                                            scoursefile = "";
+                                            scourseType = "piclist";
+                                            string join = String.Join("|", paths);
+                                            treeData = new CoursewareNodeData { File = scoursefile, Type = scourseType, PicListFiles = join };
+                                            subTr1.Tag = treeData;
+                                        }
+                                    }
                                     //Align imgs with files
                                     if (scourseType == "ChapterFile") {
                                         string fileExt = scoursefile.Split('.')[scoursefile.Split('.').Length - 1];
@@ -379,104 +484,24 @@ namespace CoursePlayer
                                     tr1.Nodes.Add(subTr1);
                                 }
                             }
+                        } else {
+                            TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
+                            tr0.ImageIndex = 14;
+                            tr0.SelectedImageIndex = 14;
+                            treeView2.Nodes.Add(tr0);
                         }
-                    }
-                    if (findCourseList) {
-                        TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
-                        tr0.ImageIndex = 14;
-                        tr0.SelectedImageIndex = 14;
-                        treeView2.Nodes.Add(tr0);
                     }
                 } else {
-                    dateFrom = "";
-                    dateTo = "";
-                    JObject hc = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
-                        + String.Format("getCalendarByCourseID&courseID={0}&dateFrom={1}&dateTo={2}&courseMode=2&reviewStatus=1&type=&typeID={3}&fromWF=1", varCourseID, dateFrom, dateTo, varCourseType)));
-                    if (hc["data"].Count() > 0) {
-                        for (int j = 0; j < hc["data"].Count(); j++) {
-                            JObject joB = JObject.Parse(hc["data"][j].ToString());
-                            string act_forum = joB["CalendarName"].ToString();
-                            string weekID = joB["ID"].ToString();
-
-                            TreeNode tr1 = new TreeNode(act_forum);
-                            tr1.ImageIndex = 2;
-                            tr1.SelectedImageIndex = 2;
-                            tr1.ToolTipText = act_forum;
-                            treeView2.Nodes.Add(tr1);
-
-                            TreeNode subTr1 = null;
-                            JObject courses = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
-                                          + "getCourseFiles&courseID=" + varCourseID + "&calendarID=" + weekID));
-                            for (int k = 0; k < courses["data"].Count(); k++) {
-                                JObject course = JObject.Parse(courses["data"][k].ToString());
-                                string sfileName = course["FileName"].ToString();
-                                string scoursefile = course["Path"].ToString();
-                                string scourseType = course["Type"].ToString();
-                                subTr1 = new TreeNode(sfileName);
-                                CoursewareNodeData treeData = new CoursewareNodeData { File = scoursefile, Type = scourseType, PicListFiles = "" };
-                                subTr1.Tag = treeData;
-                                if (ToolFunctions.IsValidJson(scoursefile)) {
-                                    List<FilePath> filePaths = JsonConvert.DeserializeObject<List<FilePath>>(treeData.File);
-                                    string[] paths = new string[filePaths.Count];
-                                    if (filePaths.Count > 1) {
-                                        for (int p = 0; p < filePaths.Count; p++) {
-                                            paths[p] = filePaths[p].Path;
-                                        }
-                                        scoursefile = "";
-                                        scourseType = "piclist";
-                                        string join = String.Join("|", paths);
-                                        treeData = new CoursewareNodeData { File = scoursefile, Type = scourseType, PicListFiles = join };
-                                        subTr1.Tag = treeData;
-                                    }
-                                }
-                                //Align imgs with files
-                                if (scourseType == "ChapterFile") {
-                                    string fileExt = scoursefile.Split('.')[scoursefile.Split('.').Length - 1];
-                                    subTr1.ImageIndex = getIconIndexByFileType(fileExt);
-                                    subTr1.SelectedImageIndex = getIconIndexByFileType(fileExt);
-                                } else {
-                                    subTr1.ImageIndex = getIconIndexByFileType(scourseType);
-                                    subTr1.SelectedImageIndex = getIconIndexByFileType(scourseType);
-                                }
-                                if ((subTr1.ImageIndex != 10) && (subTr1.ImageIndex != 11)) //過濾掉網站課件，以及圖片專屬課件
-                                {
-                                    string cachedFile = scoursefile;
-                                    if (subTr1.ImageIndex == 5)//piclist
-                                    {
-                                        cachedFile = treeData.PicListFiles.Split('|')[0];
-                                    } else if (subTr1.ImageIndex == 6) {
-                                        string pattern = @"(http[s]?://[^\s\""]+)";
-                                        Match m = System.Text.RegularExpressions.Regex.Match(scoursefile, pattern);
-                                        if (m.Success) {
-                                            cachedFile = m.Value;
-                                        }
-                                    }
-
-                                    string tmpMD5FileName = ToolFunctions.CalculateMD5(cachedFile);
-                                    string localTempFilePath = System.IO.Path.Combine(MyBeeclassCourseFolder, tmpMD5FileName + ".tmp");
-                                    string localTempFilePath2 = System.IO.Path.Combine(MyBeeclassCourseFolder, tmpMD5FileName + "_encrypt.tmp");
-                                    if ((!System.IO.File.Exists(localTempFilePath)) && (!System.IO.File.Exists(localTempFilePath2))) {
-                                        subTr1.ForeColor = Color.LightGray;
-                                    }
-                                }
-                                tr1.Nodes.Add(subTr1);
-                            }
-                        }
-                    } else {
-                        TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
-                        tr0.ImageIndex = 14;
-                        tr0.SelectedImageIndex = 14;
-                        treeView2.Nodes.Add(tr0);
-                    }
+                    TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
+                    tr0.ImageIndex = 14;
+                    tr0.SelectedImageIndex = 14;
+                    treeView2.Nodes.Add(tr0);
                 }
-            } else {
-                TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
-                tr0.ImageIndex = 14;
-                tr0.SelectedImageIndex = 14;
-                treeView2.Nodes.Add(tr0);
+            } catch (Exception) {
+                MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
             }
             lp.Close();
-            if (IsValidYearMonth(treeView2.Nodes[0].Text)) {
+            if (treeView2.Nodes.Count > 0 && IsValidYearMonth(treeView2.Nodes[0].Text)) {
                 ExpandToSecondLevel();
             }
         }

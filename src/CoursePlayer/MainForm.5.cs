@@ -36,51 +36,201 @@ namespace CoursePlayer
 			lp.Show();
 			lp.Refresh();
 
-			treeView2.Nodes.Clear();
-			treeView2.ShowNodeToolTips = true;
-			string courseId = comboBox1.SelectedValue.ToString();
-			string courseName = comboBox1.Text.ToString();
-
-			if (comboBox2.DataSource != null)
+			try
 			{
-				string category = comboBox2.SelectedValue.ToString();    // 考核类型 typeID
-				string dateFrom = "";
-				string dateTo = "";
-				string year = "";
-				bool NoActivity;
+				treeView2.Nodes.Clear();
+				treeView2.ShowNodeToolTips = true;
+				string courseId = comboBox1.SelectedValue.ToString();
+				string courseName = comboBox1.Text.ToString();
 
-				if (comboBox3.Text != GlobalResource.GetString("日期不挂钩"))
+				if (comboBox2.DataSource != null)
 				{
-					year = comboBox3.Text.ToString();
-					NoActivity = true;
+					string category = comboBox2.SelectedValue.ToString();    // 考核类型 typeID
+					string dateFrom = "";
+					string dateTo = "";
+					string year = "";
+					bool NoActivity;
 
-					for (int i = 1; i <= 12; i++)
+					if (comboBox3.Text != GlobalResource.GetString("日期不挂钩"))
 					{
-						DateTime date = new DateTime(Convert.ToInt32(year), i, 1);
-						DateTime lastDayOfMonth = date.AddMonths(1).AddDays(-1);
+						year = comboBox3.Text.ToString();
+						NoActivity = true;
 
-						dateFrom = date.ToString("yyyy-MM-dd");
-						dateTo = lastDayOfMonth.ToString("yyyy-MM-dd");
+						for (int i = 1; i <= 12; i++)
+						{
+							DateTime date = new DateTime(Convert.ToInt32(year), i, 1);
+							DateTime lastDayOfMonth = date.AddMonths(1).AddDays(-1);
 
-						string url = "http://portal.example/COSCLASS/ClassRoom/" + @"CosClass.aspx?method=" +
-						 "getCalendarByCourseID" + @"&courseID=" + courseId + @"&dateFrom=" + dateFrom + @"&dateTo=" + dateTo +
-						 @"&courseMode=2" + @"&reviewStatus=1" + @"&type=ACTIVITY" + @"&typeID=" + category;
+							dateFrom = date.ToString("yyyy-MM-dd");
+							dateTo = lastDayOfMonth.ToString("yyyy-MM-dd");
 
+							string url = "http://portal.example/COSCLASS/ClassRoom/" + @"CosClass.aspx?method=" +
+							 "getCalendarByCourseID" + @"&courseID=" + courseId + @"&dateFrom=" + dateFrom + @"&dateTo=" + dateTo +
+							 @"&courseMode=2" + @"&reviewStatus=1" + @"&type=ACTIVITY" + @"&typeID=" + category;
+
+							string calendar = ToolFunctions.CreateGetHttpResponse(url);
+							JObject calendarJson = JObject.Parse(calendar);
+
+							if (calendarJson["data"].Count() > 0)
+							{
+								// 创建每个月的节点
+								string month = year + string.Format("-{0:D2}", i);
+								TreeNode monthNode = new TreeNode(month);
+								monthNode.Tag = "category";
+								monthNode.ImageIndex = 1;
+								monthNode.SelectedImageIndex = 1;
+								monthNode.ToolTipText = month;
+								treeView2.Nodes.Add(monthNode);
+
+								NoActivity = false;
+								for (int j = 0; j < calendarJson["data"].Count(); j++)
+								{
+									// 获取活动信息
+									JObject singleCalendar = JObject.Parse(calendarJson["data"][j].ToString());
+
+									string ActivityName = singleCalendar["CalendarName"].ToString();
+									string calendarId = singleCalendar["ID"].ToString();
+									int TargetSettingsNum = Convert.ToInt32(singleCalendar["TargetSettingNum"]);
+
+									// 创建活动节点
+									TreeNode child = new TreeNode(ActivityName);
+									child.Tag = "category";
+									child.ImageIndex = 2;
+									child.SelectedImageIndex = 2;
+									child.ToolTipText = ActivityName;
+									monthNode.Nodes.Add(child);
+
+									//读取该活动的资源文件
+									string TargetsSettingManageCalendar = GlobalResource.GetString("ADT观察记录");
+
+									TreeNode tn1 = null;
+									TreeNode tn2 = null;
+
+									// 调用getCourseFiles接口查询活动文件
+									JObject files = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://portal.example/COSCLASS/ClassRoom/CosClass.aspx?" +
+														@"method=getCourseFiles" + @"&courseID=" + courseId + @"&calendarID=" + calendarId));
+
+									for (int k = 0; k < files["data"].Count(); k++)
+									{
+										JObject singleFile = JObject.Parse(files["data"][k].ToString());
+
+										string FileName = singleFile["FileName"].ToString();
+										string path = singleFile["Path"].ToString();
+										string type = singleFile["Type"].ToString();
+
+										tn2 = new TreeNode(FileName);
+										CoursewareNodeData coursewareNodeData = new CoursewareNodeData { File = path, Type = type, PicListFiles = "" };
+										tn2.Tag = coursewareNodeData;
+
+										//解析piclist格式的json
+										if (ToolFunctions.IsValidJson(path))
+										{
+											List<FilePath> filePaths = JsonConvert.DeserializeObject<List<FilePath>>(coursewareNodeData.File);
+
+											string[] PicListPaths = new string[filePaths.Count];
+
+											if (filePaths.Count > 1)
+											{
+												for (int p = 0; p < filePaths.Count; p++)
+												{
+													PicListPaths[p] = filePaths[p].Path;
+												}
+												path = "";
+												type = "piclist";
+												string PicListFiles = string.Join("|", PicListPaths);
+												coursewareNodeData = new CoursewareNodeData { File = path, Type = type, PicListFiles = PicListFiles };
+												tn2.Tag = coursewareNodeData;
+											}
+										}
+
+
+
+										//按文件类型显示图标
+										if (type == "ChapterFile")
+										{
+											string extensionV = path.Split('.')[path.Split('.').Length - 1];
+											tn2.ImageIndex = getIconIndexByFileType(extensionV);
+											tn2.SelectedImageIndex = getIconIndexByFileType(extensionV);
+										}
+										else
+										{
+											tn2.ImageIndex = getIconIndexByFileType(type);
+											tn2.SelectedImageIndex = getIconIndexByFileType(type);
+										}
+
+										//不是文件证书或web，判断是否已下载
+										if (tn2.ImageIndex != 10 && tn2.ImageIndex != 11)
+										{
+											string pathV = path;
+											if (tn2.ImageIndex == 5)
+											{
+												pathV = coursewareNodeData.PicListFiles.Split('|')[0];
+
+											}
+											else
+											if (tn2.ImageIndex == 6)
+											{
+												string pattern = @"(http[s]?://[^\s\""]+)";
+												Match match = Regex.Match(path, pattern);
+
+												if (match.Success)
+												{
+													pathV = match.Value;
+												}
+											}
+
+											string md5Name = ToolFunctions.CalculateMD5(pathV);
+
+											string targetFilePath = Path.Combine(MyBeeclassCourseFolder, md5Name + ".tmp");
+											string targetFilePathEncrypt = Path.Combine(MyBeeclassCourseFolder , md5Name + "_encrypt" + ".tmp");
+											if (!File.Exists(targetFilePath) && !File.Exists(targetFilePathEncrypt))
+											{
+												tn2.ForeColor = Color.LightGray;
+											}
+										}
+
+
+										child.Nodes.Add(tn2);
+
+									}
+
+									if (TargetSettingsNum > 0)
+									{
+										tn1 = new TreeNode(TargetsSettingManageCalendar);
+										NodeData nodeData = new NodeData { CourseId = courseId, CalendarId = calendarId, CourseName = courseName + "-" + ActivityName };
+										tn1.Tag = nodeData;
+
+										tn1.ImageIndex = 13;
+										tn1.SelectedImageIndex = 13;
+										child.Nodes.Add(tn1);
+									}
+
+								}
+
+							}
+
+
+
+						}//end of for i
+						if (NoActivity)
+						{
+							TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
+							NodeNoActivity.ImageIndex = 14;
+							NodeNoActivity.SelectedImageIndex = 14;
+							treeView2.Nodes.Add(NodeNoActivity);
+						}
+					}
+					else
+					{
+						dateFrom = "";
+						dateTo = "";
+
+						string url = $"{"http://portal.example/COSCLASS/ClassRoom/" + @"CosClass.aspx?method="}getCalendarByCourseID&courseID={courseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={category}&fromWF=1";
 						string calendar = ToolFunctions.CreateGetHttpResponse(url);
 						JObject calendarJson = JObject.Parse(calendar);
 
 						if (calendarJson["data"].Count() > 0)
 						{
-							// 创建每个月的节点
-							string month = year + string.Format("-{0:D2}", i);
-							TreeNode monthNode = new TreeNode(month);
-							monthNode.Tag = "category";
-							monthNode.ImageIndex = 1;
-							monthNode.SelectedImageIndex = 1;
-							monthNode.ToolTipText = month;
-							treeView2.Nodes.Add(monthNode);
-
-							NoActivity = false;
 							for (int j = 0; j < calendarJson["data"].Count(); j++)
 							{
 								// 获取活动信息
@@ -92,11 +242,10 @@ namespace CoursePlayer
 
 								// 创建活动节点
 								TreeNode child = new TreeNode(ActivityName);
-								child.Tag = "category";
 								child.ImageIndex = 2;
 								child.SelectedImageIndex = 2;
 								child.ToolTipText = ActivityName;
-								monthNode.Nodes.Add(child);
+								treeView2.Nodes.Add(child);
 
 								//读取该活动的资源文件
 								string TargetsSettingManageCalendar = GlobalResource.GetString("ADT观察记录");
@@ -118,37 +267,18 @@ namespace CoursePlayer
 
 									tn2 = new TreeNode(FileName);
 									CoursewareNodeData coursewareNodeData = new CoursewareNodeData { File = path, Type = type, PicListFiles = "" };
+									coursewareNodeData = getPicListNodeData(coursewareNodeData, ref path, ref type);
 									tn2.Tag = coursewareNodeData;
-
-									//解析piclist格式的json
-									if (ToolFunctions.IsValidJson(path))
-									{
-										List<FilePath> filePaths = JsonConvert.DeserializeObject<List<FilePath>>(coursewareNodeData.File);
-
-										string[] PicListPaths = new string[filePaths.Count];
-
-										if (filePaths.Count > 1)
-										{
-											for (int p = 0; p < filePaths.Count; p++)
-											{
-												PicListPaths[p] = filePaths[p].Path;
-											}
-											path = "";
-											type = "piclist";
-											string PicListFiles = string.Join("|", PicListPaths);
-											coursewareNodeData = new CoursewareNodeData { File = path, Type = type, PicListFiles = PicListFiles };
-											tn2.Tag = coursewareNodeData;
-										}
-									}
-
-
 
 									//按文件类型显示图标
 									if (type == "ChapterFile")
 									{
-										string extensionV = path.Split('.')[path.Split('.').Length - 1];
-										tn2.ImageIndex = getIconIndexByFileType(extensionV);
-										tn2.SelectedImageIndex = getIconIndexByFileType(extensionV);
+										//从path中截取文件后缀
+										string extension = path.Split('.')[path.Split('.').Length - 1];
+
+
+										tn2.ImageIndex = getIconIndexByFileType(extension);
+										tn2.SelectedImageIndex = getIconIndexByFileType(extension);
 									}
 									else
 									{
@@ -168,6 +298,7 @@ namespace CoursePlayer
 										else
 										if (tn2.ImageIndex == 6)
 										{
+											//path中截取URL
 											string pattern = @"(http[s]?://[^\s\""]+)";
 											Match match = Regex.Match(path, pattern);
 
@@ -180,13 +311,13 @@ namespace CoursePlayer
 										string md5Name = ToolFunctions.CalculateMD5(pathV);
 
 										string targetFilePath = Path.Combine(MyBeeclassCourseFolder, md5Name + ".tmp");
-										string targetFilePathEncrypt = Path.Combine(MyBeeclassCourseFolder , md5Name + "_encrypt" + ".tmp");
+										string targetFilePathEncrypt = Path.Combine(MyBeeclassCourseFolder, md5Name + "_encrypt" + ".tmp");
+
 										if (!File.Exists(targetFilePath) && !File.Exists(targetFilePathEncrypt))
 										{
 											tn2.ForeColor = Color.LightGray;
 										}
 									}
-
 
 									child.Nodes.Add(tn2);
 
@@ -206,159 +337,36 @@ namespace CoursePlayer
 							}
 
 						}
-
-
-
-					}//end of for i
-					if (NoActivity)
-					{
-						TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
-						NodeNoActivity.ImageIndex = 14;
-						NodeNoActivity.SelectedImageIndex = 14;
-						treeView2.Nodes.Add(NodeNoActivity);
-					}
-				}
-				else
-				{
-					dateFrom = "";
-					dateTo = "";
-
-					string url = $"{"http://portal.example/COSCLASS/ClassRoom/" + @"CosClass.aspx?method="}getCalendarByCourseID&courseID={courseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={category}&fromWF=1";
-					string calendar = ToolFunctions.CreateGetHttpResponse(url);
-					JObject calendarJson = JObject.Parse(calendar);
-
-					if (calendarJson["data"].Count() > 0)
-					{
-						for (int j = 0; j < calendarJson["data"].Count(); j++)
+						else
 						{
-							// 获取活动信息
-							JObject singleCalendar = JObject.Parse(calendarJson["data"][j].ToString());
-
-							string ActivityName = singleCalendar["CalendarName"].ToString();
-							string calendarId = singleCalendar["ID"].ToString();
-							int TargetSettingsNum = Convert.ToInt32(singleCalendar["TargetSettingNum"]);
-
-							// 创建活动节点
-							TreeNode child = new TreeNode(ActivityName);
-							child.ImageIndex = 2;
-							child.SelectedImageIndex = 2;
-							child.ToolTipText = ActivityName;
-							treeView2.Nodes.Add(child);
-
-							//读取该活动的资源文件
-							string TargetsSettingManageCalendar = GlobalResource.GetString("ADT观察记录");
-
-							TreeNode tn1 = null;
-							TreeNode tn2 = null;
-
-							// 调用getCourseFiles接口查询活动文件
-							JObject files = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://portal.example/COSCLASS/ClassRoom/CosClass.aspx?" +
-												@"method=getCourseFiles" + @"&courseID=" + courseId + @"&calendarID=" + calendarId));
-
-							for (int k = 0; k < files["data"].Count(); k++)
-							{
-								JObject singleFile = JObject.Parse(files["data"][k].ToString());
-
-								string FileName = singleFile["FileName"].ToString();
-								string path = singleFile["Path"].ToString();
-								string type = singleFile["Type"].ToString();
-
-								tn2 = new TreeNode(FileName);
-								CoursewareNodeData coursewareNodeData = new CoursewareNodeData { File = path, Type = type, PicListFiles = "" };
-								tn2.Tag = coursewareNodeData;
-
-								//按文件类型显示图标
-								if (type == "ChapterFile")
-								{
-									//从path中截取文件后缀
-									string extension = path.Split('.')[path.Split('.').Length - 1];
-
-
-									tn2.ImageIndex = getIconIndexByFileType(extension);
-									tn2.SelectedImageIndex = getIconIndexByFileType(extension);
-								}
-								else
-								{
-									tn2.ImageIndex = getIconIndexByFileType(type);
-									tn2.SelectedImageIndex = getIconIndexByFileType(type);
-								}
-
-								//不是文件证书或web，判断是否已下载
-								if (tn2.ImageIndex != 10 && tn2.ImageIndex != 11)
-								{
-									string pathV = path;
-									if (tn2.ImageIndex == 5)
-									{
-										pathV = coursewareNodeData.PicListFiles.Split('|')[0];
-
-									}
-									else
-									if (tn2.ImageIndex == 6)
-									{
-										//path中截取URL
-										string pattern = @"(http[s]?://[^\s\""]+)";
-										Match match = Regex.Match(path, pattern);
-
-										if (match.Success)
-										{
-											pathV = match.Value;
-										}
-									}
-
-									string md5Name = ToolFunctions.CalculateMD5(pathV);
-
-									string targetFilePath = Path.Combine(MyBeeclassCourseFolder, md5Name + ".tmp");
-									string targetFilePathEncrypt = Path.Combine(MyBeeclassCourseFolder, md5Name + "_encrypt" + ".tmp");
-
-									if (!File.Exists(targetFilePath) && !File.Exists(targetFilePathEncrypt))
-									{
-										tn2.ForeColor = Color.LightGray;
-									}
-								}
-
-								child.Nodes.Add(tn2);
-
-							}
-
-							if (TargetSettingsNum > 0)
-							{
-								tn1 = new TreeNode(TargetsSettingManageCalendar);
-								NodeData nodeData = new NodeData { CourseId = courseId, CalendarId = calendarId, CourseName = courseName + "-" + ActivityName };
-								tn1.Tag = nodeData;
-
-								tn1.ImageIndex = 13;
-								tn1.SelectedImageIndex = 13;
-								child.Nodes.Add(tn1);
-							}
-
+							TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
+							NodeNoActivity.ImageIndex = 14;
+							NodeNoActivity.SelectedImageIndex = 14;
+							treeView2.Nodes.Add(NodeNoActivity);
 						}
 
 					}
-					else
-					{
-						TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
-						NodeNoActivity.ImageIndex = 14;
-						NodeNoActivity.SelectedImageIndex = 14;
-						treeView2.Nodes.Add(NodeNoActivity);
-					}
+
+
+
 
 				}
-
-
-
-
+				else
+				{
+					TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
+					NodeNoActivity.ImageIndex = 14;
+					NodeNoActivity.SelectedImageIndex = 14;
+					treeView2.Nodes.Add(NodeNoActivity);
+				}
 			}
-			else
+			catch (Exception)
 			{
-				TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
-				NodeNoActivity.ImageIndex = 14;
-				NodeNoActivity.SelectedImageIndex = 14;
-				treeView2.Nodes.Add(NodeNoActivity);
+				MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
 			}
 
 			lp.Close();
 
-			if (IsValidYearMonth(treeView2.Nodes[0].Text))
+			if (treeView2.Nodes.Count > 0 && IsValidYearMonth(treeView2.Nodes[0].Text))
 			{
 				// 展开所有节点到第二层
 				ExpandToSecondLevel();
@@ -391,7 +399,7 @@ namespace CoursePlayer
 			{
 				comboBox3.SelectedItem = currentYear.ToString();
 
-				if (!IsValidYearMonth(treeView2.Nodes[0].Text))
+				if (treeView2.Nodes.Count > 0 && !IsValidYearMonth(treeView2.Nodes[0].Text))
 				{
 					comboBox3.SelectedIndex = 0;
 				}
@@ -514,8 +522,15 @@ namespace CoursePlayer
 				string qrCodeResponse = ToolFunctions.CreateGetHttpResponse(
 					"https://schoolapi.portal.example/train-web-api/QRCodeMessage/getQRURL?courseID=" + selectedItem.ID
 				);
-				JObject qrCodeJson = JObject.Parse(qrCodeResponse);
-				weChatUrl = qrCodeJson["url"].ToString();
+				try
+				{
+					JObject qrCodeJson = JObject.Parse(qrCodeResponse);
+					weChatUrl = qrCodeJson["url"].ToString();
+				}
+				catch (Exception)
+				{
+					MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
+				}
 			}
 
 

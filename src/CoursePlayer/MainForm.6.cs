@@ -79,9 +79,9 @@ namespace CoursePlayer
                         if (!File.Exists(decFilePath))
                         {
                             FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
-
-                            axWindowsMediaPlayer1.URL = decFilePath;
                         }
+
+                        axWindowsMediaPlayer1.URL = decFilePath;
 
                         return;
                     }
@@ -128,8 +128,8 @@ namespace CoursePlayer
                         if (!File.Exists(decFilePath))
                         {
                             FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
-                            OpenPdfDocument(decFilePath);
                         }
+                        OpenPdfDocument(decFilePath);
 
                         return;
                     }
@@ -213,6 +213,7 @@ namespace CoursePlayer
 
                             // 生成缩略图
                             Image thumbnail = originalImage.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
+                            originalImage.Dispose();
 
                             PictureBox pictureBox = new PictureBox();
                             pictureBox.BorderStyle = BorderStyle.FixedSingle;
@@ -226,7 +227,7 @@ namespace CoursePlayer
                     }
                     catch (System.Exception ex)
                     {
-
+                        MessageBox.Show(ex.Message);
                     }
 
                 }
@@ -307,9 +308,9 @@ namespace CoursePlayer
                         if (!File.Exists(decFilePath))
                         {
                             FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
-                            File.Copy(decFilePath, destPath, true);
-                            webBrowser1.Navigate(destPath);
                         }
+                        File.Copy(decFilePath, destPath, true);
+                        webBrowser1.Navigate(destPath);
                     }
                     else if (!File.Exists(decFilePath))
                     {
@@ -352,9 +353,9 @@ namespace CoursePlayer
                         if (!File.Exists(decFilePath))
                         {
                             FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
-                            File.Copy(decFilePath, destPath, true);
-                            webBrowser1.Navigate(destPath);
                         }
+                        File.Copy(decFilePath, destPath, true);
+                        webBrowser1.Navigate(destPath);
                     }
                     else if (!File.Exists(decFilePath))
                     {
@@ -397,9 +398,9 @@ namespace CoursePlayer
                         if (!File.Exists(decFilePath))
                         {
                             FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
-                            File.Copy(decFilePath, destPath, true);
-                            webBrowser1.Navigate(destPath);
                         }
+                        File.Copy(decFilePath, destPath, true);
+                        webBrowser1.Navigate(destPath);
                     }
                     else if (!File.Exists(decFilePath))
                     {
@@ -419,9 +420,16 @@ namespace CoursePlayer
                     InitializeDesktop(false, false, false, false, true, false);
                     
                     string url = nodeData.File;
-                    using (WebClient client = new WebClient())
+                    try
                     {
-                        textBox1.Text =client.DownloadString(url);
+                        using (WebClient client = new WebClient())
+                        {
+                            textBox1.Text =client.DownloadString(url);
+                        }
+                    }
+                    catch (System.Exception)
+                    {
+                        textBox1.Text = GlobalResource.GetString("文件读取错误");
                     }
                 }
                 else if (selNode.ImageIndex == 11)
@@ -459,7 +467,7 @@ namespace CoursePlayer
                         itms[i] = new Item();
                         itms[i].FilePath = items[i];
                         string md5 = ToolFunctions.CalculateMD5(itms[i].FilePath);
-                        if (File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp")))
+                        if (File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp")) || File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp")))
                         {
                             fileExist = true;
                             break;
@@ -471,8 +479,7 @@ namespace CoursePlayer
                     string pattern = "(http[s]?://[^\\s\\\"]+)";
                     Match match = Regex.Match(nodeData.File, pattern);
                     string md5 = ToolFunctions.CalculateMD5(match.Success ? match.Value : nodeData.File);
-                    string extensionName = (selNode.ImageIndex == 3) ? ".mp4" : ".tmp";
-                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + extensionName)))
+                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp")) || File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp")))
                     {
                         fileExist = true;
                     }
@@ -480,8 +487,7 @@ namespace CoursePlayer
                 else
                 {
                     string md5 = ToolFunctions.CalculateMD5(nodeData.File);
-                    string extensionName = (selNode.ImageIndex == 3) ? ".mp4" : ".tmp";
-                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + extensionName)))
+                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp")) || File.Exists(Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp")))
                     {
                         fileExist = true;
                     }
@@ -542,7 +548,8 @@ namespace CoursePlayer
                 }
                 string md5 = ToolFunctions.CalculateMD5(base64File);
                 url = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
-                if (File.Exists(url))
+                string encUrl = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
+                if (File.Exists(url) || File.Exists(encUrl))
                 {
                     try
                     {
@@ -565,6 +572,8 @@ namespace CoursePlayer
                             }
                         }
                         File.Delete(url);
+                        File.Delete(encUrl);
+                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encUrl)) + ".*");
                     }
                     catch (System.Exception ex)
                     {
@@ -613,10 +622,13 @@ namespace CoursePlayer
                         string base64File = itms[i].FilePath;
                         string md5 = ToolFunctions.CalculateMD5(base64File);
                         string path = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
+                        string encPath = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
                         if (File.Exists(path))
                         {
                             File.Delete(path);
                         }
+                        File.Delete(encPath);
+                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encPath)) + ".*");
                         webClientDownloadFile(base64File, path);
                     }
 
@@ -624,6 +636,7 @@ namespace CoursePlayer
                 }
                 catch (System.Exception ex)
                 {
+                    lblProgress.Text = GlobalResource.GetString("蜂堡课程平台");
                     MessageBox.Show(ex.Message);
                 }
 

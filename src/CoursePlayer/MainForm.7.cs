@@ -140,10 +140,10 @@ namespace CoursePlayer
                                     // '_encrypt.tmp' file, and the media player is pointed at that
                                     // copy, never at the cache file itself.
                                     FileEncryption3.XorFile(newTmpFilePath, notEncryptionTempFile, out err);
-                                    // 显示视频文件
-                                    axWindowsMediaPlayer1.URL = notEncryptionTempFile;
-                                    return;
                                 }
+                                // 显示视频文件
+                                axWindowsMediaPlayer1.URL = notEncryptionTempFile;
+                                return;
                             }
                             else  // 新的、加密后的temp文件
                             {
@@ -207,9 +207,9 @@ namespace CoursePlayer
                                 if (!File.Exists(pdfTempFile))
                                 {
                                     FileEncryption3.XorFile(newTmpFilePath, pdfTempFile, out err);
-                                    OpenPdfDocument(pdfTempFile);
-                                    return;
                                 }
+                                OpenPdfDocument(pdfTempFile);
+                                return;
                             }
                             else  // 新的、加密后的temp文件
                             {
@@ -234,8 +234,8 @@ namespace CoursePlayer
                     else if (node.ImageIndex == 5)
                     {
                         // The try covers the whole picture list. An exception from any image, for
-                        // example a missing or unreadable file, ends the loop silently and keeps
-                        // the thumbnails already added.
+                        // example a missing or unreadable file, ends the loop with a message and
+                        // keeps the thumbnails already added.
                         try
                         {
                             // 初始化桌面，为了能在右侧FlowLayoutPanel预览区预览图片文件
@@ -304,8 +304,7 @@ namespace CoursePlayer
 
                                 // Image.FromFile keeps the file open while the Image is alive.
                                 // Only the thumbnail is put on a control, so this full-size image
-                                // stays held until it is collected, which is why the download
-                                // handler forces a garbage collection before deleting files.
+                                // is disposed as soon as the thumbnail is made.
                                 Image originalImage = Image.FromFile(pngTempFile);
                                 int originalWidth = originalImage.Width;
                                 int originalHeight = originalImage.Height;
@@ -331,6 +330,7 @@ namespace CoursePlayer
                                 // on-screen size is set by the box rather than by the numbers
                                 // computed above.
                                 Image thumbnailImage = originalImage.GetThumbnailImage(width, height, null, IntPtr.Zero);
+                                originalImage.Dispose();
                                 PictureBox pictureBox = new PictureBox();
                                 pictureBox.BorderStyle = BorderStyle.FixedSingle;
                                 pictureBox.Image = thumbnailImage;
@@ -343,9 +343,9 @@ namespace CoursePlayer
                                 flowLayoutPanel1.Controls.Add(pictureBox);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            MessageBox.Show(ex.Message);
                         }
                     }
                     // 如果是Picture图片文件
@@ -461,10 +461,10 @@ namespace CoursePlayer
                                 if (!File.Exists(tempFileName2))
                                 {
                                     FileEncryption3.XorFile(newTmpFilePath, tempFileName2, out err);
-                                    File.Copy(tempFileName2, tempFileName2_correctExtension, true);
-                                    webBrowser1.Navigate(tempFileName2_correctExtension);       // in webBrowser1 open
-                                    return;
                                 }
+                                File.Copy(tempFileName2, tempFileName2_correctExtension, true);
+                                webBrowser1.Navigate(tempFileName2_correctExtension);       // in webBrowser1 open
+                                return;
                             }
                             else  // 新的、加密后的temp文件
                             {
@@ -525,10 +525,10 @@ namespace CoursePlayer
                                 if (!File.Exists(tempFileName2))
                                 {
                                     FileEncryption3.XorFile(newTmpFilePath, tempFileName2, out err);
-                                    File.Copy(tempFileName2, tempFileName2_correctExtension, true);
-                                    webBrowser1.Navigate(tempFileName2_correctExtension);       // in webBrowser1 open
-                                    return;
                                 }
+                                File.Copy(tempFileName2, tempFileName2_correctExtension, true);
+                                webBrowser1.Navigate(tempFileName2_correctExtension);       // in webBrowser1 open
+                                return;
                             }
                             else  // 新的、加密后的temp文件
                             {
@@ -589,10 +589,10 @@ namespace CoursePlayer
                                 if (!File.Exists(tempFileName2))
                                 {
                                     FileEncryption3.XorFile(newTmpFilePath, tempFileName2, out err);
-                                    File.Copy(tempFileName2, tempFileName2_correctExtension, true);
-                                    webBrowser1.Navigate(tempFileName2_correctExtension);       // in webBrowser1 open
-                                    return;
                                 }
+                                File.Copy(tempFileName2, tempFileName2_correctExtension, true);
+                                webBrowser1.Navigate(tempFileName2_correctExtension);       // in webBrowser1 open
+                                return;
                             }
                             else  // 新的、加密后的temp文件
                             {
@@ -624,12 +624,18 @@ namespace CoursePlayer
 
                         // The intro text is fetched straight from the URL, with no cache, and
                         // placed as raw text in textBox1. DownloadString blocks the UI thread
-                        // until the reply arrives, and any network error leaves the handler as an
-                        // exception because there is no try here.
-                        using (WebClient webClient = new WebClient())
+                        // until the reply arrives; a network error shows the read-error text.
+                        try
                         {
-                            // 获取后台的返回值 
-                            textBox1.Text = webClient.DownloadString(introUrl);
+                            using (WebClient webClient = new WebClient())
+                            {
+                                // 获取后台的返回值 
+                                textBox1.Text = webClient.DownloadString(introUrl);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            textBox1.Text = GlobalResource.GetString("文件读取错误");
                         }
                     }
                     //如果是超链接，就在系统浏览器中打开
@@ -695,7 +701,7 @@ namespace CoursePlayer
                 bool isExists = false;
 
                 // For a picture list, the menu says re-download as soon as any one image has a
-                // '.tmp' file; the loop stops at the first hit.
+                // '.tmp' or '_encrypt.tmp' file; the loop stops at the first hit.
                 if (node.SelectedImageIndex == 5)
                 {
                     string[] picList = nodeData.PicListFiles.ToString().Split('|');
@@ -707,7 +713,7 @@ namespace CoursePlayer
                             FilePath = picList[i]
                         };
                         string fileName = ToolFunctions.CalculateMD5(items[i].FilePath);
-                        if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp")))
+                        if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp")) || File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp")))
                         {
                             isExists = true;
                             break;
@@ -722,10 +728,9 @@ namespace CoursePlayer
                     // string when no URL is found, so the hashed name matches the one used at
                     // download time.
                     string fileName = ToolFunctions.CalculateMD5(match.Success ? match.Value : nodeData.File);
-                    // The name checked is '<md5>.mp4' when ImageIndex is 3, and '<md5>.tmp'
-                    // otherwise.
-                    string extension = node.ImageIndex == 3 ? ".mp4" : ".tmp";
-                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + extension)))
+                    // The names checked are '<md5>.tmp', as downloaded, and '<md5>_encrypt.tmp',
+                    // as stored after the first viewing.
+                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp")) || File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp")))
                     {
                         isExists = true;
                     }
@@ -733,8 +738,7 @@ namespace CoursePlayer
                 else
                 {
                     string fileName = ToolFunctions.CalculateMD5(nodeData.File);
-                    string extension = node.ImageIndex == 3 ? ".mp4" : ".tmp";
-                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + extension)))
+                    if (File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp")) || File.Exists(Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp")))
                     {
                         isExists = true;
                     }
@@ -816,9 +820,10 @@ namespace CoursePlayer
                 // A download always writes the '.tmp' name. The left-click handler converts it
                 // into '_encrypt.tmp' the first time the file is viewed.
                 string tempFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                string encryptFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
 
-                // 如果已存在该临时文件，则删除
-                if (File.Exists(tempFilePath))
+                // 如果已存在该临时文件（或已转换的文件），则连同其解密副本一起删除
+                if (File.Exists(tempFilePath) || File.Exists(encryptFilePath))
                 {
                     try
                     {
@@ -841,6 +846,8 @@ namespace CoursePlayer
                             pdfViewer1.Document = PdfDocument.Load(this, emptyPdfFilePath);
                         }
                         File.Delete(tempFilePath);
+                        File.Delete(encryptFilePath);
+                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encryptFilePath)) + ".*");
                     }
                     catch (Exception err)
                     {
@@ -887,9 +894,8 @@ namespace CoursePlayer
                         }
                     }
                     flowLayoutPanel1.Controls.Clear();
-                    // The thumbnails were disposed above, but the full-size images loaded with
-                    // Image.FromFile are held by no control. Collecting and waiting for finalizers
-                    // releases their file handles so that File.Delete below can succeed.
+                    // The thumbnails were disposed above. Collecting and waiting for finalizers
+                    // releases any file handle still held, so that File.Delete below can succeed.
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
 
@@ -908,10 +914,13 @@ namespace CoursePlayer
                         // skips the rest and goes to the message box.
                         string fileName = ToolFunctions.CalculateMD5(downloadUrl);
                         string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
+                        string encryptFileName = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         if (File.Exists(tempFileName))
                         {
                             File.Delete(tempFileName);
                         }
+                        File.Delete(encryptFileName);
+                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encryptFileName)) + ".*");
 
                         webClientDownloadFile(downloadUrl, tempFileName);
                     }
@@ -921,6 +930,7 @@ namespace CoursePlayer
                 }
                 catch (Exception err)
                 {
+                    lblProgress.Text = GlobalResource.GetString("蜂堡课程平台");
                     MessageBox.Show(err.Message);
                 }
             }

@@ -48,17 +48,10 @@ namespace CoursePlayer
 				{
 					filePath = s.FileName;
 
-					System.Net.WebClient wc = new System.Net.WebClient();
 					try
 					{
-						wc.Headers.Add("Cache-Control", "no-cache");
-						wc.Headers.Add("Pragma", "no-cache");
-
-						System.Threading.Tasks.Task.Run(() =>
-						{
-							System.Threading.Thread.Yield();//交出执行权
-							wc.DownloadFileAsync(new Uri(downloadItem.OriginalUrl), filePath);
-						});
+						//由浏览器继续下载，进度和结果通过OnDownloadUpdated通知
+						callback.Continue(filePath, false);
 					}
 					catch (Exception ex)
 					{
@@ -82,6 +75,10 @@ namespace CoursePlayer
 					callback.Dispose();
 
 					MessageBox.Show(GlobalResource.GetString("下载完毕！"), GlobalResource.GetString("提示"));
+				}
+				else if (downloadItem.IsInterrupted)
+				{
+					MessageBox.Show(GlobalResource.GetString("下载出错：") + downloadItem.SuggestedFileName, GlobalResource.GetString("提示"));
 				}
 			}
 		}

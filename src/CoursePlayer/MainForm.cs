@@ -215,8 +215,9 @@ namespace CoursePlayer
                     Directory.CreateDirectory(MyBeeclassCourseFolder);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
             RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Jallatra\\CoursePlayer");
@@ -230,9 +231,9 @@ namespace CoursePlayer
             if (key != null)
             {
                 string curriculumName = (string)key.GetValue("CurriculumName");
+                key.Close();
                 if (curriculumName != null)
                 {
-                    key.Close();
                     if (curriculumName != "")
                     {
                         this.Text = GlobalResource.GetString("蜂堡课程平台") + " - " + curriculumName;
@@ -516,7 +517,7 @@ namespace CoursePlayer
         private void toolStripBtnZoomout_Click(object sender, EventArgs e)
         {
             int currentSize = Convert.ToInt32(this.textBox1.Font.SizeInPoints);
-            this.textBox1.Font = new Font(this.textBox1.Font.FontFamily, currentSize - 1, this.textBox1.Font.Style);
+            this.textBox1.Font = new Font(this.textBox1.Font.FontFamily, Math.Max(currentSize - 1, 1), this.textBox1.Font.Style);
         }
 
         private void Browser_LoadingStateChanged(object sender, LoadingStateChangedEventArgs e)
@@ -611,17 +612,20 @@ namespace CoursePlayer
                             loadingProgress.ShowInTaskbar = false;
                             loadingProgress.Show();
 
-                            //直到页面加载完成后，才隐藏进度框
-                            browser.FrameLoadEnd += (s, args) =>
+                            //直到页面加载完成后，才关闭进度框
+                            EventHandler<FrameLoadEndEventArgs> onFrameLoadEnd = null;
+                            onFrameLoadEnd = (s, args) =>
                             {
                                 if (args.Frame.IsMain)
                                 {
+                                    browser.FrameLoadEnd -= onFrameLoadEnd;
                                     this.Invoke(new Action(() =>
                                     {
-                                        loadingProgress.Hide();
+                                        loadingProgress.Close();
                                     }));
                                 }
                             };
+                            browser.FrameLoadEnd += onFrameLoadEnd;
                             browser.Load(url1);
                         }
                         catch (Exception)

@@ -1,6 +1,8 @@
 // Stand-in for CefSharp and CefSharp.WinForms (the Chromium browser control, not served here). It renders
 // no page: it fetches the address it is told to load, shows that address, keeps the history for Back and
-// Forward, raises the browser's events, and hands a response that is not a web page to its DownloadHandler.
+// Forward, raises the browser's events, and hands a response that is not a web page to its DownloadHandler:
+// the download is written only where the handler continues it, and a file that can't be written ends it as
+// interrupted.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -27,6 +29,7 @@ namespace CefSharp
 
     public interface IBeforeDownloadCallback
     {
+        void Continue(string downloadPath, bool showDialog);
     }
 
     public interface IDownloadItemCallback : IDisposable
@@ -46,6 +49,7 @@ namespace CefSharp
         public string OriginalUrl { get; set; }
         public bool IsInProgress { get; set; }
         public bool IsComplete { get; set; }
+        public bool IsInterrupted { get; set; }
         public int PercentComplete { get; set; }
     }
 
@@ -93,6 +97,7 @@ namespace CefSharp.WinForms
     {
         private readonly List<string> history = new List<string>();
         private int current = -1;
+        private string downloadPath;
 
         public ChromiumWebBrowser(string address)
         {
@@ -164,23 +169,42 @@ namespace CefSharp.WinForms
         private void Download(string url, WebResponse response)
         {
             DownloadItem item = new DownloadItem { OriginalUrl = url, SuggestedFileName = Path.GetFileName(new Uri(url).LocalPath) };
+            downloadPath = null;
             OnUiThread(() => DownloadHandler.OnBeforeDownload(this, this, item, this));
+            if (downloadPath == null) return;   // not continued: the download is dropped
             long length = response.ContentLength, read = 0;
             byte[] buffer = new byte[8192];
-            using (Stream body = response.GetResponseStream())
+            try
             {
-                for (int n; (n = body.Read(buffer, 0, buffer.Length)) > 0;)
+                using (Stream body = response.GetResponseStream())
+                using (FileStream file = File.Create(downloadPath))
                 {
-                    read += n;
-                    item.IsInProgress = true;
-                    item.PercentComplete = length > 0 ? (int)(read * 100 / length) : 0;
-                    DownloadHandler.OnDownloadUpdated(this, this, item, new Callback());
+                    for (int n; (n = body.Read(buffer, 0, buffer.Length)) > 0;)
+                    {
+                        file.Write(buffer, 0, n);
+                        read += n;
+                        item.IsInProgress = true;
+                        item.PercentComplete = length > 0 ? (int)(read * 100 / length) : 0;
+                        DownloadHandler.OnDownloadUpdated(this, this, item, new Callback());
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                item.IsInProgress = false;
+                item.IsInterrupted = true;
+                DownloadHandler.OnDownloadUpdated(this, this, item, new Callback());
+                return;
             }
             item.IsInProgress = false;
             item.IsComplete = true;
             item.PercentComplete = 100;
             DownloadHandler.OnDownloadUpdated(this, this, item, new Callback());
+        }
+
+        public void Continue(string downloadPath, bool showDialog)
+        {
+            this.downloadPath = downloadPath;
         }
 
         private void OnUiThread(Action action)

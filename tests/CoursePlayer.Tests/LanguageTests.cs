@@ -51,7 +51,9 @@ namespace CoursePlayer.Tests
         public void GlobalEdition_ShowsEnglishOrJapanese_SignsInByCms_AndHasNoLectureHallTabs()
         {
             Settings("Yes", "Japanese", "COS");
+            Directory.SetCurrentDirectory(App.NewTempDir("cp-elsewhere"));   // started from another folder
             Assert.Equal("終了", GlobalResource.GetString("退出"));
+            Directory.SetCurrentDirectory(App.Dir);
             Settings("Yes", "English", "COS");
             Assert.Equal("cms", GlobalResource.GetVerificationMethod());
             Ui.Run(() =>

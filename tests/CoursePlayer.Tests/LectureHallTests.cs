@@ -48,6 +48,18 @@ namespace CoursePlayer.Tests
             Ui.WaitFor(() => node.ForeColor == Color.Black, "the download of " + node.Text);
         }
 
+        // the portal serves new content under the same address; the viewed file is downloaded again
+        private static void Redownload(MainForm main, TreeView tree, TreeNode node, string name, string newContent)
+        {
+            File.Copy(Path.Combine(App.DataDir, "uploads", newContent), Path.Combine(App.DataDir, "uploads", name), true);
+            Ui.OnMessage("确定要执行该操作吗", DialogResult.OK);
+            Ui.MouseDown(tree, node, MouseButtons.Right);
+            Ui.ContextMenuClick(tree, "重新下载该课件");
+            Label status = Ui.Field<Label>(main, "lblProgress");
+            Ui.WaitFor(() => status.Text == "下载完成！" || status.Text == "蜂堡课程平台", "the new download of " + node.Text);
+            Ui.MouseDown(tree, node, MouseButtons.Left);
+        }
+
         // the text of the QR code that the course info dialog shows on the screen
         private static string QRCodeOfInfo(Button info)
         {
@@ -99,6 +111,8 @@ namespace CoursePlayer.Tests
                 Assert.False(File.Exists(Cache(url, ".tmp")));
                 byte[] stored = File.ReadAllBytes(Cache(url, "_encrypt.tmp"));
                 Assert.Equal(Upload("magnets.mp4").Select((b, i) => i < 2048 ? (byte)(b ^ 255) : b), stored);
+                Redownload(main, tree, video, "magnets.mp4", "lab.mp4");
+                Assert.Equal(Upload("lab.mp4"), File.ReadAllBytes(player.URL));
 
                 TreeNode text = Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "实验说明");
                 Ui.MouseDown(tree, text, MouseButtons.Left);
@@ -143,6 +157,44 @@ namespace CoursePlayer.Tests
                 Download(tree, pictures);
                 Ui.MouseDown(tree, pictures, MouseButtons.Left);
                 Assert.Equal(2, Ui.Field<FlowLayoutPanel>(main, "flowLayoutPanel1").Controls.Count);
+
+                Ui.Field<Button>(main, "btnActivity").PerformClick();
+                year.SelectedItem = "日期不挂钩";
+                Assert.Equal(CommonConst.ICON_PICLIST, Ui.Node(tree, "学期末综合评价", "评价照片").ImageIndex);
+                App.Close(main);
+            });
+        }
+
+        [Fact]
+        public void LectureHall_TellsWhatThePortalFailsToGive_AndStaysUsable()
+        {
+            Ui.Run(() =>
+            {
+                MainForm main = App.StartSignedIn();
+                TreeView tree = OpenTab(main, "tabPage2", "treeView2");
+                Ui.Field<Button>(main, "btnCourse").PerformClick();
+                File.Delete(Path.Combine(App.DataDir, "uploads", "magnets.txt"));
+                Ui.MouseDown(tree, Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "实验说明"), MouseButtons.Left);
+                Assert.Equal("文件读取错误", Ui.Field<TextBox>(main, "textBox1").Text);
+
+                TreeView platform = OpenTab(main, "tabPage3", "treeView2_P3");
+                Ui.Field<ComboBox>(main, "comboBox3_P3").SelectedItem = "日期不挂钩";
+                File.Delete(Path.Combine(App.DataDir, "uploads", "guide.txt"));
+                Ui.MouseDown(platform, Ui.Node(platform, "绘本导读资料", "导读要点"), MouseButtons.Left);
+                Assert.Equal("文件读取错误", Ui.Field<TextBox>(main, "textBox1").Text);
+
+                // the lecture-hall service answers with an error: each list and the course info tell it
+                OpenTab(main, "tabPage2", "treeView2");
+                string lecture = Path.Combine(App.DataDir, "lecture.json");
+                string saved = File.ReadAllText(lecture);
+                File.WriteAllText(lecture, "{");
+                Ui.Field<Button>(main, "btnActivity").PerformClick();
+                Ui.Field<Button>(main, "btnCourse").PerformClick();
+                Ui.OnDialog<NormeroInfo>(f => f.Close());
+                Ui.Field<Button>(main, "btnBeeclassInfo").PerformClick();
+                File.WriteAllText(lecture, saved);
+                Assert.Equal(3, Ui.Shown.Count(s => s.Contains("无法连接服务器")));
+                Assert.DoesNotContain(Application.OpenForms.OfType<LoadingProgress>(), f => f.Visible);
                 App.Close(main);
             });
         }
@@ -162,15 +214,28 @@ namespace CoursePlayer.Tests
                 Download(tree, pdf);
                 Ui.MouseDown(tree, pdf, MouseButtons.Left);
                 Assert.Equal(Upload("caterpillar.pdf"), File.ReadAllBytes(Ui.Field<PdfViewer>(main, "pdfViewer1").Document.FileName));
+                Redownload(main, tree, pdf, "caterpillar.pdf", "scale.pdf");
+                Assert.Equal(Upload("scale.pdf"), File.ReadAllBytes(Ui.Field<PdfViewer>(main, "pdfViewer1").Document.FileName));
 
-                TreeNode picture = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本插图");
+                TreeNode picture = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本封面");
                 Download(tree, picture);
                 Ui.MouseDown(tree, picture, MouseButtons.Left);
                 Assert.NotNull(Ui.Field<PictureBox>(main, "pictureBox1").Image);
 
+                // a list of pictures is a picture list, and downloaded again it shows the new pictures
+                TreeNode pictures = Ui.Node(tree, Year + "-03", "绘本《好饿的毛毛虫》", "绘本插图");
+                Assert.Equal(CommonConst.ICON_PICLIST, pictures.ImageIndex);
+                Download(tree, pictures);
+                Ui.MouseDown(tree, pictures, MouseButtons.Left);
+                Assert.Equal(2, Ui.Field<FlowLayoutPanel>(main, "flowLayoutPanel1").Controls.Count);
+                Redownload(main, tree, pictures, "book_1.png", "book_cover.png");
+                string shown = (string)Ui.Call(main, "GetTempFileFullPath", Cache("http://files.platform.example/uploads/book_1.png", "_encrypt.tmp"));
+                Assert.Equal(Upload("book_cover.png"), File.ReadAllBytes(shown));
+
                 // activity mode, not linked to dates: the observation record
                 Ui.Field<Button>(main, "btnActivity_P3").PerformClick();
                 Ui.Field<ComboBox>(main, "comboBox3_P3").SelectedItem = "日期不挂钩";
+                Assert.Equal(CommonConst.ICON_PICLIST, Ui.Node(tree, "阅读观察量表", "量表示例图").ImageIndex);
                 TreeNode record = Ui.Node(tree, "阅读观察量表", "ADT观察记录");
                 Ui.MouseDown(tree, record, MouseButtons.Left);
                 Assert.NotNull(Ui.Field<PictureBox>(main, "pictureBox1").Image);

@@ -26,6 +26,11 @@ namespace CoursePlayer.Tests
             {
                 MainForm main = App.StartSignedIn();
                 GroupBox progress = Ui.Field<GroupBox>(main, "groupBoxDownload");
+                Ui.SaveAs("/proc/thinking-app.zip");   // a file that can't be written
+                Click(main, "下载蜂堡未来思维互动平台ToolStripMenuItem1");
+                Ui.WaitFor(() => Ui.Saw("下载出错") && !progress.Visible, "the failed download");
+                Assert.False(Ui.Saw("文件下载成功"));
+
                 string dir = App.NewTempDir("cp-setup");
                 Ui.SaveAs(Path.Combine(dir, "thinking-app.zip"));
                 Click(main, "下载蜂堡未来思维互动平台ToolStripMenuItem1");
@@ -58,6 +63,7 @@ namespace CoursePlayer.Tests
                 Ui.SaveAs(setup);
                 Click(main, "检测是否有新版本ToolStripMenuItem");
                 Ui.WaitFor(() => Ui.Saw("解压缩后双击目录下的"), "the update");
+                Assert.StartsWith("https://", Ui.Field<string>(main, "_serverFileToDownload"));
                 App.Exited(main);
                 Assert.True(new FileInfo(setup).Length > 0);
             });

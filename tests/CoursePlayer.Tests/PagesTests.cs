@@ -63,6 +63,10 @@ namespace CoursePlayer.Tests
                 Ui.SaveAs(saved);
                 CoursePage(main, "C002 数一数", "进入教师学习中心");
                 Ui.WaitFor(() => Ui.Saw("下载完毕") && File.Exists(saved) && new FileInfo(saved).Length > 0, "the download of the teacher page");
+
+                Ui.SaveAs("/proc/teacher_kit.zip");   // a file that can't be written
+                CoursePage(main, "C002 数一数", "进入教师学习中心");
+                Ui.WaitFor(() => Ui.Saw("下载出错：teacher_kit.zip"), "the failed download of the teacher page");
                 App.Close(main);
             });
         }
