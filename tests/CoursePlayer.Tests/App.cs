@@ -109,10 +109,11 @@ namespace CoursePlayer.Tests
             }
         }
 
-        /// <summary>A program folder as after installation: no courses, no settings, nothing opened.</summary>
+        /// <summary>A program folder as after installation, started from it: no courses, no settings, nothing opened.</summary>
         public static void Clean()
         {
             Ui.Reset();
+            Directory.SetCurrentDirectory(Dir);
             foreach (string dir in new[] { "Courses", "Courses_Series_Definition" })
             {
                 if (Directory.Exists(Path.Combine(Dir, dir))) Directory.Delete(Path.Combine(Dir, dir), true);

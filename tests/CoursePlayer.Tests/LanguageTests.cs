@@ -53,7 +53,6 @@ namespace CoursePlayer.Tests
             Settings("Yes", "Japanese", "COS");
             Directory.SetCurrentDirectory(App.NewTempDir("cp-elsewhere"));   // started from another folder
             Assert.Equal("終了", GlobalResource.GetString("退出"));
-            Directory.SetCurrentDirectory(App.Dir);
             Settings("Yes", "English", "COS");
             Assert.Equal("cms", GlobalResource.GetVerificationMethod());
             Ui.Run(() =>

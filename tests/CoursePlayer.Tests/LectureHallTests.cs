@@ -173,14 +173,16 @@ namespace CoursePlayer.Tests
                 MainForm main = App.StartSignedIn();
                 TreeView tree = OpenTab(main, "tabPage2", "treeView2");
                 Ui.Field<Button>(main, "btnCourse").PerformClick();
-                File.Delete(Path.Combine(App.DataDir, "uploads", "magnets.txt"));
+                File.Move(Path.Combine(App.DataDir, "uploads", "magnets.txt"), Path.Combine(App.DataDir, "magnets.txt"));
                 Ui.MouseDown(tree, Ui.Node(tree, Year + "-03", "第1周 认识磁铁", "实验说明"), MouseButtons.Left);
+                File.Move(Path.Combine(App.DataDir, "magnets.txt"), Path.Combine(App.DataDir, "uploads", "magnets.txt"));
                 Assert.Equal("文件读取错误", Ui.Field<TextBox>(main, "textBox1").Text);
 
                 TreeView platform = OpenTab(main, "tabPage3", "treeView2_P3");
                 Ui.Field<ComboBox>(main, "comboBox3_P3").SelectedItem = "日期不挂钩";
-                File.Delete(Path.Combine(App.DataDir, "uploads", "guide.txt"));
+                File.Move(Path.Combine(App.DataDir, "uploads", "guide.txt"), Path.Combine(App.DataDir, "guide.txt"));
                 Ui.MouseDown(platform, Ui.Node(platform, "绘本导读资料", "导读要点"), MouseButtons.Left);
+                File.Move(Path.Combine(App.DataDir, "guide.txt"), Path.Combine(App.DataDir, "uploads", "guide.txt"));
                 Assert.Equal("文件读取错误", Ui.Field<TextBox>(main, "textBox1").Text);
 
                 // the lecture-hall service answers with an error: each list and the course info tell it

@@ -26,7 +26,6 @@ namespace CoursePlayer.Tests
             {
                 Directory.SetCurrentDirectory(App.NewTempDir("cp-elsewhere"));   // started from another folder
                 MainForm main = App.Start(f => App.Press(f, "试用"));
-                Directory.SetCurrentDirectory(App.Dir);
                 Assert.True(CommonConst.IS_TRIAL);
                 Assert.Equal(new[] { "T001 试用课：小小建筑师", "T002 试用课：小小音乐家" }, Texts(Ui.Field<TreeView>(main, "treeView1").Nodes));
                 Assert.Equal("蜂堡课程平台 - 未来思维试用版系列", main.Text);
