@@ -215,6 +215,8 @@ namespace CoursePlayer.Tests
 
         public static void Close(MainForm main)
         {
+            // a page's loading box closes when the page ends loading, which a closed window no longer hears
+            Ui.WaitFor(() => !Application.OpenForms.OfType<LoadingProgress>().Any(f => f.Visible), "the pages to load");
             MainForm.notifyIcon.Dispose();
             main.Dispose();
         }
