@@ -531,6 +531,13 @@ namespace CoursePlayer
             return tmp + Path.DirectorySeparatorChar + md5Str + "_decrypt" + fileExt;
         }
 
+        //删除已转换的缓存文件（_encrypt.tmp）及其在临时目录中的解密副本
+        private void DeleteEncryptedTempFiles(string encryptFilePath)
+        {
+            File.Delete(encryptFilePath);
+            ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encryptFilePath)) + ".*");
+        }
+
         private string GetTempFileFullPath1(string fileName)
         {
             fileName = fileName.Replace('/', Path.DirectorySeparatorChar);

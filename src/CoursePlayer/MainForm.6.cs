@@ -572,8 +572,7 @@ namespace CoursePlayer
                             }
                         }
                         File.Delete(url);
-                        File.Delete(encUrl);
-                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encUrl)) + ".*");
+                        DeleteEncryptedTempFiles(encUrl);
                     }
                     catch (System.Exception ex)
                     {
@@ -627,8 +626,7 @@ namespace CoursePlayer
                         {
                             File.Delete(path);
                         }
-                        File.Delete(encPath);
-                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encPath)) + ".*");
+                        DeleteEncryptedTempFiles(encPath);
                         webClientDownloadFile(base64File, path);
                     }
 

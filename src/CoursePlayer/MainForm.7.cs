@@ -846,8 +846,7 @@ namespace CoursePlayer
                             pdfViewer1.Document = PdfDocument.Load(this, emptyPdfFilePath);
                         }
                         File.Delete(tempFilePath);
-                        File.Delete(encryptFilePath);
-                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encryptFilePath)) + ".*");
+                        DeleteEncryptedTempFiles(encryptFilePath);
                     }
                     catch (Exception err)
                     {
@@ -919,8 +918,7 @@ namespace CoursePlayer
                         {
                             File.Delete(tempFileName);
                         }
-                        File.Delete(encryptFileName);
-                        ToolFunctions.DeleteFilesWithWildCards(AppTempFolder, Path.GetFileNameWithoutExtension(GetTempFileFullPath(encryptFileName)) + ".*");
+                        DeleteEncryptedTempFiles(encryptFileName);
 
                         webClientDownloadFile(downloadUrl, tempFileName);
                     }
