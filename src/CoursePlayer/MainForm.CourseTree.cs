@@ -212,8 +212,8 @@ namespace CoursePlayer
                                 tns.ToolTipText = courseDesc;
                                 if (tns.Text == GlobalResource.GetString("备课入口"))
                                 {
-                                    tns.ImageIndex = 0;
-                                    tns.SelectedImageIndex = 0;
+                                    tns.ImageIndex = CommonConst.ICON_FROG;
+                                    tns.SelectedImageIndex = CommonConst.ICON_FROG;
                                 }
                                 treeView1.Nodes.Add(tns);
 
@@ -269,8 +269,8 @@ namespace CoursePlayer
                                     {
                                         TreeNode tnCategory = new TreeNode(arrCate2[c].ToString());
                                         tnCategory.Tag = "category";
-                                        tnCategory.ImageIndex = 2;
-                                        tnCategory.SelectedImageIndex = 2;
+                                        tnCategory.ImageIndex = CommonConst.ICON_FOLDER;
+                                        tnCategory.SelectedImageIndex = CommonConst.ICON_FOLDER;
                                         tns.Nodes.Add(tnCategory);
 
                                         bool bIsAllGrey = true;
@@ -359,43 +359,43 @@ namespace CoursePlayer
             }
             if (type.ToLower() == "mp4")
             { // 对应ImageIndex 3
-                return 3;
+                return CommonConst.ICON_VIDEO;
             }
             else if (type.ToLower() == "pdf")
             { // 对应ImageIndex 4
-                return 4;
+                return CommonConst.ICON_PDF;
             }
             else if (type.ToLower() == "piclist")
             { // 对应ImageIndex 5
-                return 5;
+                return CommonConst.ICON_PICLIST;
             }
             else if (type.ToLower() == "pic" || type.ToLower() == "png" || type.ToLower() == "jpg" || type.ToLower() == "gif" || type.ToLower() == "bmp")
             { // 对应ImageIndex 6
-                return 6;
+                return CommonConst.ICON_PIC;
             }
             else if (type.ToLower() == "word" || type.ToLower() == "docx" || type.ToLower() == "doc")
             { // 对应ImageIndex 7
-                return 7;
+                return CommonConst.ICON_WORD;
             }
             else if (type.ToLower() == "powerpoint" || type.ToLower() == "pptx" || type.ToLower() == "ppt")
             { // 对应ImageIndex 8
-                return 8;
+                return CommonConst.ICON_PPT;
             }
             else if (type.ToLower() == "excel" || type.ToLower() == "xlsx" || type.ToLower() == "xls")
             { // 对应ImageIndex 9
-                return 9;
+                return CommonConst.ICON_EXCEL;
             }
             else if (type.ToLower() == "text" || type.ToLower() == "txt")
             { // 对应ImageIndex 10
-                return 10;
+                return CommonConst.ICON_TXT;
             }
             else if(type.ToLower() == "url")
             {
-                return 11;
+                return CommonConst.ICON_URL;
             }
             else
             { // 对应ImageIndex 12
-                return 12;
+                return CommonConst.ICON_NONE;
             }
         }
 
@@ -665,7 +665,7 @@ namespace CoursePlayer
             string objFileString = Convert.ToString(cwNodeData.File);
             string objFileFullName = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses/" + objFileString;
 
-            if (tn.ImageIndex != 11 && !IsInsideCoursesFolder(objFileFullName))
+            if (tn.ImageIndex != CommonConst.ICON_URL && !IsInsideCoursesFolder(objFileFullName))
             {
                 MessageBox.Show(GlobalResource.GetString("该文件类型尚不支持显示！"), GlobalResource.GetString("提示"));
                 return;
@@ -674,13 +674,13 @@ namespace CoursePlayer
             string tempFile = GetTempFileFullPath(objFileFullName);
 
             //视频文件
-            if (tn.ImageIndex == 3)
+            if (tn.ImageIndex == CommonConst.ICON_VIDEO)
             {
                 InitializeDesktop(true);
                 axWindowsMediaPlayer1.URL = tempFile;
             }
             //P D F 文 件
-            else if (tn.ImageIndex == 4)
+            else if (tn.ImageIndex == CommonConst.ICON_PDF)
             {
                 InitializeDesktop(false, true);
 
@@ -698,7 +698,7 @@ namespace CoursePlayer
                 OpenPdfDocument(tempFile);
             }
             //图片序列或视频开始画面
-            else if (tn.ImageIndex == 5)
+            else if (tn.ImageIndex == CommonConst.ICON_PICLIST)
             {
                 // 缩略图
                 InitializeDesktop(false, false, true);
@@ -761,7 +761,7 @@ namespace CoursePlayer
                 }
             }
             //具体课件文件
-            else if (tn.ImageIndex == 6)
+            else if (tn.ImageIndex == CommonConst.ICON_PIC)
             {
                 // 图像
                 InitializeDesktop(false, false, false, true);
@@ -779,7 +779,7 @@ namespace CoursePlayer
                 pictureBox1.Image = img;
             }
             // Word
-            else if (tn.ImageIndex == 7)
+            else if (tn.ImageIndex == CommonConst.ICON_WORD)
             {
                 InitializeDesktop(false, false, false, false, false, true);
                 string extension = Path.GetExtension(objFileString).ToLower();
@@ -793,7 +793,7 @@ namespace CoursePlayer
                 webBrowser1.Navigate(htmlPath);
             }
             // PPT
-            else if (tn.ImageIndex == 8)
+            else if (tn.ImageIndex == CommonConst.ICON_PPT)
             {
                 InitializeDesktop(false, false, false, false, false, true);
                 string extension = Path.GetExtension(objFileString).ToLower();
@@ -807,7 +807,7 @@ namespace CoursePlayer
                 webBrowser1.Navigate(htmlPath);
             }
             // E x c e l
-            else if (tn.ImageIndex == 9)
+            else if (tn.ImageIndex == CommonConst.ICON_EXCEL)
             {
                 InitializeDesktop(false, false, false, false, false, true);
                 string extension = Path.GetExtension(objFileString).ToLower();
@@ -821,7 +821,7 @@ namespace CoursePlayer
                 webBrowser1.Navigate(htmlPath);
             }
             // T E X T
-            else if (tn.ImageIndex == 10)
+            else if (tn.ImageIndex == CommonConst.ICON_TXT)
             {
                 InitializeDesktop(false, false, false, false, true);
                 try
@@ -834,7 +834,7 @@ namespace CoursePlayer
                     textBox1.Text = GlobalResource.GetString("文件读取错误");
                 }
             }
-            else if(tn.ImageIndex == 11)
+            else if(tn.ImageIndex == CommonConst.ICON_URL)
             {
                 ShowPageInSystemWebBrowser(cwNodeData.File);
             }

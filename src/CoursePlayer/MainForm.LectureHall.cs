@@ -339,8 +339,8 @@ namespace CoursePlayer
                                 string act = selYear + string.Format("-{0:D2}", i);
                                 TreeNode tr0 = new TreeNode(act);
                                 tr0.Tag = "category";
-                                tr0.ImageIndex = 1;
-                                tr0.SelectedImageIndex = 1;
+                                tr0.ImageIndex = CommonConst.ICON_COMPUTER;
+                                tr0.SelectedImageIndex = CommonConst.ICON_COMPUTER;
                                 tr0.ToolTipText = act;
                                 treeView2.Nodes.Add(tr0);
 
@@ -351,8 +351,8 @@ namespace CoursePlayer
 
                                     TreeNode tr1 = new TreeNode(act_forum);
                                     tr1.Tag = "category";
-                                    tr1.ImageIndex = 2;
-                                    tr1.SelectedImageIndex = 2;
+                                    tr1.ImageIndex = CommonConst.ICON_FOLDER;
+                                    tr1.SelectedImageIndex = CommonConst.ICON_FOLDER;
                                     tr1.ToolTipText = act_forum;
                                     tr0.Nodes.Add(tr1);
 
@@ -377,13 +377,13 @@ namespace CoursePlayer
                                             subTr1.ImageIndex = getIconIndexByFileType(scourseType);
                                             subTr1.SelectedImageIndex = getIconIndexByFileType(scourseType);
                                         }
-                                        if ((subTr1.ImageIndex != 10) && (subTr1.ImageIndex != 11)) //過濾掉網站課件，以及圖片專屬課件
+                                        if ((subTr1.ImageIndex != CommonConst.ICON_TXT) && (subTr1.ImageIndex != CommonConst.ICON_URL)) //過濾掉網站課件，以及圖片專屬課件
                                         {
                                             string cachedFile = scoursefile;
-                                            if (subTr1.ImageIndex == 5)//piclist
+                                            if (subTr1.ImageIndex == CommonConst.ICON_PICLIST)//piclist
                                             {
                                                 cachedFile = treeData.PicListFiles.Split('|')[0];
-                                            } else if (subTr1.ImageIndex == 6) {
+                                            } else if (subTr1.ImageIndex == CommonConst.ICON_PIC) {
                                                 string pattern = @"(http[s]?://[^\s\""]+)";
                                                 Match m = System.Text.RegularExpressions.Regex.Match(scoursefile, pattern);
                                                 if (m.Success) {
@@ -405,8 +405,8 @@ namespace CoursePlayer
                         }
                         if (findCourseList) {
                             TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
-                            tr0.ImageIndex = 14;
-                            tr0.SelectedImageIndex = 14;
+                            tr0.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                            tr0.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                             treeView2.Nodes.Add(tr0);
                         }
                     } else {
@@ -421,8 +421,8 @@ namespace CoursePlayer
                                 string weekID = joB["ID"].ToString();
 
                                 TreeNode tr1 = new TreeNode(act_forum);
-                                tr1.ImageIndex = 2;
-                                tr1.SelectedImageIndex = 2;
+                                tr1.ImageIndex = CommonConst.ICON_FOLDER;
+                                tr1.SelectedImageIndex = CommonConst.ICON_FOLDER;
                                 tr1.ToolTipText = act_forum;
                                 treeView2.Nodes.Add(tr1);
 
@@ -460,13 +460,13 @@ namespace CoursePlayer
                                         subTr1.ImageIndex = getIconIndexByFileType(scourseType);
                                         subTr1.SelectedImageIndex = getIconIndexByFileType(scourseType);
                                     }
-                                    if ((subTr1.ImageIndex != 10) && (subTr1.ImageIndex != 11)) //過濾掉網站課件，以及圖片專屬課件
+                                    if ((subTr1.ImageIndex != CommonConst.ICON_TXT) && (subTr1.ImageIndex != CommonConst.ICON_URL)) //過濾掉網站課件，以及圖片專屬課件
                                     {
                                         string cachedFile = scoursefile;
-                                        if (subTr1.ImageIndex == 5)//piclist
+                                        if (subTr1.ImageIndex == CommonConst.ICON_PICLIST)//piclist
                                         {
                                             cachedFile = treeData.PicListFiles.Split('|')[0];
-                                        } else if (subTr1.ImageIndex == 6) {
+                                        } else if (subTr1.ImageIndex == CommonConst.ICON_PIC) {
                                             string pattern = @"(http[s]?://[^\s\""]+)";
                                             Match m = System.Text.RegularExpressions.Regex.Match(scoursefile, pattern);
                                             if (m.Success) {
@@ -486,15 +486,15 @@ namespace CoursePlayer
                             }
                         } else {
                             TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
-                            tr0.ImageIndex = 14;
-                            tr0.SelectedImageIndex = 14;
+                            tr0.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                            tr0.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                             treeView2.Nodes.Add(tr0);
                         }
                     }
                 } else {
                     TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
-                    tr0.ImageIndex = 14;
-                    tr0.SelectedImageIndex = 14;
+                    tr0.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                    tr0.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                     treeView2.Nodes.Add(tr0);
                 }
             } catch (Exception) {

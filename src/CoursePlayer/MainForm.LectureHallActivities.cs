@@ -77,8 +77,8 @@ namespace CoursePlayer
 								string month = year + string.Format("-{0:D2}", i);
 								TreeNode monthNode = new TreeNode(month);
 								monthNode.Tag = "category";
-								monthNode.ImageIndex = 1;
-								monthNode.SelectedImageIndex = 1;
+								monthNode.ImageIndex = CommonConst.ICON_COMPUTER;
+								monthNode.SelectedImageIndex = CommonConst.ICON_COMPUTER;
 								monthNode.ToolTipText = month;
 								treeView2.Nodes.Add(monthNode);
 
@@ -95,8 +95,8 @@ namespace CoursePlayer
 									// 创建活动节点
 									TreeNode child = new TreeNode(ActivityName);
 									child.Tag = "category";
-									child.ImageIndex = 2;
-									child.SelectedImageIndex = 2;
+									child.ImageIndex = CommonConst.ICON_FOLDER;
+									child.SelectedImageIndex = CommonConst.ICON_FOLDER;
 									child.ToolTipText = ActivityName;
 									monthNode.Nodes.Add(child);
 
@@ -159,16 +159,16 @@ namespace CoursePlayer
 										}
 
 										//不是文件证书或web，判断是否已下载
-										if (tn2.ImageIndex != 10 && tn2.ImageIndex != 11)
+										if (tn2.ImageIndex != CommonConst.ICON_TXT && tn2.ImageIndex != CommonConst.ICON_URL)
 										{
 											string pathV = path;
-											if (tn2.ImageIndex == 5)
+											if (tn2.ImageIndex == CommonConst.ICON_PICLIST)
 											{
 												pathV = coursewareNodeData.PicListFiles.Split('|')[0];
 
 											}
 											else
-											if (tn2.ImageIndex == 6)
+											if (tn2.ImageIndex == CommonConst.ICON_PIC)
 											{
 												string pattern = @"(http[s]?://[^\s\""]+)";
 												Match match = Regex.Match(path, pattern);
@@ -200,8 +200,8 @@ namespace CoursePlayer
 										NodeData nodeData = new NodeData { CourseId = courseId, CalendarId = calendarId, CourseName = courseName + "-" + ActivityName };
 										tn1.Tag = nodeData;
 
-										tn1.ImageIndex = 13;
-										tn1.SelectedImageIndex = 13;
+										tn1.ImageIndex = CommonConst.ICON_ADTQRCODE;
+										tn1.SelectedImageIndex = CommonConst.ICON_ADTQRCODE;
 										child.Nodes.Add(tn1);
 									}
 
@@ -215,8 +215,8 @@ namespace CoursePlayer
 						if (NoActivity)
 						{
 							TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
-							NodeNoActivity.ImageIndex = 14;
-							NodeNoActivity.SelectedImageIndex = 14;
+							NodeNoActivity.ImageIndex = CommonConst.ICON_EXCLAMATION;
+							NodeNoActivity.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
 							treeView2.Nodes.Add(NodeNoActivity);
 						}
 					}
@@ -242,8 +242,8 @@ namespace CoursePlayer
 
 								// 创建活动节点
 								TreeNode child = new TreeNode(ActivityName);
-								child.ImageIndex = 2;
-								child.SelectedImageIndex = 2;
+								child.ImageIndex = CommonConst.ICON_FOLDER;
+								child.SelectedImageIndex = CommonConst.ICON_FOLDER;
 								child.ToolTipText = ActivityName;
 								treeView2.Nodes.Add(child);
 
@@ -287,16 +287,16 @@ namespace CoursePlayer
 									}
 
 									//不是文件证书或web，判断是否已下载
-									if (tn2.ImageIndex != 10 && tn2.ImageIndex != 11)
+									if (tn2.ImageIndex != CommonConst.ICON_TXT && tn2.ImageIndex != CommonConst.ICON_URL)
 									{
 										string pathV = path;
-										if (tn2.ImageIndex == 5)
+										if (tn2.ImageIndex == CommonConst.ICON_PICLIST)
 										{
 											pathV = coursewareNodeData.PicListFiles.Split('|')[0];
 
 										}
 										else
-										if (tn2.ImageIndex == 6)
+										if (tn2.ImageIndex == CommonConst.ICON_PIC)
 										{
 											//path中截取URL
 											string pattern = @"(http[s]?://[^\s\""]+)";
@@ -329,8 +329,8 @@ namespace CoursePlayer
 									NodeData nodeData = new NodeData { CourseId = courseId, CalendarId = calendarId, CourseName = courseName + "-" + ActivityName };
 									tn1.Tag = nodeData;
 
-									tn1.ImageIndex = 13;
-									tn1.SelectedImageIndex = 13;
+									tn1.ImageIndex = CommonConst.ICON_ADTQRCODE;
+									tn1.SelectedImageIndex = CommonConst.ICON_ADTQRCODE;
 									child.Nodes.Add(tn1);
 								}
 
@@ -340,8 +340,8 @@ namespace CoursePlayer
 						else
 						{
 							TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
-							NodeNoActivity.ImageIndex = 14;
-							NodeNoActivity.SelectedImageIndex = 14;
+							NodeNoActivity.ImageIndex = CommonConst.ICON_EXCLAMATION;
+							NodeNoActivity.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
 							treeView2.Nodes.Add(NodeNoActivity);
 						}
 
@@ -354,8 +354,8 @@ namespace CoursePlayer
 				else
 				{
 					TreeNode NodeNoActivity = new TreeNode(GlobalResource.GetString("没有活动"));
-					NodeNoActivity.ImageIndex = 14;
-					NodeNoActivity.SelectedImageIndex = 14;
+					NodeNoActivity.ImageIndex = CommonConst.ICON_EXCLAMATION;
+					NodeNoActivity.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
 					treeView2.Nodes.Add(NodeNoActivity);
 				}
 			}

@@ -54,7 +54,7 @@ namespace CoursePlayer
 
                 treeView2.SelectedNode = selNode;
                 CoursewareNodeData nodeData = selNode.Tag as CoursewareNodeData;
-                if (selNode.ImageIndex == 3)
+                if (selNode.ImageIndex == CommonConst.ICON_VIDEO)
                 {
                     InitializeDesktop(true, false, false, false, false, false);
                     string md5 = ToolFunctions.CalculateMD5(nodeData.File);
@@ -100,7 +100,7 @@ namespace CoursePlayer
                     }
 
                 }
-                else if (selNode.ImageIndex == 4)
+                else if (selNode.ImageIndex == CommonConst.ICON_PDF)
                 {
                     InitializeDesktop(false, true, false, false, false, false);
                     bool willDisplayLeftButton = true;
@@ -146,7 +146,7 @@ namespace CoursePlayer
                         return;
                     }
                 }
-                else if (selNode.ImageIndex == 5)
+                else if (selNode.ImageIndex == CommonConst.ICON_PICLIST)
                 {
                     try
                     {
@@ -231,7 +231,7 @@ namespace CoursePlayer
                     }
 
                 }
-                else if (selNode.ImageIndex == 6)
+                else if (selNode.ImageIndex == CommonConst.ICON_PIC)
                 {
                     InitializeDesktop(false, false, false, true, false, false);
                     string pattern = "(http[s]?://[^\\s\\\"]+)";
@@ -280,7 +280,7 @@ namespace CoursePlayer
                         return;
                     }
                 }
-                else if (selNode.ImageIndex == 7)
+                else if (selNode.ImageIndex == CommonConst.ICON_WORD)
                 {
                     InitializeDesktop(false, false, false, false, false, true);
                     string decPath = nodeData.File;
@@ -325,7 +325,7 @@ namespace CoursePlayer
                         webBrowser1.Navigate(destPath);
                     }
                 }
-                else if (selNode.ImageIndex == 8)
+                else if (selNode.ImageIndex == CommonConst.ICON_PPT)
                 {
                     InitializeDesktop(false, false, false, false, false, true);
                     string decPath = nodeData.File;
@@ -370,7 +370,7 @@ namespace CoursePlayer
                         webBrowser1.Navigate(destPath);
                     }
                 }
-                else if (selNode.ImageIndex == 9)
+                else if (selNode.ImageIndex == CommonConst.ICON_EXCEL)
                 {
                     InitializeDesktop(false, false, false, false, false, true);
                     string decPath = nodeData.File;
@@ -415,7 +415,7 @@ namespace CoursePlayer
                         webBrowser1.Navigate(destPath);
                     }
                 }
-                else if (selNode.ImageIndex == 10)
+                else if (selNode.ImageIndex == CommonConst.ICON_TXT)
                 {
                     InitializeDesktop(false, false, false, false, true, false);
                     
@@ -432,7 +432,7 @@ namespace CoursePlayer
                         textBox1.Text = GlobalResource.GetString("文件读取错误");
                     }
                 }
-                else if (selNode.ImageIndex == 11)
+                else if (selNode.ImageIndex == CommonConst.ICON_URL)
                 {
                     ShowPageInSystemWebBrowser(nodeData.File);
                 }
@@ -449,15 +449,15 @@ namespace CoursePlayer
                 if (selNode == null) return;
                 if (selNode.Parent == null) return;
                 if (selNode.Tag.ToString() == "category") return;
-                if (selNode.SelectedImageIndex == 13) return; //无课件文件，右键无菜单提示
-                if (selNode.SelectedImageIndex == 10) return; //无课件文件，右键无菜单提示
+                if (selNode.SelectedImageIndex == CommonConst.ICON_ADTQRCODE) return; //无课件文件，右键无菜单提示
+                if (selNode.SelectedImageIndex == CommonConst.ICON_TXT) return; //无课件文件，右键无菜单提示
 
                 treeView2.SelectedNode = selNode;
                 CoursewareNodeData nodeData = selNode.Tag as CoursewareNodeData;
                 ContextMenu contextMenu1 = new ContextMenu();
                 MenuItem miDownloadFile = new MenuItem();
                 bool fileExist = false;
-                if (selNode.SelectedImageIndex == 5)
+                if (selNode.SelectedImageIndex == CommonConst.ICON_PICLIST)
                 {
                     string picListFiles = nodeData.PicListFiles.ToString();
                     string[] items = picListFiles.Split('|');
@@ -474,7 +474,7 @@ namespace CoursePlayer
                         }
                     }
                 }
-                else if (selNode.SelectedImageIndex == 6)
+                else if (selNode.SelectedImageIndex == CommonConst.ICON_PIC)
                 {
                     string pattern = "(http[s]?://[^\\s\\\"]+)";
                     Match match = Regex.Match(nodeData.File, pattern);
@@ -537,7 +537,7 @@ namespace CoursePlayer
             if (nodeData.Type != "piclist")
             {
                 string base64File = nodeData.File;
-                if (selNode.SelectedImageIndex == 6)
+                if (selNode.SelectedImageIndex == CommonConst.ICON_PIC)
                 {
                     string pattern = "(http[s]?://[^\\s\\\"]+)";
                     Match match = Regex.Match(nodeData.File, pattern);
@@ -553,7 +553,7 @@ namespace CoursePlayer
                 {
                     try
                     {
-                        if(selNode.SelectedImageIndex == 6)
+                        if(selNode.SelectedImageIndex == CommonConst.ICON_PIC)
                         {
                             if (pictureBox1.Image != null)
                             {
@@ -561,7 +561,7 @@ namespace CoursePlayer
                                 pictureBox1.Image = null;
                             }
                         }
-                        if (selNode.SelectedImageIndex == 4)
+                        if (selNode.SelectedImageIndex == CommonConst.ICON_PDF)
                         {
                             if (pdfViewer1.Document != null)
                             {
@@ -655,7 +655,7 @@ namespace CoursePlayer
             try
             {
                 RegistryKey regKey;
-                regKey = Registry.CurrentUser.OpenSubKey("Software\\Jallatra\\CloudDisk") as RegistryKey;
+                regKey = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY_CLOUDDISK);
                 if (regKey != null)
                 {
                     string installDirectory = (string)regKey.GetValue("InstallDirectory");
@@ -663,7 +663,7 @@ namespace CoursePlayer
                     if (installDirectory != null &&
                         !installDirectory.Equals(""))
                     {
-                        executeFilePath = Path.Combine(installDirectory, "蜂堡云盘.exe");
+                        executeFilePath = Path.Combine(installDirectory, CommonConst.APP_NAME_CLOUDDISK);
                         if (System.IO.File.Exists(executeFilePath) == true)
                         {
                             isCDInstall = true;

@@ -76,8 +76,8 @@ namespace CoursePlayer
                                 string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
                                 TreeNode parentNode = new TreeNode(parentNodeText);
                                 parentNode.Tag = "category";
-                                parentNode.ImageIndex = 1;
-                                parentNode.SelectedImageIndex = 1;
+                                parentNode.ImageIndex = CommonConst.ICON_COMPUTER;
+                                parentNode.SelectedImageIndex = CommonConst.ICON_COMPUTER;
 
                                 parentNode.ToolTipText = parentNodeText;
                                 treeView2_P3.Nodes.Add(parentNode);
@@ -90,8 +90,8 @@ namespace CoursePlayer
 
                                     TreeNode childNode = new TreeNode(CalendarName);
                                     childNode.Tag = "category";
-                                    childNode.ImageIndex = 2;
-                                    childNode.SelectedImageIndex = 2;
+                                    childNode.ImageIndex = CommonConst.ICON_FOLDER;
+                                    childNode.SelectedImageIndex = CommonConst.ICON_FOLDER;
                                     childNode.ToolTipText = CalendarName;
                                     parentNode.Nodes.Add(childNode);
 
@@ -133,14 +133,14 @@ namespace CoursePlayer
                                             childNode2.SelectedImageIndex = getIconIndexByFileType(type);
                                         }
 
-                                        if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                        if (childNode2.ImageIndex != CommonConst.ICON_TXT && childNode2.ImageIndex != CommonConst.ICON_URL)
                                         {
                                             string file = path;
-                                            if (childNode2.ImageIndex == 5)
+                                            if (childNode2.ImageIndex == CommonConst.ICON_PICLIST)
                                             {
                                                 file = courseData.PicListFiles.Split('|')[0];
                                             }
-                                            else if (childNode2.ImageIndex == 6)
+                                            else if (childNode2.ImageIndex == CommonConst.ICON_PIC)
                                             {
                                                 // 匹配https或http链接的正则表达式
                                                 string pattern = @"(http[s]?://[^\s\""]+)";
@@ -171,8 +171,8 @@ namespace CoursePlayer
                         if (flag)
                         {
                             TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
-                            childNode.ImageIndex = 14;
-                            childNode.SelectedImageIndex = 14;
+                            childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                            childNode.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                             treeView2_P3.Nodes.Add(childNode);
                         }
 
@@ -202,8 +202,8 @@ namespace CoursePlayer
 
                                 // 创建一级子节点
                                 TreeNode childNode = new TreeNode(CalendarName);
-                                childNode.ImageIndex = 2;
-                                childNode.SelectedImageIndex = 2;
+                                childNode.ImageIndex = CommonConst.ICON_FOLDER;
+                                childNode.SelectedImageIndex = CommonConst.ICON_FOLDER;
 
                                 childNode.ToolTipText = CalendarName;
                                 treeView2_P3.Nodes.Add(childNode);
@@ -271,14 +271,14 @@ namespace CoursePlayer
                                         childNode2.SelectedImageIndex = getIconIndexByFileType(type);
                                     }
 
-                                    if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                    if (childNode2.ImageIndex != CommonConst.ICON_TXT && childNode2.ImageIndex != CommonConst.ICON_URL)
                                     {
                                         string file = path;
-                                        if (childNode2.ImageIndex == 5)
+                                        if (childNode2.ImageIndex == CommonConst.ICON_PICLIST)
                                         {
                                             file = courseData.PicListFiles.Split('|')[0];
                                         }
-                                        else if (childNode2.ImageIndex == 6)
+                                        else if (childNode2.ImageIndex == CommonConst.ICON_PIC)
                                         {
                                             // 匹配https或http链接的正则表达式
                                             string pattern = @"(http[s]?://[^\s\""]+)";
@@ -307,8 +307,8 @@ namespace CoursePlayer
                         else
                         {
                             TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
-                            childNode.ImageIndex = 14;
-                            childNode.SelectedImageIndex = 14;
+                            childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                            childNode.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                             treeView2_P3.Nodes.Add(childNode);
                         }
 
@@ -318,8 +318,8 @@ namespace CoursePlayer
                 else
                 {
                     TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
-                    childNode.ImageIndex = 14;
-                    childNode.SelectedImageIndex = 14;
+                    childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                    childNode.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                     treeView2_P3.Nodes.Add(childNode);
                 }
 
@@ -391,8 +391,8 @@ namespace CoursePlayer
                                 string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
                                 TreeNode parentNode = new TreeNode(parentNodeText);
                                 parentNode.Tag = "category";
-                                parentNode.ImageIndex = 1;
-                                parentNode.SelectedImageIndex = 1;
+                                parentNode.ImageIndex = CommonConst.ICON_COMPUTER;
+                                parentNode.SelectedImageIndex = CommonConst.ICON_COMPUTER;
 
                                 parentNode.ToolTipText = parentNodeText;
                                 treeView2_P3.Nodes.Add(parentNode);
@@ -406,8 +406,8 @@ namespace CoursePlayer
 
                                     TreeNode childNode = new TreeNode(CalendarName);
                                     childNode.Tag = "category";
-                                    childNode.ImageIndex = 2;
-                                    childNode.SelectedImageIndex = 2;
+                                    childNode.ImageIndex = CommonConst.ICON_FOLDER;
+                                    childNode.SelectedImageIndex = CommonConst.ICON_FOLDER;
 
                                     childNode.ToolTipText = CalendarName;
                                     parentNode.Nodes.Add(childNode);
@@ -480,14 +480,14 @@ namespace CoursePlayer
                                         }
 
 
-                                        if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                        if (childNode2.ImageIndex != CommonConst.ICON_TXT && childNode2.ImageIndex != CommonConst.ICON_URL)
                                         {
                                             string file = path;
-                                            if (childNode2.ImageIndex == 5)
+                                            if (childNode2.ImageIndex == CommonConst.ICON_PICLIST)
                                             {
                                                 file = courseData.PicListFiles.Split('|')[0];
                                             }
-                                            else if (childNode2.ImageIndex == 6)
+                                            else if (childNode2.ImageIndex == CommonConst.ICON_PIC)
                                             {
                                                 // 匹配https或http链接的正则表达式
                                                 string pattern = @"(http[s]?://[^\s\""]+)";
@@ -519,8 +519,8 @@ namespace CoursePlayer
                                             CalendarId = CalendarID,
                                             CourseName = selectedCourse + "-" + CalendarName
                                         };
-                                        childNode1.ImageIndex = 13;
-                                        childNode1.SelectedImageIndex = 13;
+                                        childNode1.ImageIndex = CommonConst.ICON_ADTQRCODE;
+                                        childNode1.SelectedImageIndex = CommonConst.ICON_ADTQRCODE;
                                         childNode.Nodes.Add(childNode1);
 
                                     }
@@ -530,8 +530,8 @@ namespace CoursePlayer
                         if (flag)
                         {
                             TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
-                            childNode.ImageIndex = 14;
-                            childNode.SelectedImageIndex = 14;
+                            childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                            childNode.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                             treeView2_P3.Nodes.Add(childNode);
                         }
                     }
@@ -561,8 +561,8 @@ namespace CoursePlayer
 
                                 // 创建一级子节点
                                 TreeNode childNode = new TreeNode(CalendarName);
-                                childNode.ImageIndex = 2;
-                                childNode.SelectedImageIndex = 2;
+                                childNode.ImageIndex = CommonConst.ICON_FOLDER;
+                                childNode.SelectedImageIndex = CommonConst.ICON_FOLDER;
 
                                 childNode.ToolTipText = CalendarName;
                                 treeView2_P3.Nodes.Add(childNode);
@@ -607,14 +607,14 @@ namespace CoursePlayer
                                     }
 
 
-                                    if (childNode2.ImageIndex != 10 && childNode2.ImageIndex != 11)
+                                    if (childNode2.ImageIndex != CommonConst.ICON_TXT && childNode2.ImageIndex != CommonConst.ICON_URL)
                                     {
                                         string file = path;
-                                        if (childNode2.ImageIndex == 5)
+                                        if (childNode2.ImageIndex == CommonConst.ICON_PICLIST)
                                         {
                                             file = courseData.PicListFiles.Split('|')[0];
                                         }
-                                        else if (childNode2.ImageIndex == 6)
+                                        else if (childNode2.ImageIndex == CommonConst.ICON_PIC)
                                         {
                                             // 匹配https或http链接的正则表达式
                                             string pattern = @"(http[s]?://[^\s\""]+)";
@@ -647,8 +647,8 @@ namespace CoursePlayer
                                         CalendarId = CalendarID,
                                         CourseName = selectedCourse + "-" + CalendarName
                                     };
-                                    childNode1.ImageIndex = 13;
-                                    childNode1.SelectedImageIndex = 13;
+                                    childNode1.ImageIndex = CommonConst.ICON_ADTQRCODE;
+                                    childNode1.SelectedImageIndex = CommonConst.ICON_ADTQRCODE;
                                     childNode.Nodes.Add(childNode1);
                                 }
                             }
@@ -657,8 +657,8 @@ namespace CoursePlayer
                         else
                         {
                             TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
-                            childNode.ImageIndex = 14;
-                            childNode.SelectedImageIndex = 14;
+                            childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                            childNode.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                             treeView2_P3.Nodes.Add(childNode);
                         }
                     }
@@ -667,8 +667,8 @@ namespace CoursePlayer
                 else
                 {
                     TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
-                    childNode.ImageIndex = 14;
-                    childNode.SelectedImageIndex = 14;
+                    childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
+                    childNode.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
                     treeView2_P3.Nodes.Add(childNode);
                 }
             }

@@ -92,10 +92,10 @@ namespace CoursePlayer
                     treeView2_P3.SelectedNode = node;
                     // The as-cast gives null when Tag is not a CoursewareNodeData. The branches
                     // below read nodeData without checking it, so every node with an ImageIndex
-                    // from 3 to 11 must carry a CoursewareNodeData.
+                    // from ICON_VIDEO to ICON_URL must carry a CoursewareNodeData.
                     CoursewareNodeData nodeData = node.Tag as CoursewareNodeData;
                     // 如果是视频文件
-                    if (node.ImageIndex == 3)
+                    if (node.ImageIndex == CommonConst.ICON_VIDEO)
                     {
                         // 初始化桌面，为了能在右侧播放器中播放视频文件
                         InitializeDesktop(true, false, false, false, false, false);
@@ -167,7 +167,7 @@ namespace CoursePlayer
                         }
                     }
                     // 如果是PDF文件
-                    else if (node.ImageIndex == 4)
+                    else if (node.ImageIndex == CommonConst.ICON_PDF)
                     {
                         // 初始化桌面，为了能在右侧PDF预览器中预览PDF文件
                         InitializeDesktop(false, true, false, false, false, false);
@@ -231,7 +231,7 @@ namespace CoursePlayer
                         }
                     }
                     // 如果是PictureList图片文件列表
-                    else if (node.ImageIndex == 5)
+                    else if (node.ImageIndex == CommonConst.ICON_PICLIST)
                     {
                         // The try covers the whole picture list. An exception from any image, for
                         // example a missing or unreadable file, ends the loop with a message and
@@ -349,7 +349,7 @@ namespace CoursePlayer
                         }
                     }
                     // 如果是Picture图片文件
-                    else if (node.ImageIndex == 6)
+                    else if (node.ImageIndex == CommonConst.ICON_PIC)
                     {
                         // 初始化桌面，为了能在右侧PictureBox预览图片
                         InitializeDesktop(false, false, false, true, false, false);
@@ -416,7 +416,7 @@ namespace CoursePlayer
                         }
                     }
                     // 如果是HTML类型的文件
-                    else if (node.ImageIndex == 7)
+                    else if (node.ImageIndex == CommonConst.ICON_WORD)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
                         InitializeDesktop(false, false, false, false, false, true);
@@ -486,7 +486,7 @@ namespace CoursePlayer
                         }
                     }
                     //如果是PPT文件
-                    else if (node.ImageIndex == 8)
+                    else if (node.ImageIndex == CommonConst.ICON_PPT)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
                         InitializeDesktop(false, false, false, false, false, true);
@@ -550,7 +550,7 @@ namespace CoursePlayer
                         }
                     }
                     //如果是DOC文件
-                    else if (node.ImageIndex == 9)
+                    else if (node.ImageIndex == CommonConst.ICON_EXCEL)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
                         InitializeDesktop(false, false, false, false, false, true);
@@ -614,7 +614,7 @@ namespace CoursePlayer
                         }
                     }
                     //如果是链接(通常是指intro类型的文件)
-                    else if (node.ImageIndex == 10)
+                    else if (node.ImageIndex == CommonConst.ICON_TXT)
                     {
                         // 初始化桌面，为了能使用右侧的webBrowser1预览HTML文件
                         InitializeDesktop(false, false, false, false, true, false);
@@ -639,7 +639,7 @@ namespace CoursePlayer
                         }
                     }
                     //如果是超链接，就在系统浏览器中打开
-                    else if (node.ImageIndex == 11)
+                    else if (node.ImageIndex == CommonConst.ICON_URL)
                     {
                         // Hyperlink nodes are neither cached nor decrypted; the URL is handed to
                         // the system browser.
@@ -661,7 +661,7 @@ namespace CoursePlayer
                 TreeNode node;
                 node = treeView2_P3.GetNodeAt(e.X, e.Y);
                 // The menu is cleared first, so a right click on empty space, a root, a category,
-                // or a node with SelectedImageIndex 13 or 10 shows no menu at all.
+                // or a node with SelectedImageIndex ICON_ADTQRCODE or ICON_TXT shows no menu at all.
                 treeView2_P3.ContextMenu = null; //默认不需要右键菜单
                 if (node == null)
                 {
@@ -676,13 +676,13 @@ namespace CoursePlayer
                     // 這是一個 category 節/目錄點選後的動作
                     return;
                 }
-                if (node.SelectedImageIndex == 13)
+                if (node.SelectedImageIndex == CommonConst.ICON_ADTQRCODE)
                 {
                     return;
                 }
-                // 10 is the same number the left-click branch uses for intro links, which have
+                // ICON_TXT is the icon the left-click branch uses for intro links, which have
                 // nothing to download.
-                if (node.SelectedImageIndex == 10)
+                if (node.SelectedImageIndex == CommonConst.ICON_TXT)
                 {
                     return;
                 }
@@ -702,7 +702,7 @@ namespace CoursePlayer
 
                 // For a picture list, the menu says re-download as soon as any one image has a
                 // '.tmp' or '_encrypt.tmp' file; the loop stops at the first hit.
-                if (node.SelectedImageIndex == 5)
+                if (node.SelectedImageIndex == CommonConst.ICON_PICLIST)
                 {
                     string[] picList = nodeData.PicListFiles.ToString().Split('|');
                     Item[] items = new Item[picList.Length];
@@ -720,7 +720,7 @@ namespace CoursePlayer
                         }
                     }
                 }
-                else if (node.SelectedImageIndex == 6)
+                else if (node.SelectedImageIndex == CommonConst.ICON_PIC)
                 {
                     string pattern = @"(http[s]?://[^\s\""]+)"; // 更新后的正则表达式
                     Match match = Regex.Match(nodeData.File, pattern);
@@ -807,7 +807,7 @@ namespace CoursePlayer
                 string downloadUrl = nodeData.File;
                 // Picture nodes apply the same URL extraction as the viewer, so the '.tmp' written
                 // here has the name the left-click handler looks up.
-                if (node.SelectedImageIndex == 6)
+                if (node.SelectedImageIndex == CommonConst.ICON_PIC)
                 {
                     string pattern = @"(http[s]?://[^\s\""]+)"; // 更新后的正则表达式
                     Match match = Regex.Match(nodeData.File, pattern);
@@ -829,12 +829,12 @@ namespace CoursePlayer
                     {
                         // Viewers release what they have loaded before the delete. If the delete
                         // still fails, the error is shown but the download below runs anyway.
-                        if (node.SelectedImageIndex == 6 && pictureBox1.Image != null)
+                        if (node.SelectedImageIndex == CommonConst.ICON_PIC && pictureBox1.Image != null)
                         {
                             pictureBox1.Image.Dispose();
                             pictureBox1.Image = null;
                         }
-                        if (node.SelectedImageIndex == 4 && pdfViewer1.Document != null)
+                        if (node.SelectedImageIndex == CommonConst.ICON_PDF && pdfViewer1.Document != null)
                         {
                             // 先尝试释放pdfiumViewer控件占用的文件
                             pdfViewer1.Document.Dispose();

@@ -220,14 +220,14 @@ namespace CoursePlayer
                 MessageBox.Show(ex.Message);
             }
 
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Jallatra\\CoursePlayer");
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY);
             if (key == null)
             {
-                key = Registry.CurrentUser.CreateSubKey("Software\\Jallatra\\CoursePlayer");
+                key = Registry.CurrentUser.CreateSubKey(CommonConst.REGISTRY_KEY);
                 key.Close();
             }
 
-            key = Registry.CurrentUser.OpenSubKey("Software\\Jallatra\\CoursePlayer");
+            key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY);
             if (key != null)
             {
                 string curriculumName = (string)key.GetValue("CurriculumName");
@@ -241,7 +241,7 @@ namespace CoursePlayer
                 }
             }
 
-            key = Registry.CurrentUser.OpenSubKey("Software\\Jallatra\\CoursePlayer", true);
+            key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY, true);
             if (key != null)
             {
                 // 获取本执行文件所在目录
@@ -593,7 +593,7 @@ namespace CoursePlayer
             }
             else
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Jallatra\\CoursePlayer");
+                RegistryKey key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY);
                 if (key != null)
                 {
                     string urlOpenMethod = (string)key.GetValue("UrlOpenMethod");
