@@ -26,13 +26,13 @@ namespace CoursePlayer
                 client.Headers.Add("Cache-Control", "no-cache");
                 client.Headers.Add("Pragma", "no-cache");
                 client.DownloadFile(new Uri(strURL), m_strPath);
-                string encryptedContent = File.ReadAllText(m_strPath);
-                string decryptedContent = EncryptStringHelper.Encrypt(encryptedContent, "<encryption-password>");
-                File.WriteAllText(m_strPath, decryptedContent);
+                string content = File.ReadAllText(m_strPath);
+                string encryptedContent = EncryptStringHelper.Encrypt(content, "<encryption-password>");
+                File.WriteAllText(m_strPath, encryptedContent);
 
                 
 
-                var jsonObject = JObject.Parse(encryptedContent);
+                var jsonObject = JObject.Parse(content);
 
                 foreach (var record in jsonObject)
                 {

@@ -28,9 +28,9 @@ namespace CoursePlayer
                 // 删除0字节的空文件（避免因异常文件而造成显示错误）
                 ToolFunctions.DeleteEmptyFiles(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses");
             }
-            catch (Exception dee)
+            catch (Exception ex)
             {
-                MessageBox.Show(dee.Message);
+                MessageBox.Show(ex.Message);
             }
             {
                 if (!CommonConst.IS_TRIAL)
@@ -84,10 +84,10 @@ namespace CoursePlayer
                     {
                         // 解密文件
                         string decrypted = EncryptStringHelper.Decrypt(File.ReadAllText(TargetFile), "YOUR_ENCRYPTION_PASSWORD");
-                        JObject jObjectTombstone = JObject.Parse(decrypted);
+                        JObject jObjectCourses = JObject.Parse(decrypted);
 
                         // 根据顺序进行加载
-                        foreach (JProperty j in jObjectTombstone.Properties())
+                        foreach (JProperty j in jObjectCourses.Properties())
                         {
                             String courseName = j.Name;
                             CourseNumList.Add(courseName);
@@ -104,9 +104,9 @@ namespace CoursePlayer
                     string decrypted = EncryptStringHelper.Decrypt(
                         File.ReadAllText(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses/" + (!CommonConst.IS_TRIAL ? "courses.json" : "courses_trial.json")), 
                         "YOUR_ENCRYPTION_PASSWORD");
-                    JObject jObjectTombstone = JObject.Parse(decrypted);
+                    JObject jObjectCourses = JObject.Parse(decrypted);
                     treeView1.Nodes.Clear();
-                    foreach (KeyValuePair<String, JToken> pair in jObjectTombstone)
+                    foreach (KeyValuePair<String, JToken> pair in jObjectCourses)
                     {
                         // 课程顺序
                         String courseNum = pair.Key;

@@ -12,7 +12,7 @@ namespace CoursePlayer
             this.components = new System.ComponentModel.Container();
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.文件ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem();
+            this.课程管理中心ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.menuSeparator_File_1 = new System.Windows.Forms.ToolStripSeparator();
             this.退出ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.未来思维ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -23,7 +23,7 @@ namespace CoursePlayer
             this.我的讲堂ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.启动蜜小蜂讲堂ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.启动蜂堡云盘ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
+            this.menuSeparator_Beeclass_1 = new System.Windows.Forms.ToolStripSeparator();
             this.下载蜂堡云盘ToolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
             this.工具ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.因材施教管理ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -105,14 +105,14 @@ namespace CoursePlayer
             // 文件ToolStripMenuItem
             // 
             this.文件ToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem2,
+            this.课程管理中心ToolStripMenuItem,
             this.menuSeparator_File_1,
             this.退出ToolStripMenuItem});
             this.文件ToolStripMenuItem.Text = GlobalResource.GetString("文件");
-            this.toolStripMenuItem2.Text = GlobalResource.GetString("课程管理中心");
-            this.toolStripMenuItem2.Click += new System.EventHandler(this.toolStripMenuItem2_Click);
+            this.课程管理中心ToolStripMenuItem.Text = GlobalResource.GetString("课程管理中心");
+            this.课程管理中心ToolStripMenuItem.Click += new System.EventHandler(this.课程管理中心ToolStripMenuItem_Click);
             this.退出ToolStripMenuItem.Text = GlobalResource.GetString("退出");
-            this.退出ToolStripMenuItem.Click += new System.EventHandler(this.ToolStripMenuItem_Click);
+            this.退出ToolStripMenuItem.Click += new System.EventHandler(this.退出ToolStripMenuItem_Click);
             // 
             // 未来思维ToolStripMenuItem
             // 
@@ -134,7 +134,7 @@ namespace CoursePlayer
             this.我的讲堂ToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.启动蜜小蜂讲堂ToolStripMenuItem,
             this.启动蜂堡云盘ToolStripMenuItem,
-            this.toolStripSeparator1,
+            this.menuSeparator_Beeclass_1,
             this.下载蜂堡云盘ToolStripMenuItem1});
             this.我的讲堂ToolStripMenuItem.Text = GlobalResource.GetString("我的讲堂");
             this.我的讲堂ToolStripMenuItem.Visible = false;

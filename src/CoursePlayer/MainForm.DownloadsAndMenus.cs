@@ -79,7 +79,7 @@ namespace CoursePlayer
             }
 
             List<string> downloadUrls = new List<string>();//待下载的文件URL
-            List<TreeNode> tnMessages = new List<TreeNode>();
+            List<TreeNode> downloadNodes = new List<TreeNode>();
 
 
 
@@ -96,7 +96,7 @@ namespace CoursePlayer
                             var fileRemoteUrl = "http://course-storage.example/Courses/" +
                                             Convert.ToString(cwnd.File);
                             downloadUrls.Add(fileRemoteUrl);
-                            tnMessages.Add(tn_file);
+                            downloadNodes.Add(tn_file);
                             var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
                                                       "/Courses/" + Convert.ToString(cwnd.File);
                             var decryptLocal = GetTempFileFullPath(localPath);
@@ -121,7 +121,7 @@ namespace CoursePlayer
                                 var fileRemoteUrl = "http://course-storage.example/Courses/" +
                                                 Convert.ToString(cwnd.File);
                                 downloadUrls.Add(fileRemoteUrl + "/" + fl);
-                                tnMessages.Add(tn_file);
+                                downloadNodes.Add(tn_file);
                                 var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
                                                           "/Courses/" + Convert.ToString(cwnd.File) + "/" + fl;
                                 var decryptLocal = GetTempFileFullPath(localPath);
@@ -148,7 +148,7 @@ namespace CoursePlayer
                     if (cwnd.Type != "piclist")
                     {
                         downloadUrls.Add(fileRemoteUrl);
-                        tnMessages.Add(tn_cat);
+                        downloadNodes.Add(tn_cat);
                         var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
                                                        "/Courses/" + Convert.ToString(cwnd.File);
 
@@ -172,7 +172,7 @@ namespace CoursePlayer
                         foreach (var fl in tmpfiles)
                         {
                             downloadUrls.Add(fileRemoteUrl + "/" + fl);
-                            tnMessages.Add(tn_cat);
+                            downloadNodes.Add(tn_cat);
                             var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
                                                       "/Courses/" + Convert.ToString(cwnd.File) + "/" + fl;
                             var decryptLocal = GetTempFileFullPath(localPath);
@@ -192,7 +192,7 @@ namespace CoursePlayer
                 }
             }
 
-            foreach (TreeNode node in tnMessages)
+            foreach (TreeNode node in downloadNodes)
             {
                 if ((node.Tag as CoursewareNodeData).Type.ToLower() != "url")
                 {
@@ -213,7 +213,7 @@ namespace CoursePlayer
                 for (int i = 0; i < downloadUrls.Count; i++)
                 {
                     string url = downloadUrls[i];
-                    TreeNode this_tn1 = tnMessages[i];
+                    TreeNode this_tn1 = downloadNodes[i];
                     CoursewareNodeData cwnd = this_tn1.Tag as CoursewareNodeData; 
                     string localFilePath = "";
                     if (cwnd.Type != "piclist")
@@ -235,13 +235,13 @@ namespace CoursePlayer
                         {
                             continue;
                         }
-                        var dicPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
+                        var dirPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
                                      "/Courses/" + cwnd.File;
-                        if (!Directory.Exists(dicPath))
+                        if (!Directory.Exists(dirPath))
                         {
                             try
                             {
-                                Directory.CreateDirectory(dicPath);
+                                Directory.CreateDirectory(dirPath);
                             }
                             catch (Exception ex)
                             {
@@ -408,8 +408,8 @@ namespace CoursePlayer
                 webClient.Headers.Add("Pragma", "no-cache");
                 webClient.DownloadProgressChanged += DownloadProgressCallback;
                 webClient.DownloadFileCompleted += DownloadCompletedCallback;
-                string fileName1 = localDir + @"/" + Path.GetFileName(url);
-                if (!IsInsideCoursesFolder(fileName1))
+                string localFilePath = localDir + @"/" + Path.GetFileName(url);
+                if (!IsInsideCoursesFolder(localFilePath))
                 {
                     continue;
                 }
@@ -420,7 +420,7 @@ namespace CoursePlayer
                     Task.Run(() =>
                     {
                         object asyncToken = this_tn;
-                        webClient.DownloadFileAsync(new Uri(url), fileName1, asyncToken);
+                        webClient.DownloadFileAsync(new Uri(url), localFilePath, asyncToken);
                     });
 
                 }
@@ -558,7 +558,7 @@ namespace CoursePlayer
             return tmp + @"\" + md5Str + "_decrypt" + fileExt;
         }
 
-        private void toolStripMenuItem2_Click(object sender, EventArgs e)
+        private void 课程管理中心ToolStripMenuItem_Click(object sender, EventArgs e)
         {
             StartupCurriculumCenter(); //选择课程中心(显示取消按钮)
         }
@@ -595,7 +595,7 @@ namespace CoursePlayer
 
 
 
-        private void ToolStripMenuItem_Click(object sender, EventArgs e)
+        private void 退出ToolStripMenuItem_Click(object sender, EventArgs e)
         {
             try
             {
@@ -801,8 +801,8 @@ namespace CoursePlayer
                     //获取服务器上的版本号
                     string url = @"http://cc.course-platform.example/CosCenter.aspx?method=getCoursePlatformCurriculumVersion";
                     var respData = JsonConvert.DeserializeObject<ResponseData>(webClient.DownloadString(url));
-                    var firstDic = respData.Data[0];
-                    Version serverVersion = new Version(firstDic.VersionNum);
+                    var firstItem = respData.Data[0];
+                    Version serverVersion = new Version(firstItem.VersionNum);
 
                     if (serverVersion > presetVersion)
                     {
@@ -827,8 +827,8 @@ namespace CoursePlayer
                     Version curVersion = Assembly.GetExecutingAssembly().GetName().Version;
                     string url = @"http://cc.course-platform.example/CosCenter.aspx?method=getCoursePlatformVersion";
                     var respData = JsonConvert.DeserializeObject<ResponseData>(webClient.DownloadString(url));
-                    var firstDic = respData.Data[0];
-                    Version serverVersion = new Version(firstDic.VersionNum);
+                    var firstItem = respData.Data[0];
+                    Version serverVersion = new Version(firstItem.VersionNum);
                     HasNewVersion = serverVersion > curVersion;
                     if (HasNewVersion)
                     {
@@ -847,10 +847,10 @@ namespace CoursePlayer
 
                         }
 
-                        var rst1 = serverVersion.Major - curVersion.Major;                    
-                        var rst2 = serverVersion.Minor - curVersion.Minor;
-                        var rst3 = serverVersion.Build - curVersion.Build;
-                        if (rst1 > 0)
+                        var majorDiff = serverVersion.Major - curVersion.Major;                    
+                        var minorDiff = serverVersion.Minor - curVersion.Minor;
+                        var buildDiff = serverVersion.Build - curVersion.Build;
+                        if (majorDiff > 0)
                         {
                             if (MessageBox.Show(GlobalResource.GetString("发现新版本！请下载并安装，否则系统无法使用。现在立即开始下载吗？"), GlobalResource.GetString("更新提示"), MessageBoxButtons.YesNo) ==
                                 DialogResult.Yes)
@@ -862,9 +862,9 @@ namespace CoursePlayer
                                 Application.Exit();
                             }
                         }
-                        else if (rst1 == 0)
+                        else if (majorDiff == 0)
                         {
-                            if (rst2 > 0)
+                            if (minorDiff > 0)
                             {
                                 if (MessageBox.Show(GlobalResource.GetString("发现新版本！是否立即下载并安装？"), GlobalResource.GetString("更新提示"), MessageBoxButtons.YesNo) ==
                                     DialogResult.Yes)
@@ -872,9 +872,9 @@ namespace CoursePlayer
                                     DownloadAndInstallUpdate(req_url, false);
                                 }
                             }
-                            else if (rst2 == 0)
+                            else if (minorDiff == 0)
                             {
-                                if (rst3 > 0)
+                                if (buildDiff > 0)
                                 {
                                     if (bCheckVersion3rdBit && MessageBox.Show(GlobalResource.GetString("发现新版本！是否立即下载并安装？"), GlobalResource.GetString("更新提示"), MessageBoxButtons.YesNo) ==
                                            DialogResult.Yes)

@@ -324,7 +324,7 @@ namespace CoursePlayer
                     string dateFrom = "";
                     string dateTo = "";
                     string selYear = "";
-                    bool findCourseList = true;
+                    bool noCourseList = true;
                     if (this.comboBox3.Text != GlobalResource.GetString("日期不挂钩")) {
                         selYear = comboBox3.Text.ToString();
                         for (int i = 1; i <= 12; i++) {
@@ -332,28 +332,28 @@ namespace CoursePlayer
                             DateTime last = first.AddMonths(1).AddDays(-1);
                             dateFrom = first.ToString("yyyy-MM-dd");
                             dateTo = last.ToString("yyyy-MM-dd");
-                            JObject hc = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
+                            JObject calendarJson = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
                                           + String.Format("getCalendarByCourseID&courseID={0}&dateFrom={1}&dateTo={2}&courseMode=2&reviewStatus=1&type=&typeID={3}", varCourseID, dateFrom, dateTo, varCourseType)));
-                            if (hc["data"].Count() > 0) {
-                                findCourseList = false;
-                                string act = selYear + string.Format("-{0:D2}", i);
-                                TreeNode tr0 = new TreeNode(act);
+                            if (calendarJson["data"].Count() > 0) {
+                                noCourseList = false;
+                                string month = selYear + string.Format("-{0:D2}", i);
+                                TreeNode tr0 = new TreeNode(month);
                                 tr0.Tag = "category";
                                 tr0.ImageIndex = CommonConst.ICON_COMPUTER;
                                 tr0.SelectedImageIndex = CommonConst.ICON_COMPUTER;
-                                tr0.ToolTipText = act;
+                                tr0.ToolTipText = month;
                                 treeView2.Nodes.Add(tr0);
 
-                                for (int j = 0; j < hc["data"].Count(); j++) {
-                                    JObject joB = JObject.Parse(hc["data"][j].ToString());
-                                    string act_forum = joB["CalendarName"].ToString();
-                                    string weekID = joB["ID"].ToString();
+                                for (int j = 0; j < calendarJson["data"].Count(); j++) {
+                                    JObject singleCalendar = JObject.Parse(calendarJson["data"][j].ToString());
+                                    string calendarName = singleCalendar["CalendarName"].ToString();
+                                    string weekID = singleCalendar["ID"].ToString();
 
-                                    TreeNode tr1 = new TreeNode(act_forum);
+                                    TreeNode tr1 = new TreeNode(calendarName);
                                     tr1.Tag = "category";
                                     tr1.ImageIndex = CommonConst.ICON_FOLDER;
                                     tr1.SelectedImageIndex = CommonConst.ICON_FOLDER;
-                                    tr1.ToolTipText = act_forum;
+                                    tr1.ToolTipText = calendarName;
                                     tr0.Nodes.Add(tr1);
 
                                     TreeNode subTr1 = null;
@@ -403,7 +403,7 @@ namespace CoursePlayer
                                 }
                             }
                         }
-                        if (findCourseList) {
+                        if (noCourseList) {
                             TreeNode tr0 = new TreeNode(GlobalResource.GetString("没有课程"));
                             tr0.ImageIndex = CommonConst.ICON_EXCLAMATION;
                             tr0.SelectedImageIndex = CommonConst.ICON_EXCLAMATION;
@@ -412,18 +412,18 @@ namespace CoursePlayer
                     } else {
                         dateFrom = "";
                         dateTo = "";
-                        JObject hc = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
+                        JObject calendarJson = JObject.Parse(ToolFunctions.CreateGetHttpResponse("http://platform.example/COSCLASS/ClassRoom/CosClass.aspx?method="
                             + String.Format("getCalendarByCourseID&courseID={0}&dateFrom={1}&dateTo={2}&courseMode=2&reviewStatus=1&type=&typeID={3}&fromWF=1", varCourseID, dateFrom, dateTo, varCourseType)));
-                        if (hc["data"].Count() > 0) {
-                            for (int j = 0; j < hc["data"].Count(); j++) {
-                                JObject joB = JObject.Parse(hc["data"][j].ToString());
-                                string act_forum = joB["CalendarName"].ToString();
-                                string weekID = joB["ID"].ToString();
+                        if (calendarJson["data"].Count() > 0) {
+                            for (int j = 0; j < calendarJson["data"].Count(); j++) {
+                                JObject singleCalendar = JObject.Parse(calendarJson["data"][j].ToString());
+                                string calendarName = singleCalendar["CalendarName"].ToString();
+                                string weekID = singleCalendar["ID"].ToString();
 
-                                TreeNode tr1 = new TreeNode(act_forum);
+                                TreeNode tr1 = new TreeNode(calendarName);
                                 tr1.ImageIndex = CommonConst.ICON_FOLDER;
                                 tr1.SelectedImageIndex = CommonConst.ICON_FOLDER;
-                                tr1.ToolTipText = act_forum;
+                                tr1.ToolTipText = calendarName;
                                 treeView2.Nodes.Add(tr1);
 
                                 TreeNode subTr1 = null;

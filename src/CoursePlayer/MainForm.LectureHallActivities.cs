@@ -537,9 +537,9 @@ namespace CoursePlayer
 			// Create Dialog and display ID information.
 			string Get_CourseName = comboBox1.Text;
 			string Get_CourseNum = CourseNum;
-			var section = new NormeroInfo(Get_CourseName, Get_CourseNum, weChatUrl) { StartPosition = FormStartPosition.CenterScreen };
+			var normeroInfo = new NormeroInfo(Get_CourseName, Get_CourseNum, weChatUrl) { StartPosition = FormStartPosition.CenterScreen };
 
-			section.ShowDialog();
+			normeroInfo.ShowDialog();
 		}
 
 

@@ -73,12 +73,12 @@ namespace CoursePlayer
 
                     if (!File.Exists(encFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorCurrentFile(FilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                         File.Move(FilePath, encFilePath);
                         if (!File.Exists(decFilePath))
                         {
-                            FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                            FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         }
 
                         axWindowsMediaPlayer1.URL = decFilePath;
@@ -87,8 +87,8 @@ namespace CoursePlayer
                     }
                     else if (!File.Exists(decFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
 
                         axWindowsMediaPlayer1.URL = decFilePath;
                         return;
@@ -122,12 +122,12 @@ namespace CoursePlayer
 
                     if (!File.Exists(encFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorCurrentFile(FilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                         File.Move(FilePath, encFilePath);
                         if (!File.Exists(decFilePath))
                         {
-                            FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                            FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         }
                         OpenPdfDocument(decFilePath);
 
@@ -135,8 +135,8 @@ namespace CoursePlayer
                     }
                     else if (!File.Exists(decFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         OpenPdfDocument(decFilePath);
                         return;
                     }
@@ -179,18 +179,18 @@ namespace CoursePlayer
 
                             if (!File.Exists(encFilePath))
                             {
-                                string comments = "";
-                                FileEncryption3.XorCurrentFile(FilePath, out comments);
+                                string errMsg = "";
+                                FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                                 File.Move(FilePath, encFilePath);
                                 if (!File.Exists(decFilePath))
                                 {
-                                    FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                                    FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                                 }
                             }
                             else if (!File.Exists(decFilePath))
                             {
-                                string comments = "";
-                                FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                                string errMsg = "";
+                                FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                             }
 
                             Image originalImage = Image.FromFile(decFilePath);
@@ -253,18 +253,18 @@ namespace CoursePlayer
 
                         if (!File.Exists(encFilePath))
                         {
-                            string comments = "";
-                            FileEncryption3.XorCurrentFile(FilePath, out comments);
+                            string errMsg = "";
+                            FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                             File.Move(FilePath, encFilePath);
                             if (!File.Exists(decFilePath))
                             {
-                                FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                                FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                             }
                         }
                         else if (!File.Exists(decFilePath))
                         {
-                            string comments = "";
-                            FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                            string errMsg = "";
+                            FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         }
 
                         Image img=Image.FromFile(decFilePath);
@@ -283,9 +283,9 @@ namespace CoursePlayer
                 else if (selNode.ImageIndex == CommonConst.ICON_WORD)
                 {
                     InitializeDesktop(false, false, false, false, false, true);
-                    string decPath = nodeData.File;
-                    var md5 = ToolFunctions.CalculateMD5(decPath);
-                    var formatName = Path.GetExtension(decPath);
+                    string fileUrl = nodeData.File;
+                    var md5 = ToolFunctions.CalculateMD5(fileUrl);
+                    var formatName = Path.GetExtension(fileUrl);
                     string FilePath = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
                     string encFilePath = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
                     string decFilePath = GetTempFileFullPath(encFilePath);
@@ -302,20 +302,20 @@ namespace CoursePlayer
 
                     if (!File.Exists(encFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorCurrentFile(FilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                         File.Move(FilePath, encFilePath);
                         if (!File.Exists(decFilePath))
                         {
-                            FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                            FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         }
                         File.Copy(decFilePath, destPath, true);
                         webBrowser1.Navigate(destPath);
                     }
                     else if (!File.Exists(decFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         File.Copy(decFilePath, destPath, true);
                         webBrowser1.Navigate(destPath);
                     }
@@ -328,9 +328,9 @@ namespace CoursePlayer
                 else if (selNode.ImageIndex == CommonConst.ICON_PPT)
                 {
                     InitializeDesktop(false, false, false, false, false, true);
-                    string decPath = nodeData.File;
-                    var md5 = ToolFunctions.CalculateMD5(decPath);
-                    var formatName = Path.GetExtension(decPath);
+                    string fileUrl = nodeData.File;
+                    var md5 = ToolFunctions.CalculateMD5(fileUrl);
+                    var formatName = Path.GetExtension(fileUrl);
                     string FilePath = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
                     string encFilePath = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
                     string decFilePath = GetTempFileFullPath(encFilePath);
@@ -347,20 +347,20 @@ namespace CoursePlayer
 
                     if (!File.Exists(encFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorCurrentFile(FilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                         File.Move(FilePath, encFilePath);
                         if (!File.Exists(decFilePath))
                         {
-                            FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                            FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         }
                         File.Copy(decFilePath, destPath, true);
                         webBrowser1.Navigate(destPath);
                     }
                     else if (!File.Exists(decFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         File.Copy(decFilePath, destPath, true);
                         webBrowser1.Navigate(destPath);
                     }
@@ -373,9 +373,9 @@ namespace CoursePlayer
                 else if (selNode.ImageIndex == CommonConst.ICON_EXCEL)
                 {
                     InitializeDesktop(false, false, false, false, false, true);
-                    string decPath = nodeData.File;
-                    var md5 = ToolFunctions.CalculateMD5(decPath);
-                    var formatName = Path.GetExtension(decPath);
+                    string fileUrl = nodeData.File;
+                    var md5 = ToolFunctions.CalculateMD5(fileUrl);
+                    var formatName = Path.GetExtension(fileUrl);
                     string FilePath = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
                     string encFilePath = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
                     string decFilePath = GetTempFileFullPath(encFilePath);
@@ -392,20 +392,20 @@ namespace CoursePlayer
 
                     if (!File.Exists(encFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorCurrentFile(FilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorCurrentFile(FilePath, out errMsg);
                         File.Move(FilePath, encFilePath);
                         if (!File.Exists(decFilePath))
                         {
-                            FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                            FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         }
                         File.Copy(decFilePath, destPath, true);
                         webBrowser1.Navigate(destPath);
                     }
                     else if (!File.Exists(decFilePath))
                     {
-                        string comments = "";
-                        FileEncryption3.XorFile(encFilePath, decFilePath, out comments);
+                        string errMsg = "";
+                        FileEncryption3.XorFile(encFilePath, decFilePath, out errMsg);
                         File.Copy(decFilePath, destPath, true);
                         webBrowser1.Navigate(destPath);
                     }
@@ -516,7 +516,7 @@ namespace CoursePlayer
         private void miDownloadFileTreeView2_Click(object sender, EventArgs e)
         {
             TreeNode selNode = treeView2.SelectedNode;
-            string url;
+            string filePath;
             CoursewareNodeData nodeData = selNode.Tag as CoursewareNodeData;
             string file = Convert.ToString(nodeData.File);
             if (lblProgress.Text.IndexOf(GlobalResource.GetString("下载进度")) != -1 || lblProgress.Text.IndexOf(GlobalResource.GetString("正在下载...")) != -1)
@@ -536,20 +536,20 @@ namespace CoursePlayer
             InitializeDesktop();
             if (nodeData.Type != "piclist")
             {
-                string base64File = nodeData.File;
+                string remoteFile = nodeData.File;
                 if (selNode.SelectedImageIndex == CommonConst.ICON_PIC)
                 {
                     string pattern = "(http[s]?://[^\\s\\\"]+)";
                     Match match = Regex.Match(nodeData.File, pattern);
                     if (match.Success)
                     {
-                        base64File = match.Value;
+                        remoteFile = match.Value;
                     }
                 }
-                string md5 = ToolFunctions.CalculateMD5(base64File);
-                url = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
-                string encUrl = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
-                if (File.Exists(url) || File.Exists(encUrl))
+                string md5 = ToolFunctions.CalculateMD5(remoteFile);
+                filePath = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
+                string encFilePath = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
+                if (File.Exists(filePath) || File.Exists(encFilePath))
                 {
                     try
                     {
@@ -567,12 +567,12 @@ namespace CoursePlayer
                             {
                                 pdfViewer1.Document.Dispose();
                                 pdfViewer1.Document = null;
-                                string FilePath = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "emptypdf.pdf");
-                                pdfViewer1.Document = PdfDocument.Load(this as IWin32Window, FilePath);
+                                string emptyPdfFilePath = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "emptypdf.pdf");
+                                pdfViewer1.Document = PdfDocument.Load(this as IWin32Window, emptyPdfFilePath);
                             }
                         }
-                        File.Delete(url);
-                        DeleteEncryptedTempFiles(encUrl);
+                        File.Delete(filePath);
+                        DeleteEncryptedTempFiles(encFilePath);
                     }
                     catch (System.Exception ex)
                     {
@@ -582,7 +582,7 @@ namespace CoursePlayer
 
                 try
                 {
-                    webClientDownloadFileAsync(base64File, url);
+                    webClientDownloadFileAsync(remoteFile, filePath);
                 }
                 catch (System.Exception ex)
                 {
@@ -618,8 +618,8 @@ namespace CoursePlayer
                         itms[i] = new Item();
                         itms[i].FilePath = items[i];
 
-                        string base64File = itms[i].FilePath;
-                        string md5 = ToolFunctions.CalculateMD5(base64File);
+                        string remoteFile = itms[i].FilePath;
+                        string md5 = ToolFunctions.CalculateMD5(remoteFile);
                         string path = Path.Combine(MyBeeclassCourseFolder, md5 + ".tmp");
                         string encPath = Path.Combine(MyBeeclassCourseFolder, md5 + "_encrypt.tmp");
                         if (File.Exists(path))
@@ -627,7 +627,7 @@ namespace CoursePlayer
                             File.Delete(path);
                         }
                         DeleteEncryptedTempFiles(encPath);
-                        webClientDownloadFile(base64File, path);
+                        webClientDownloadFile(remoteFile, path);
                     }
 
                     lblProgress.Text = GlobalResource.GetString("蜂堡课程平台");
@@ -677,7 +677,7 @@ namespace CoursePlayer
                     string passWord = PASSWORD;
                     string cosNum = COSNUM;
                     string strCommand = string.Format("{0} {1} {2}", QuoteArgument(userName), QuoteArgument(passWord), QuoteArgument(cosNum));
-                    ProcessStartInfo startIntel = new ProcessStartInfo
+                    ProcessStartInfo startInfo = new ProcessStartInfo
                     {
                         FileName = executeFilePath,
                         Arguments = strCommand,
@@ -685,7 +685,7 @@ namespace CoursePlayer
                     };
 
 
-                    Process.Start(startIntel);
+                    Process.Start(startInfo);
                 }
                 else
                 {

@@ -48,15 +48,15 @@ namespace CoursePlayer
                     string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
                     string dateFrom = ""; // 设置日期范围起始值
                     string dateTo = ""; // 设置日期范围结束值
-                    string selectedDate = "";
-                    bool flag = true;
+                    string selectedYear = "";
+                    bool noCourseList = true;
 
                     if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
                     {
-                        selectedDate = comboBox3_P3.Text.ToString();
+                        selectedYear = comboBox3_P3.Text.ToString();
                         for (int i = 1; i <= 12; i++)
                         {
-                            DateTime startDate = new DateTime(Convert.ToInt32(selectedDate), i, 1);
+                            DateTime startDate = new DateTime(Convert.ToInt32(selectedYear), i, 1);
                             DateTime endDate = startDate.AddMonths(1).AddDays(-1);
                             dateFrom = startDate.ToString("yyyy-MM-dd");
                             dateTo = endDate.ToString("yyyy-MM-dd");
@@ -71,9 +71,9 @@ namespace CoursePlayer
                             var dataArray = jsonData["data"];
                             if (dataArray.Count() > 0)
                             {
-                                flag = false;
+                                noCourseList = false;
                                 // 创建父级节点
-                                string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
+                                string parentNodeText = $"{selectedYear}" + string.Format("-{0:D2}", i);
                                 TreeNode parentNode = new TreeNode(parentNodeText);
                                 parentNode.Tag = "category";
                                 parentNode.ImageIndex = CommonConst.ICON_COMPUTER;
@@ -168,7 +168,7 @@ namespace CoursePlayer
 
                         }
 
-                        if (flag)
+                        if (noCourseList)
                         {
                             TreeNode childNode = new TreeNode(GlobalResource.GetString("没有课程"));
                             childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;
@@ -363,15 +363,15 @@ namespace CoursePlayer
                     string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
                     string dateFrom = ""; // 设置日期范围起始值
                     string dateTo = ""; // 设置日期范围结束值
-                    string selectedDate = "";
-                    bool flag = true;
+                    string selectedYear = "";
+                    bool noActivity = true;
 
                     if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
                     {
-                        selectedDate = comboBox3_P3.Text.ToString();
+                        selectedYear = comboBox3_P3.Text.ToString();
                         for (int i = 1; i <= 12; i++)
                         {
-                            DateTime startDate = new DateTime(Convert.ToInt32(selectedDate), i, 1);
+                            DateTime startDate = new DateTime(Convert.ToInt32(selectedYear), i, 1);
                             DateTime endDate = startDate.AddMonths(1).AddDays(-1);
                             dateFrom = startDate.ToString("yyyy-MM-dd");
                             dateTo = endDate.ToString("yyyy-MM-dd");
@@ -386,9 +386,9 @@ namespace CoursePlayer
                             var dataArray = jsonData["data"];
                             if (dataArray.Count() > 0)
                             {
-                                flag = false;
+                                noActivity = false;
                                 // 创建父级节点
-                                string parentNodeText = $"{selectedDate}" + string.Format("-{0:D2}", i);
+                                string parentNodeText = $"{selectedYear}" + string.Format("-{0:D2}", i);
                                 TreeNode parentNode = new TreeNode(parentNodeText);
                                 parentNode.Tag = "category";
                                 parentNode.ImageIndex = CommonConst.ICON_COMPUTER;
@@ -527,7 +527,7 @@ namespace CoursePlayer
                                 }
                             }
                         }
-                        if (flag)
+                        if (noActivity)
                         {
                             TreeNode childNode = new TreeNode(GlobalResource.GetString("没有活动"));
                             childNode.ImageIndex = CommonConst.ICON_EXCLAMATION;

@@ -422,13 +422,13 @@ namespace CoursePlayer
                         InitializeDesktop(false, false, false, false, false, true);
 
                         // HTML文件的URL
-                        string fakeUrl = nodeData.File;
+                        string fileUrl = nodeData.File;
 
-                        string fileName = ToolFunctions.CalculateMD5(fakeUrl);
+                        string fileName = ToolFunctions.CalculateMD5(fileUrl);
                         // The extension comes from the course URL, for example '.html'. The copy
                         // made below carries it, so webBrowser1 opens the file as that type
                         // instead of as '.tmp'.
-                        string extension = Path.GetExtension(fakeUrl);
+                        string extension = Path.GetExtension(fileUrl);
                         string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
                         string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         string tempFileName2 = GetTempFileFullPath(newTmpFilePath);
@@ -492,12 +492,12 @@ namespace CoursePlayer
                         InitializeDesktop(false, false, false, false, false, true);
 
                         // 课件的URL
-                        string fakeUrl = nodeData.File;
+                        string fileUrl = nodeData.File;
 
                         // PPT nodes use the same handling as HTML: decrypt, copy under the URL's
                         // own extension such as '.pptx', and navigate webBrowser1 to that copy.
-                        string fileName = ToolFunctions.CalculateMD5(fakeUrl);
-                        string extension = Path.GetExtension(fakeUrl);
+                        string fileName = ToolFunctions.CalculateMD5(fileUrl);
+                        string extension = Path.GetExtension(fileUrl);
                         string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
                         string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         string tempFileName2 = GetTempFileFullPath(newTmpFilePath);
@@ -556,12 +556,12 @@ namespace CoursePlayer
                         InitializeDesktop(false, false, false, false, false, true);
 
                         // DOC课件文件的URL
-                        string fakeUrl = nodeData.File;
+                        string fileUrl = nodeData.File;
 
                         // DOC nodes follow the same path as HTML and PPT, with the document's own
                         // extension taken from the URL.
-                        string fileName = ToolFunctions.CalculateMD5(fakeUrl);
-                        string extension = Path.GetExtension(fakeUrl);
+                        string fileName = ToolFunctions.CalculateMD5(fileUrl);
+                        string extension = Path.GetExtension(fileUrl);
                         string tempFileName = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
                         string newTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + "_encrypt.tmp");
                         string tempFileName2 = GetTempFileFullPath(newTmpFilePath);

@@ -53,7 +53,7 @@ namespace CoursePlayer
         private System.Windows.Forms.ToolStripMenuItem 帮助ToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem 关于蜂堡课程平台ToolStripMenuItem;
         private System.Windows.Forms.Panel panel2;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2;
+        private System.Windows.Forms.ToolStripMenuItem 课程管理中心ToolStripMenuItem;
         private System.Windows.Forms.ImageList imageList1;
         private PdfiumViewer.PdfViewer pdfViewer1;
         private System.Windows.Forms.PictureBox pictureBox1;
@@ -119,7 +119,7 @@ namespace CoursePlayer
         private System.Windows.Forms.ToolStripMenuItem 启动蜜小蜂讲堂ToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem 启动蜂堡云盘ToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem 下载蜂堡云盘ToolStripMenuItem1;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+        private System.Windows.Forms.ToolStripSeparator menuSeparator_Beeclass_1;
         private System.Windows.Forms.ToolStripButton toolStripBtnCloudDisk;
         private System.Windows.Forms.ToolStripSeparator separator_Toolbar_3;
 
@@ -168,8 +168,8 @@ namespace CoursePlayer
                 MessageBox.Show(tipMessage0);
             }
 
-            string cp_seed = EncryptStringHelper.Encrypt("CoursePlayer", "YOUR_TEMP_FOLDER_KEY");
-            AppTempFolder = Path.Combine(Path.GetTempPath(), cp_seed);
+            string tempFolderName = EncryptStringHelper.Encrypt("CoursePlayer", "YOUR_TEMP_FOLDER_KEY");
+            AppTempFolder = Path.Combine(Path.GetTempPath(), tempFolderName);
             string CoursesFolder = Path.Combine(appBaseFolder, "Courses");
             string CoursesSeriesDefinitionFolder = Path.Combine(appBaseFolder, "Courses_Series_Definition");
             try
@@ -199,8 +199,8 @@ namespace CoursePlayer
                 MessageBox.Show(ex.Message);
             }
 
-            LoginForm hsForm = new LoginForm();
-            hsForm.ShowDialog();
+            LoginForm loginForm = new LoginForm();
+            loginForm.ShowDialog();
             if (!IsAccess)
             {
                 System.Windows.Forms.Application.Exit();
@@ -272,7 +272,7 @@ namespace CoursePlayer
 
             if (CommonConst.IS_TRIAL)
             {
-                this.toolStripMenuItem2.Enabled = false;
+                this.课程管理中心ToolStripMenuItem.Enabled = false;
                 this.未来思维ToolStripMenuItem.Visible = false;
                 this.因材施教管理ToolStripMenuItem.Visible = false;
                 this.toolStripMainWnd.Items[2].Visible = false;
@@ -292,7 +292,7 @@ namespace CoursePlayer
 
             if (IsOffline)
             {
-                this.toolStripMenuItem2.Enabled = false;
+                this.课程管理中心ToolStripMenuItem.Enabled = false;
                 this.工具ToolStripMenuItem.Visible = false;
                 this.检测是否有新版本ToolStripMenuItem.Visible = false;
                 this.toolStripMainWnd.Items[0].Enabled = false;
@@ -582,9 +582,9 @@ namespace CoursePlayer
             {
                 try
                 {
-                    string url1 = GlobalResource.IsGlobalVersion() ? "http://203.0.113.10:9097/#/login" : "http://203.0.113.10:97/#/login";
+                    string cmsUrl = GlobalResource.IsGlobalVersion() ? "http://203.0.113.10:9097/#/login" : "http://203.0.113.10:97/#/login";
 
-                    System.Diagnostics.Process.Start(url1 + "?email=" + MainForm.ACCOUNT + "&password=" + ToolFunctions.CalculateMD5(MainForm.PASSWORD) + "&cosNum=" + COSNUM);
+                    System.Diagnostics.Process.Start(cmsUrl + "?email=" + MainForm.ACCOUNT + "&password=" + ToolFunctions.CalculateMD5(MainForm.PASSWORD) + "&cosNum=" + COSNUM);
                 }
                 catch (Exception)
                 {
@@ -603,7 +603,6 @@ namespace CoursePlayer
                         try
                         {
                             var browser = (ChromiumWebBrowser)(object)webBrowser1.Controls[0];
-                            string url1 = url;
 
                             LoadingProgress loadingProgress = new LoadingProgress();
                             loadingProgress.StartPosition = FormStartPosition.Manual;
@@ -626,7 +625,7 @@ namespace CoursePlayer
                                 }
                             };
                             browser.FrameLoadEnd += onFrameLoadEnd;
-                            browser.Load(url1);
+                            browser.Load(url);
                         }
                         catch (Exception)
                         {
@@ -708,8 +707,8 @@ namespace CoursePlayer
                 pdfViewer1.Document.Dispose();
                 pdfViewer1.Document = null;
 
-                string fuzzPDFPathName = System.IO.Path.Combine(Path.GetDirectoryName(System.AppDomain.CurrentDomain.BaseDirectory), "emptypdf.pdf");
-                pdfViewer1.Document = PdfiumViewer.PdfDocument.Load(this, fuzzPDFPathName);
+                string emptyPdfFilePath = System.IO.Path.Combine(Path.GetDirectoryName(System.AppDomain.CurrentDomain.BaseDirectory), "emptypdf.pdf");
+                pdfViewer1.Document = PdfiumViewer.PdfDocument.Load(this, emptyPdfFilePath);
             }
 
             axWindowsMediaPlayer1.Visible = showVideo;

@@ -79,7 +79,7 @@ namespace CoursePlayer.Tests
                 Assert.Equal(new[] { "C101 水的旅行", "C102 植物的生长" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
 
                 App.ChooseSeries("思维启蒙系列");
-                Ui.Field<ToolStripMenuItem>(main, "toolStripMenuItem2").PerformClick();
+                Ui.Field<ToolStripMenuItem>(main, "课程管理中心ToolStripMenuItem").PerformClick();
                 Assert.Equal("蜂堡课程平台 - 思维启蒙系列", main.Text);
                 Assert.Equal(3, tree.Nodes.Count);
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(CommonConst.REGISTRY_KEY))

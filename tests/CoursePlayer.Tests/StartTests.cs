@@ -29,7 +29,7 @@ namespace CoursePlayer.Tests
                 Assert.True(CommonConst.IS_TRIAL);
                 Assert.Equal(new[] { "T001 试用课：小小建筑师", "T002 试用课：小小音乐家" }, Texts(Ui.Field<TreeView>(main, "treeView1").Nodes));
                 Assert.Equal("蜂堡课程平台 - 未来思维试用版系列", main.Text);
-                Assert.False(Ui.Field<ToolStripMenuItem>(main, "toolStripMenuItem2").Enabled);
+                Assert.False(Ui.Field<ToolStripMenuItem>(main, "课程管理中心ToolStripMenuItem").Enabled);
                 Assert.False(Ui.Field<ToolStripMenuItem>(main, "未来思维ToolStripMenuItem").Available);
                 ToolStrip bar = Ui.Field<ToolStrip>(main, "toolStripMainWnd");
                 Assert.All(new[] { 2, 3, 4, 8 }, i => Assert.False(bar.Items[i].Available));
