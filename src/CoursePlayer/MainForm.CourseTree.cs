@@ -227,7 +227,7 @@ namespace CoursePlayer
                                 {
                                     for (int j = 0; j < mediaList.Count; j++)
                                     {
-                                        Media media = (Media)mediaList[j];
+                                        Media media = mediaList[j];
                                         TreeNode tn = new TreeNode(media.Title.ToString());
                                         CoursewareNodeData cwNodeData = new CoursewareNodeData
                                         {
@@ -267,7 +267,7 @@ namespace CoursePlayer
                                 {
                                     for (int c = 0; c < arrCate.Count; c++)
                                     {
-                                        TreeNode tnCategory = new TreeNode(arrCate2[c].ToString());
+                                        TreeNode tnCategory = new TreeNode(arrCate2[c]);
                                         tnCategory.Tag = "category";
                                         tnCategory.ImageIndex = CommonConst.ICON_FOLDER;
                                         tnCategory.SelectedImageIndex = CommonConst.ICON_FOLDER;
@@ -276,7 +276,7 @@ namespace CoursePlayer
                                         bool bIsAllGrey = true;
                                         for (int j = 0; j < mediaList.Count; j++)
                                         {
-                                            Media media = (Media)mediaList[j];
+                                            Media media = mediaList[j];
                                             TreeNode tn = new TreeNode(media.Title.ToString());
                                             CoursewareNodeData cwNodeData = new CoursewareNodeData
                                             {
@@ -289,7 +289,7 @@ namespace CoursePlayer
                                             tn.ImageIndex = getIconIndexByFileType(media.Type.ToString());
                                             tn.SelectedImageIndex = getIconIndexByFileType(media.Type.ToString());
 
-                                            if (media.Category.ToString() == arrCate[c].ToString())
+                                            if (media.Category.ToString() == arrCate[c])
                                             {
                                                 tnCategory.Nodes.Add(tn);
 
@@ -471,7 +471,7 @@ namespace CoursePlayer
                 else
                 {
                     int iRet = 0;
-                    string objFileString = Convert.ToString(cwNodeData.File);
+                    string objFileString = cwNodeData.File;
                     string objFileFullName = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses/" + objFileString;
                     if (!IsInsideCoursesFolder(objFileFullName))
                     {
@@ -662,7 +662,7 @@ namespace CoursePlayer
         private void PlayCourseware(TreeNode tn)
         {
             CoursewareNodeData cwNodeData = tn.Tag as CoursewareNodeData;
-            string objFileString = Convert.ToString(cwNodeData.File);
+            string objFileString = cwNodeData.File;
             string objFileFullName = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "/Courses/" + objFileString;
 
             if (tn.ImageIndex != CommonConst.ICON_URL && !IsInsideCoursesFolder(objFileFullName))
@@ -690,8 +690,8 @@ namespace CoursePlayer
                     tempNode = tn.Parent;
                 }
                 CourseNodeData courseNodeData = (tempNode.Tag as CourseNodeData);
-                bool PdfEnableSave = courseNodeData.PdfEnableSave.ToUpper() == "TRUE" ? true : false;
-                bool PdfEnablePrint = courseNodeData.PdfEnablePrint.ToUpper() == "TRUE" ? true : false;
+                bool PdfEnableSave = courseNodeData.PdfEnableSave.ToUpper() == "TRUE";
+                bool PdfEnablePrint = courseNodeData.PdfEnablePrint.ToUpper() == "TRUE";
                 
                 pdfViewer1.RefreshButtonStatus(PdfEnableSave, PdfEnablePrint);
                 

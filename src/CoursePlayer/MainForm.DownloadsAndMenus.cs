@@ -34,11 +34,11 @@ namespace CoursePlayer
             string curriculumId = "";
             if (this_tn.Parent == null)
             {
-                curriculumId = Convert.ToString((this_tn.Tag as CourseNodeData).CourseId);
+                curriculumId = (this_tn.Tag as CourseNodeData).CourseId;
             }
             else
             {
-                curriculumId = Convert.ToString((this_tn.Parent.Tag as CourseNodeData).CourseId);
+                curriculumId = (this_tn.Parent.Tag as CourseNodeData).CourseId;
             }
 
             #region 判断进度
@@ -94,11 +94,11 @@ namespace CoursePlayer
                         if (cwnd.Type != "piclist")
                         {
                             var fileRemoteUrl = "http://course-storage.example/Courses/" +
-                                            Convert.ToString(cwnd.File);
+                                            cwnd.File;
                             downloadUrls.Add(fileRemoteUrl);
                             downloadNodes.Add(tn_file);
                             var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                                                      "/Courses/" + Convert.ToString(cwnd.File);
+                                                      "/Courses/" + cwnd.File;
                             var decryptLocal = GetTempFileFullPath(localPath);
                             if (File.Exists(decryptLocal))
                             {
@@ -119,11 +119,11 @@ namespace CoursePlayer
                             foreach (var fl in tmpfiles)
                             {
                                 var fileRemoteUrl = "http://course-storage.example/Courses/" +
-                                                Convert.ToString(cwnd.File);
+                                                cwnd.File;
                                 downloadUrls.Add(fileRemoteUrl + "/" + fl);
                                 downloadNodes.Add(tn_file);
                                 var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                                                          "/Courses/" + Convert.ToString(cwnd.File) + "/" + fl;
+                                                          "/Courses/" + cwnd.File + "/" + fl;
                                 var decryptLocal = GetTempFileFullPath(localPath);
                                 if (File.Exists(decryptLocal))
                                 {
@@ -144,13 +144,13 @@ namespace CoursePlayer
                 {
                     CoursewareNodeData cwnd = tn_cat.Tag as CoursewareNodeData;
                     var fileRemoteUrl = "http://course-storage.example/Courses/" +
-                                        Convert.ToString(cwnd.File);
+                                        cwnd.File;
                     if (cwnd.Type != "piclist")
                     {
                         downloadUrls.Add(fileRemoteUrl);
                         downloadNodes.Add(tn_cat);
                         var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                                                       "/Courses/" + Convert.ToString(cwnd.File);
+                                                       "/Courses/" + cwnd.File;
 
                         var decryptLocal = GetTempFileFullPath(localPath);
                         if (File.Exists(decryptLocal))
@@ -174,7 +174,7 @@ namespace CoursePlayer
                             downloadUrls.Add(fileRemoteUrl + "/" + fl);
                             downloadNodes.Add(tn_cat);
                             var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                                                      "/Courses/" + Convert.ToString(cwnd.File) + "/" + fl;
+                                                      "/Courses/" + cwnd.File + "/" + fl;
                             var decryptLocal = GetTempFileFullPath(localPath);
                             if (File.Exists(decryptLocal))
                             {
@@ -260,8 +260,7 @@ namespace CoursePlayer
                     {
                         Task.Run(() => {
                             Thread.Yield();
-                            object webclientasyncToken = this_tn1; //this_tn1 会在DownloadCompletedCallback中，被解析为所需的TreeNode
-                            webClient.DownloadFileAsync(new Uri(url), localFilePath, webclientasyncToken);
+                            webClient.DownloadFileAsync(new Uri(url), localFilePath, this_tn1); //this_tn1 会在DownloadCompletedCallback中，被解析为所需的TreeNode
                         });
                     }
                     catch (Exception ex)
@@ -284,7 +283,7 @@ namespace CoursePlayer
 
             var this_tn = treeView1.SelectedNode;
             var cwnd = this_tn.Tag as CoursewareNodeData;
-            var fileName = Convert.ToString(cwnd.File);
+            var fileName = cwnd.File;
 
 
             #region 判断是否有文件正在下载
@@ -314,7 +313,7 @@ namespace CoursePlayer
                 var fileRemoteUrl = "http://course-storage.example/Courses/" + fileName;
                 downloadUrls.Add(fileRemoteUrl);
                 var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                                                       "/Courses/" + Convert.ToString(cwnd.File);
+                                                       "/Courses/" + cwnd.File;
                 //删除该文件的decrypt缓存文件
                 var decryptLocal = GetTempFileFullPath(localPath);
                 if (File.Exists(decryptLocal))
@@ -337,10 +336,7 @@ namespace CoursePlayer
                             {
                                 pdfViewer1.Document.Dispose();
                                 pdfViewer1.Document = null;
-                                var basePath = AppDomain.CurrentDomain.BaseDirectory;
-                                var basePath1 = Path.GetDirectoryName(basePath);
-                                var fullPath = Path.Combine(basePath1, "emptypdf.pdf");
-                                pdfViewer1.Document = PdfiumViewer.PdfDocument.Load(this, fullPath);
+                                pdfViewer1.Document = PdfiumViewer.PdfDocument.Load(this, Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "emptypdf.pdf"));
                             }
 
                         }
@@ -360,7 +356,7 @@ namespace CoursePlayer
                 {
                     downloadUrls.Add(fileRemoteUrl + "/" + tmpfiles[i]);
                     var localPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                                                          "/Courses/" + Convert.ToString(cwnd.File) + "/" + tmpfiles[i];
+                                                          "/Courses/" + cwnd.File + "/" + tmpfiles[i];
                     //删除该文件的decrypt缓存文件
                     var decryptLocal = GetTempFileFullPath(localPath);
                     if (File.Exists(decryptLocal))
@@ -419,8 +415,7 @@ namespace CoursePlayer
                 {
                     Task.Run(() =>
                     {
-                        object asyncToken = this_tn;
-                        webClient.DownloadFileAsync(new Uri(url), localFilePath, asyncToken);
+                        webClient.DownloadFileAsync(new Uri(url), localFilePath, this_tn);
                     });
 
                 }
@@ -527,8 +522,7 @@ namespace CoursePlayer
             //生成本地缓存文件名
             var md5Str = ToolFunctions.CalculateMD5(fileName);
             var fileExt = Path.GetExtension(fileName) == ".mp4" ? ".mp4" : ".tmp";
-            var tmp = AppTempFolder;
-            return tmp + Path.DirectorySeparatorChar + md5Str + "_decrypt" + fileExt;
+            return AppTempFolder + Path.DirectorySeparatorChar + md5Str + "_decrypt" + fileExt;
         }
 
         //删除已转换的缓存文件（_encrypt.tmp）及其在临时目录中的解密副本

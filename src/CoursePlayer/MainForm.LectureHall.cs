@@ -156,7 +156,7 @@ namespace CoursePlayer
                     if (!System.IO.Directory.Exists(MyBeeclassCourseFolder)) {
                         System.IO.Directory.CreateDirectory(MyBeeclassCourseFolder);
                     }
-                    lblProgress.Text = String.Format(GlobalResource.GetString("正在下载..."));
+                    lblProgress.Text = GlobalResource.GetString("正在下载...");
                     webClient.DownloadFile(remoteFilePath, localTempFilePath);
                     lblProgress.Text = GlobalResource.GetString("蜂堡课程平台");
                     TreeNode nd = this.treeView2.Visible ? this.treeView2.SelectedNode : this.treeView2_P3.SelectedNode;
@@ -171,7 +171,7 @@ namespace CoursePlayer
 
         private void webClientDownloadFileAsync(String remoteFilePath, String localTempFilePath)
         {
-            lblProgress.Text = String.Format(GlobalResource.GetString("准备下载..."));
+            lblProgress.Text = GlobalResource.GetString("准备下载...");
             lblProgress.Visible = true;
             lblProgress.Refresh();
 
@@ -191,8 +191,7 @@ namespace CoursePlayer
                 Task.Run(() =>
                 {
                     Thread.Yield();
-                    object userToken = nd;
-                    client.DownloadFileAsync(new Uri(remoteFilePath), localTempFilePath, userToken);
+                    client.DownloadFileAsync(new Uri(remoteFilePath), localTempFilePath, nd);
                 });
             } catch (Exception ex) {
                 MessageBox.Show(GlobalResource.GetString("下载文件时出错：") + ex.Message);
@@ -326,7 +325,7 @@ namespace CoursePlayer
                     string selYear = "";
                     bool noCourseList = true;
                     if (this.comboBox3.Text != GlobalResource.GetString("日期不挂钩")) {
-                        selYear = comboBox3.Text.ToString();
+                        selYear = comboBox3.Text;
                         for (int i = 1; i <= 12; i++) {
                             DateTime first = new DateTime(Convert.ToInt32(selYear), i, 1);
                             DateTime last = first.AddMonths(1).AddDays(-1);

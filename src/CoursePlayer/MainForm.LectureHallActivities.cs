@@ -41,7 +41,7 @@ namespace CoursePlayer
 				treeView2.Nodes.Clear();
 				treeView2.ShowNodeToolTips = true;
 				string courseId = comboBox1.SelectedValue.ToString();
-				string courseName = comboBox1.Text.ToString();
+				string courseName = comboBox1.Text;
 
 				if (comboBox2.DataSource != null)
 				{
@@ -53,7 +53,7 @@ namespace CoursePlayer
 
 					if (comboBox3.Text != GlobalResource.GetString("日期不挂钩"))
 					{
-						year = comboBox3.Text.ToString();
+						year = comboBox3.Text;
 						NoActivity = true;
 
 						for (int i = 1; i <= 12; i++)
@@ -225,7 +225,7 @@ namespace CoursePlayer
 						dateFrom = "";
 						dateTo = "";
 
-						string url = $"{"http://portal.example/COSCLASS/ClassRoom/" + @"CosClass.aspx?method="}getCalendarByCourseID&courseID={courseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={category}&fromWF=1";
+						string url = $"http://portal.example/COSCLASS/ClassRoom/CosClass.aspx?method=getCalendarByCourseID&courseID={courseId}&dateFrom={dateFrom}&dateTo={dateTo}&courseMode=2&reviewStatus=1&type=ACTIVITY&typeID={category}&fromWF=1";
 						string calendar = ToolFunctions.CreateGetHttpResponse(url);
 						JObject calendarJson = JObject.Parse(calendar);
 
@@ -410,7 +410,7 @@ namespace CoursePlayer
 		private void getCategory()
 		{
 			string courseId = comboBox1.SelectedValue.ToString();
-			string yearText = comboBox3.Text.ToString();
+			string yearText = comboBox3.Text;
 			string isLinkDate = "";
 			if (yearText == GlobalResource.GetString("日期不挂钩"))
 			{
@@ -436,7 +436,7 @@ namespace CoursePlayer
 			{
 				// 发送请求获取考核类型数据
 				string response = ToolFunctions.CreateGetHttpResponse(
-					$"{"http://portal.example/COSCLASS/ClassRoom/" + @"CosClass.aspx?method="}getCalendarType&cosNum=&createStaff=&type={calendarType}&isLinkDate={isLinkDate}&courseID={courseId}"
+					$"http://portal.example/COSCLASS/ClassRoom/CosClass.aspx?method=getCalendarType&cosNum=&createStaff=&type={calendarType}&isLinkDate={isLinkDate}&courseID={courseId}"
 				);
 
 				if (string.IsNullOrEmpty(response))
@@ -487,7 +487,6 @@ namespace CoursePlayer
 
 			if (CA == "0")
 			{
-				string category = comboBox3.Text.ToString();
 				//取得考核类型
 				getCategory();
 
@@ -535,9 +534,7 @@ namespace CoursePlayer
 
 
 			// Create Dialog and display ID information.
-			string Get_CourseName = comboBox1.Text;
-			string Get_CourseNum = CourseNum;
-			var normeroInfo = new NormeroInfo(Get_CourseName, Get_CourseNum, weChatUrl) { StartPosition = FormStartPosition.CenterScreen };
+			var normeroInfo = new NormeroInfo(comboBox1.Text, CourseNum, weChatUrl) { StartPosition = FormStartPosition.CenterScreen };
 
 			normeroInfo.ShowDialog();
 		}

@@ -153,7 +153,7 @@ namespace CoursePlayer
                         InitializeDesktop(false, false, true, false, false, false);
                         flowLayoutPanel1.Controls.Clear();
 
-                        string picListFiles = nodeData.PicListFiles.ToString();
+                        string picListFiles = nodeData.PicListFiles;
                         string[] items = picListFiles.Split('|');
                         Item[] itms = new Item[items.Length];
                         for (int i = 0; i < items.Length; i++)
@@ -459,7 +459,7 @@ namespace CoursePlayer
                 bool fileExist = false;
                 if (selNode.SelectedImageIndex == CommonConst.ICON_PICLIST)
                 {
-                    string picListFiles = nodeData.PicListFiles.ToString();
+                    string picListFiles = nodeData.PicListFiles;
                     string[] items = picListFiles.Split('|');
                     Item[] itms = new Item[items.Length];
                     for (int i = 0; i < items.Length; i++)
@@ -518,7 +518,6 @@ namespace CoursePlayer
             TreeNode selNode = treeView2.SelectedNode;
             string filePath;
             CoursewareNodeData nodeData = selNode.Tag as CoursewareNodeData;
-            string file = Convert.ToString(nodeData.File);
             if (lblProgress.Text.IndexOf(GlobalResource.GetString("下载进度")) != -1 || lblProgress.Text.IndexOf(GlobalResource.GetString("正在下载...")) != -1)
             {
                 MessageBox.Show(GlobalResource.GetString("请等待文件下载完成后再操作！"), GlobalResource.GetString("提示"));
@@ -568,7 +567,7 @@ namespace CoursePlayer
                                 pdfViewer1.Document.Dispose();
                                 pdfViewer1.Document = null;
                                 string emptyPdfFilePath = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "emptypdf.pdf");
-                                pdfViewer1.Document = PdfDocument.Load(this as IWin32Window, emptyPdfFilePath);
+                                pdfViewer1.Document = PdfDocument.Load(this, emptyPdfFilePath);
                             }
                         }
                         File.Delete(filePath);
@@ -591,14 +590,14 @@ namespace CoursePlayer
             }
             else
             {
-                string picListFiles = nodeData.PicListFiles.ToString();
+                string picListFiles = nodeData.PicListFiles;
                 string[] items = picListFiles.Split('|');
                 Item[] itms = new Item[items.Length];
 
                 try
                 {
 
-                    lblProgress.Text = string.Format(GlobalResource.GetString("正在下载..."));
+                    lblProgress.Text = GlobalResource.GetString("正在下载...");
                     for (int i = 0; i < flowLayoutPanel1.Controls.Count; i++)
                     {
                         PictureBox pictureBox = (PictureBox)flowLayoutPanel1.Controls[i];
@@ -673,10 +672,7 @@ namespace CoursePlayer
 
                 if (isCDInstall == true)
                 {
-                    string userName = ACCOUNT;
-                    string passWord = PASSWORD;
-                    string cosNum = COSNUM;
-                    string strCommand = string.Format("{0} {1} {2}", QuoteArgument(userName), QuoteArgument(passWord), QuoteArgument(cosNum));
+                    string strCommand = string.Format("{0} {1} {2}", QuoteArgument(ACCOUNT), QuoteArgument(PASSWORD), QuoteArgument(COSNUM));
                     ProcessStartInfo startInfo = new ProcessStartInfo
                     {
                         FileName = executeFilePath,
@@ -788,12 +784,12 @@ namespace CoursePlayer
                     未来思维ToolStripMenuItem.Visible = false;
                     我的讲堂ToolStripMenuItem.Visible = true;
                 }
-                toolStripMainWnd.Items[2].Visible = tabControl1.SelectedIndex == 0 ? true : false;
-                toolStripMainWnd.Items[3].Visible = tabControl1.SelectedIndex == 0 ? true : false;
-                toolStripMainWnd.Items[4].Visible = tabControl1.SelectedIndex == 0 ? true : false;
-                toolStripMainWnd.Items[5].Visible = tabControl1.SelectedIndex == 0 ? false : true;
-                toolStripMainWnd.Items[6].Visible = tabControl1.SelectedIndex == 0 ? false : true;
-                toolStripMainWnd.Items[7].Visible = tabControl1.SelectedIndex == 0 ? false : true;
+                toolStripMainWnd.Items[2].Visible = tabControl1.SelectedIndex == 0;
+                toolStripMainWnd.Items[3].Visible = tabControl1.SelectedIndex == 0;
+                toolStripMainWnd.Items[4].Visible = tabControl1.SelectedIndex == 0;
+                toolStripMainWnd.Items[5].Visible = tabControl1.SelectedIndex != 0;
+                toolStripMainWnd.Items[6].Visible = tabControl1.SelectedIndex != 0;
+                toolStripMainWnd.Items[7].Visible = tabControl1.SelectedIndex != 0;
 
             }
             else
@@ -858,16 +854,12 @@ namespace CoursePlayer
             if (CA == "0")
             {
                 initComboBox3_P3();
-                string curNianDu = comboBox3_P3.Text.ToString();
-
                 getCategory_P3();
                 getCurriculum_P3();
             }
             else if (CA == "1")
             {
                 initComboBox3_P3();
-                string curNianDu = comboBox3_P3.Text.ToString();
-
                 getCategory_P3();
                 getActivity_P3();
             }

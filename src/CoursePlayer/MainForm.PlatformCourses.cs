@@ -13,8 +13,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WMPLib;
 using ZXing.QrCode.Internal;
-using static System.Collections.Specialized.BitVector32;
-using static System.Net.Mime.MediaTypeNames;
 using System.Text.RegularExpressions;
 
 namespace CoursePlayer
@@ -53,7 +51,7 @@ namespace CoursePlayer
 
                     if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
                     {
-                        selectedYear = comboBox3_P3.Text.ToString();
+                        selectedYear = comboBox3_P3.Text;
                         for (int i = 1; i <= 12; i++)
                         {
                             DateTime startDate = new DateTime(Convert.ToInt32(selectedYear), i, 1);
@@ -73,7 +71,7 @@ namespace CoursePlayer
                             {
                                 noCourseList = false;
                                 // 创建父级节点
-                                string parentNodeText = $"{selectedYear}" + string.Format("-{0:D2}", i);
+                                string parentNodeText = selectedYear + string.Format("-{0:D2}", i);
                                 TreeNode parentNode = new TreeNode(parentNodeText);
                                 parentNode.Tag = "category";
                                 parentNode.ImageIndex = CommonConst.ICON_COMPUTER;
@@ -97,7 +95,7 @@ namespace CoursePlayer
 
                                     TreeNode childNode2 = null;
 
-                                    string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+                                    string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}&calendarID={CalendarID}";
 
                                     var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
 
@@ -209,7 +207,7 @@ namespace CoursePlayer
                                 treeView2_P3.Nodes.Add(childNode);
 
                                 TreeNode childNode2 = null;
-                                string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+                                string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}&calendarID={CalendarID}";
                                 var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
 
                                 // 在这里解析JSON数据并填充TreeView
@@ -357,7 +355,7 @@ namespace CoursePlayer
                 treeView2_P3.ShowNodeToolTips = true;
 
                 string selectedCourseId = comboBox1_P3.SelectedValue.ToString();
-                string selectedCourse = comboBox1_P3.Text.ToString();
+                string selectedCourse = comboBox1_P3.Text;
                 if (comboBox2_P3.DataSource != null)
                 {
                     string selectedTypeId = comboBox2_P3.SelectedValue.ToString();
@@ -368,7 +366,7 @@ namespace CoursePlayer
 
                     if (comboBox3_P3.Text != GlobalResource.GetString("日期不挂钩"))
                     {
-                        selectedYear = comboBox3_P3.Text.ToString();
+                        selectedYear = comboBox3_P3.Text;
                         for (int i = 1; i <= 12; i++)
                         {
                             DateTime startDate = new DateTime(Convert.ToInt32(selectedYear), i, 1);
@@ -388,7 +386,7 @@ namespace CoursePlayer
                             {
                                 noActivity = false;
                                 // 创建父级节点
-                                string parentNodeText = $"{selectedYear}" + string.Format("-{0:D2}", i);
+                                string parentNodeText = selectedYear + string.Format("-{0:D2}", i);
                                 TreeNode parentNode = new TreeNode(parentNodeText);
                                 parentNode.Tag = "category";
                                 parentNode.ImageIndex = CommonConst.ICON_COMPUTER;
@@ -417,7 +415,7 @@ namespace CoursePlayer
                                     TreeNode childNode1 = null;
                                     TreeNode childNode2 = null;
 
-                                    string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+                                    string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}&calendarID={CalendarID}";
                                     var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
 
                                     // 在这里解析JSON数据并填充TreeView
@@ -571,7 +569,7 @@ namespace CoursePlayer
                                 TreeNode childNode1 = null;
                                 TreeNode childNode2 = null;
 
-                                string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}" + $"&calendarID={CalendarID}";
+                                string url2 = $"http://api.courseportal.example/Service.aspx?method=getCourseFiles&courseID={selectedCourseId}&calendarID={CalendarID}";
                                 var responseBody2 = ToolFunctions.CreateGetHttpResponse(url2);
 
                                 // 在这里解析JSON数据并填充TreeView
@@ -722,7 +720,7 @@ namespace CoursePlayer
         private void getCategory_P3()
         {
             string selectedCourseId = comboBox1_P3.SelectedValue.ToString();
-            string date = comboBox3_P3.Text.ToString();
+            string date = comboBox3_P3.Text;
             string isRelateDate = "";
             if (date == GlobalResource.GetString("日期不挂钩"))
             {
@@ -821,9 +819,7 @@ namespace CoursePlayer
                     MessageBox.Show(GlobalResource.GetString("无法连接服务器，请检查网络！"), GlobalResource.GetString("提示"));
                 }
             }
-            string str1 = comboBox1_P3.Text;
-            string str2 = CourseNum;
-            NormeroInfo normeroInfo = new NormeroInfo(str1, str2, myCourseUrl);
+            NormeroInfo normeroInfo = new NormeroInfo(comboBox1_P3.Text, CourseNum, myCourseUrl);
             normeroInfo.StartPosition = FormStartPosition.CenterScreen;
             normeroInfo.ShowDialog();
         }

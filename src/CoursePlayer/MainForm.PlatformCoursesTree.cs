@@ -16,8 +16,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
-using static System.Net.WebRequestMethods;
-using File = System.IO.File;
 using System.Net.Http;
 using Newtonsoft.Json;
 using PdfiumViewer;
@@ -245,7 +243,7 @@ namespace CoursePlayer
                             flowLayoutPanel1.Controls.Clear();
 
                             // 图片文件列表的URL 示例(/uploads/course/time_320.png|/uploads/course/alone2_310.png|/uploads/course/apply_135.png)
-                            string[] urlArray = nodeData.PicListFiles.ToString().Split('|');
+                            string[] urlArray = nodeData.PicListFiles.Split('|');
 
                             // 为每张图片创建一个Item类的对象，存储图片的File
                             Item[] items = new Item[urlArray.Length];
@@ -704,7 +702,7 @@ namespace CoursePlayer
                 // '.tmp' or '_encrypt.tmp' file; the loop stops at the first hit.
                 if (node.SelectedImageIndex == CommonConst.ICON_PICLIST)
                 {
-                    string[] picList = nodeData.PicListFiles.ToString().Split('|');
+                    string[] picList = nodeData.PicListFiles.Split('|');
                     Item[] items = new Item[picList.Length];
                     for (int i = 0; i < picList.Length; i++)
                     {
@@ -779,7 +777,6 @@ namespace CoursePlayer
             // menu.
             node = treeView2_P3.SelectedNode;
             CoursewareNodeData nodeData = node.Tag as CoursewareNodeData;
-            string url = Convert.ToString(nodeData.File);
 
             // The status label doubles as the busy flag. While it shows either download-progress
             // text, a second request is refused, and the check clears only once the label is set
@@ -869,7 +866,7 @@ namespace CoursePlayer
             }     //图片列表
             else
             {
-                string[] downloadUrlArray = nodeData.PicListFiles.ToString().Split('|');
+                string[] downloadUrlArray = nodeData.PicListFiles.Split('|');
 
                 Item[] downloadFiles = new Item[downloadUrlArray.Length];
 
@@ -877,7 +874,7 @@ namespace CoursePlayer
                 {
                     // Setting the in-progress text also makes the busy check above refuse new
                     // requests until the loop finishes.
-                    lblProgress.Text = String.Format(GlobalResource.GetString("正在下载..."));
+                    lblProgress.Text = GlobalResource.GetString("正在下载...");
 
                     //要先释放掉FlowLayoutPanel1中Controls使用到的文件，再删除文件（Delete），再重新下载（webClientDownloadFile）
                     //要再Controls删除前，先Image = null

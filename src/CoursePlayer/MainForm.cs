@@ -485,19 +485,18 @@ namespace CoursePlayer
 
         private void toolStripBtnBack_Click(object sender, EventArgs e)
         {
-            var browser = (ChromiumWebBrowser)(object)webBrowser1.Controls[0];
+            var browser = (ChromiumWebBrowser)webBrowser1.Controls[0];
             CefSharp.WebBrowserExtensions.Back(browser);
         }
 
         private void toolStripBtnForward_Click(object sender, EventArgs e)
         {
-            var browser = (ChromiumWebBrowser)(object)webBrowser1.Controls[0];
+            var browser = (ChromiumWebBrowser)webBrowser1.Controls[0];
             CefSharp.WebBrowserExtensions.Forward(browser);
         }
 
         private void toolStripBtnNewWindow_Click(object sender, EventArgs e)
         {
-            var browser = (ChromiumWebBrowser)(object)webBrowser1.Controls[0];
             try
             {
                 System.Diagnostics.Process.Start(currentUrl);
@@ -602,7 +601,7 @@ namespace CoursePlayer
                     {
                         try
                         {
-                            var browser = (ChromiumWebBrowser)(object)webBrowser1.Controls[0];
+                            var browser = (ChromiumWebBrowser)webBrowser1.Controls[0];
 
                             LoadingProgress loadingProgress = new LoadingProgress();
                             loadingProgress.StartPosition = FormStartPosition.Manual;
