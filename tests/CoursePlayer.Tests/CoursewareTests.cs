@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J6 downloading courseware from the course storage and J7 viewing it, in tab 1.
+    // Downloading courseware from the course storage and viewing it, in tab 1.
     public class CoursewareTests
     {
         public CoursewareTests()

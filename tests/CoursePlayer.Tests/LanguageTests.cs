@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J19: language.xml sets the edition, the UI language and the sign-in method.
+    // language.xml sets the edition, the UI language and the sign-in method.
     public class LanguageTests : IDisposable
     {
         public LanguageTests()

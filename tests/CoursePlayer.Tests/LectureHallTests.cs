@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J17 my lecture hall (tab 2) and J18 platform courses (tab 3).
+    // My lecture hall (tab 2) and the platform courses (tab 3).
     public class LectureHallTests
     {
         private static readonly string Year = DateTime.Now.Year.ToString();

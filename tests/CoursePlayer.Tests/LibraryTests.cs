@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J20: the encryption helpers give back what they were given, and refuse a wrong password.
+    // The encryption helpers give back what they were given, and refuse a wrong password.
     public class LibraryTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "cp-lib-" + Guid.NewGuid().ToString("N"));

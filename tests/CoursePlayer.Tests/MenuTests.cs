@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J11 installers, J12 version checks, J14 about, J15 close and tray, J16 exit.
+    // Installers, version checks, about, close and tray, exit.
     public class MenuTests
     {
         public MenuTests()

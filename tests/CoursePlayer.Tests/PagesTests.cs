@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J8 course pages, J13 options, J9 management pages and J10 lecture hall and cloud disk.
+    // Course pages, options, management pages, and the lecture hall and cloud disk.
     public class PagesTests
     {
         private const string Official = "http://www.course-portal.example/pages/official.html?skipPassword=true";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J1 sign-in and J4 curriculum center, against the portal stand-in.
+    // Sign-in and the curriculum center, against the portal stand-in.
     public class SignInTests
     {
         public SignInTests()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CoursePlayer.Tests
 {
-    // J2 trial, J3 offline and J5 the course tree.
+    // Trial, offline and the course tree.
     public class StartTests
     {
         public StartTests()
