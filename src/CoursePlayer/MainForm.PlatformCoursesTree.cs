@@ -169,12 +169,12 @@ namespace CoursePlayer
                     {
                         // 初始化桌面，为了能在右侧PDF预览器中预览PDF文件
                         InitializeDesktop(false, true, false, false, false, false);
-                        // Both page buttons are enabled unconditionally, before any document is
-                        // opened.
-                        bool bNextPageEnable = true;
-                        bool bPreviousPageEnable = true;
-                        // 开启上一页、下一页按钮
-                        pdfViewer1.RefreshButtonStatus(bNextPageEnable, bPreviousPageEnable);
+                        // Both the Save and the Print button are shown unconditionally, before any
+                        // document is opened.
+                        bool bSaveEnable = true;
+                        bool bPrintEnable = true;
+                        // 显示保存、打印按钮
+                        pdfViewer1.RefreshButtonStatus(bSaveEnable, bPrintEnable);
 
                         string fileName = ToolFunctions.CalculateMD5(nodeData.File);
                         string oldTmpFilePath = Path.Combine(MyBeeclassCourseFolder, fileName + ".tmp");
